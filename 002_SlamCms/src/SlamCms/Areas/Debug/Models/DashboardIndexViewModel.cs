@@ -1,0 +1,6 @@
+namespace SlamCms.Areas.Debug.Models
+{
+    public class DashboardIndexViewModel
+    {
+    }
+}

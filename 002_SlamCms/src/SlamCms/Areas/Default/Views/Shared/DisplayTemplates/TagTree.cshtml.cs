@@ -1,0 +1,216 @@
+using System.Linq;
+using System.Web;
+using System.Web.Helpers;
+using System.Web.Mvc;
+using System.Web.Mvc.Ajax;
+using System.Web.Mvc.Html;
+using System.Web.Routing;
+using System.Web.Security;
+using System.Web.UI;
+using FluentValidation;
+using SlamCms.Collections;
+using SlamCms.Common;
+using SlamCms.Data;
+using SlamCms.Data.Search;
+using SlamCms.Web.Mvc;
+#pragma warning disable 1591
+
+namespace SlamCms.Areas.Default.Views.Shared.DisplayTemplates
+{
+    #line 1 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 2 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 4 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 5 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Dynamic;
+    
+    #line default
+    #line hidden
+    
+    #line 6 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 7 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 8 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Linq;
+    
+    #line default
+    #line hidden
+    
+    #line 9 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 10 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 11 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 12 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 13 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web;
+    
+    #line default
+    #line hidden
+    
+    #line 14 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web.Helpers;
+    
+    #line default
+    #line hidden
+    
+    #line 15 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web.Mvc;
+    
+    #line default
+    #line hidden
+    
+    #line 16 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web.Mvc.Ajax;
+    
+    #line default
+    #line hidden
+    
+    #line 17 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web.Mvc.Html;
+    
+    #line default
+    #line hidden
+    
+    #line 18 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web.Routing;
+    
+    #line default
+    #line hidden
+    
+    #line 19 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web.Security;
+    
+    #line default
+    #line hidden
+    
+    #line 20 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using System.Web.UI;
+    
+    #line default
+    #line hidden
+    
+    #line 21 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    
+    #line default
+    #line hidden
+    
+    #line 22 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using SlamCms.Web.Mvc;
+    
+    #line default
+    #line hidden
+    
+    #line 23 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using FluentValidation;
+    
+    #line default
+    #line hidden
+    
+    #line 24 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using SlamCms.Collections;
+    
+    #line default
+    #line hidden
+    
+    #line 25 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using SlamCms.Common;
+    
+    #line default
+    #line hidden
+    
+    #line 26 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using SlamCms.Data;
+    
+    #line default
+    #line hidden
+    
+    #line 27 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+    using SlamCms.Data.Search;
+    
+    #line default
+    #line hidden
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("RazorGenerator", "1.4.1.0")]
+    [System.Web.WebPages.PageVirtualPathAttribute("~/Areas/Default/Views/Shared/DisplayTemplates/TagTree.cshtml")]
+    public class TagTree : System.Web.Mvc.WebViewPage<SlamCms.Data.TagTree>
+    {
+        public TagTree()
+        {
+        }
+        public override void Execute()
+        {
+WriteLiteral("<ul id=\"tags-list\">\r\n");
+
+
+            
+            #line 1 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTree.cshtml"
+ foreach (SlamCms.Data.TagTreeNode node in Model.Root.Children)
+{
+    
+            
+            #line default
+            #line hidden
+WriteLiteral("\t\t<li class=\"");
+
+
+               Write(Model.Root.Children.LastOrDefault() == node ? "last-child" : "");
+
+            
+            #line default
+            #line hidden
+WriteLiteral("\">\r\n\t\t\t");
+
+
+       Write(Html.DisplayFor(m => node));
+
+            
+            #line default
+            #line hidden
+WriteLiteral("\r\n\t\t</li>\r\n");
+
+
+}
+
+            
+            #line default
+            #line hidden
+WriteLiteral("</ul>");
+
+
+        }
+    }
+}
+#pragma warning restore 1591

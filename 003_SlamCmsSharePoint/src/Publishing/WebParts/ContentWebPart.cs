@@ -1,0 +1,10 @@
+using System.Web.UI;
+
+namespace SlamCms.SharePoint.Publishing.WebParts
+{
+    /// <summary>
+    /// Whether content is being created or edited.
+    /// </summary>
+    public enum ControlMode { New, Edit }
+    public enum PublishingContentStatus { Draft, Published }
+}

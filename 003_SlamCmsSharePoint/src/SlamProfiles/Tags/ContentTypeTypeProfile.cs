@@ -1,0 +1,17 @@
+using Slam.Events;
+using Slam.StructureMap;
+using StructureMap.Configuration.DSL;
+
+namespace SlamCms.SharePoint.SlamProfiles.Tags
+{
+    public class ContentTypeTypeProfile : ITypeProfile
+    {
+        public void CreateProfile(StructureMap.Configuration.DSL.Registry registry, string name)
+        {
+            registry.Profile(name, p => p.For<IItemCreator>().Use<TagContentTypeItemCreator>());
+            registry.Profile(name, p => p.For<IItemDeleter>().Use<Slam.Events.ContentTypeItemDeleter>());
+            registry.Profile(name, p => p.For<IItemUpdater>().Use<Slam.Events.ContentTypeItemUpdater>());
+            registry.Profile(name, p => p.For<Slam.Activation.IDataSynchronizeTypeProcessor>().Use<Slam.Activation.SqlDataSynchronizeTypeProcessor>());
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SlamCms.SharePoint.UtilityPages
+{
+    public partial class ClearList
+    {
+        protected global::System.Web.UI.WebControls.Literal ltMessage;
+    }
+}
