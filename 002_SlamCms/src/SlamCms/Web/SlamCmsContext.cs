@@ -83,7 +83,7 @@ namespace SlamCms.Web
             get { return _administrationBar; }
         }
 
-        public QueryBuilder CreateQuery(QueryBuilderOptions options)
+        public QueryBuilder CreateQuery(QueryBuilderOptions options = null)
         {
             return CreateQuery(new string[0]);
         }
