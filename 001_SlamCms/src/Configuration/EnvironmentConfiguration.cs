@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using SlamCms.Common;
 
 namespace SlamCms.Configuration
 {

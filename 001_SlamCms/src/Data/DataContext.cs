@@ -4,17 +4,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web.Caching;
-using SlamCms.Diagnostics;
 using SlamCms.Common;
-using SlamCms.Globalization;
 using System.Web;
 using SlamCms.Collections;
 using Newtonsoft.Json.Serialization;
 using Microsoft.IdentityModel;
 using SlamCms.Configuration;
-using SlamCms.Globalization.Internals;
 using SlamCms.Web.Sitemaps;
-using SlamCms.ServiceModel;
 
 namespace SlamCms.Data
 {
@@ -444,7 +440,7 @@ namespace SlamCms.Data
 			// Ordering by DisplayOrder fixes category order for everything that enumerates
 			// TagCategories.
 			var categories = RetrieveCollectionWithKey<string, TagCategory>(x => x.TagCategoryId, orderBy: "DisplayOrder");
-			var tags = RetrieveCollectionWithKey<string, Tag>(x => x.TagId);
+			var tags = new CollectionWithKey<string, Tag>(x => x.TagId, RetrieveTags());
 			var tagScopes = Database.RetrieveAll<TagScope>();
 			// Keys join tag id and culture, so tag "abc" in culture "fr-FR" becomes "abc_fr-FR".
 			// ToDictionary throws if two rows share both values.

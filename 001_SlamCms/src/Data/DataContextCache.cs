@@ -54,6 +54,16 @@ namespace SlamCms.Data
             manager.Save("SLAMCMS_{0}".F(key), instance, timeout, sliding);
         }
 
+        /// <summary>
+        /// doNotExpire false gives the entry DefaultExpiration; true keeps it until invalidated.
+        /// </summary>
+        public void Save<T>(string key, T instance, bool doNotExpire) where T : class
+        {
+            Save(key, instance, doNotExpire ? (TimeSpan?)null : DefaultExpiration);
+        }
+
+        public static readonly TimeSpan DefaultExpiration = TimeSpan.FromHours(1);
+
         public void Invalidate(string key)
         {
             var manager = GetCacheManager();

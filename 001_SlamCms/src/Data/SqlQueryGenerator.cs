@@ -46,6 +46,7 @@ namespace SlamCms.Data {
 				AddSelectFields();
 				AddSelectFeatureLevelForOrdering();
 				AddSelectForN1();
+				AddSelect();
 			}
 			_firstStepFromBuilder = new StringBuilder();
 			_firstStepFromBuilder.AppendLine("from ContentItem with (nolock)");
@@ -274,6 +275,21 @@ namespace SlamCms.Data {
 				}).ToSqlIn();
 				_firstStepWhereBuilder.AppendLine("where ContentItem.StatusID in ({0})".F(statusIds));
 			}
+			//LIVE OR RETIRED, EACH WITH THE ITEMS STILL PENDING
+			else if(_parameters.Status == SlamCms.Data.FilterStatus.PublishedWithPending || _parameters.Status == SlamCms.Data.FilterStatus.RetiredWithPending) {
+				var statusIds = (new[] { 
+					_parameters.Status == SlamCms.Data.FilterStatus.PublishedWithPending ? (int)ContentItemStatus.Live : (int)ContentItemStatus.Retired,
+					(int)ContentItemStatus.Draft, 
+					(int)ContentItemStatus.Pending, 
+					(int)ContentItemStatus.ReadyToPublish,
+					(int)ContentItemStatus.PendingContentEntry 
+				}).ToSqlIn();
+				_firstStepWhereBuilder.AppendLine("where ContentItem.StatusID in ({0})".F(statusIds));
+			}
+			//a value with no filter above would leave the later "and" conditions without a where
+			else {
+				throw new NotSupportedException("Unknown content status filter {0}.".F(_parameters.Status));
+			}
 		}
 		protected void FilterLists() {
 			if(!_parameters.Lists.Any())
@@ -366,7 +382,7 @@ namespace SlamCms.Data {
 			var sql = @"if OBJECT_ID('tempdb..#RelatedContentItems') is not null
 							drop table #RelatedContentItems
 
-						(select cit.ContentItemId, count(cit.TagID) SharedTags
+						select cit.ContentItemId, count(cit.TagID) SharedTags
 						into #RelatedContentItems
 						from ContentItemTag cit with (nolock)
 						inner join ContentItemTag citr with (nolock) on citr.TagID = cit.TagID and citr.ContentItemID = '{0}' 
@@ -375,7 +391,7 @@ namespace SlamCms.Data {
 									inner join TagCategory tc with (nolock) on tc.TagCategoryId = thp.TagCategoryId
 									where tc.IsRelatable = 1) X on X.TagID = citr.TagId
 						where cit.ContentItemID != '{0}'
-						group by cit.ContentItemID)".F(EscapeSqlLiteral(_parameters.RelatedToContentItemId));
+						group by cit.ContentItemID".F(EscapeSqlLiteral(_parameters.RelatedToContentItemId));
 			_tempTablesBuilder.Append(sql);
 		}
 		private static string EscapeSqlLiteral(object value) {

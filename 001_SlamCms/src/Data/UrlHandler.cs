@@ -1,4 +1,5 @@
 using System;
+using Dapper;
 
 namespace SlamCms.Data
 {

@@ -31,7 +31,7 @@ namespace SlamCms.SharePointServices {
 
                 // Login returns only the cookie name; the value and attributes come from the raw
                 // Set-Cookie header, split on ';' into segments.
-                var headers = responseMessageProperty.Headers["Set-Cookie"].Split(new[] { ';' });
+                var headers = responseMessageProperty.Headers["Set-Cookie"].Split(new[] { ';' }).Select(h => h.Trim()).ToArray();
 
                 var cookie = new HttpCookie(result.CookieName);
 

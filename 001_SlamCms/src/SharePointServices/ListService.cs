@@ -13,7 +13,36 @@ namespace SlamCms.SharePointServices
     {
         public static ServiceResponse AddItem(string listUrl, ISharePointServiceItem item)
         {
-            return null;
+            string listUrlFormatted = listUrl.TrimEnd('/');
+            string listName = listUrlFormatted.Substring(listUrl.TrimEnd('/').LastIndexOf("/") + 1);
+
+            var method = new XElement("Method",
+                                    new XAttribute("ID", "1"),
+                                    new XAttribute("Cmd", "New"));
+            XElement fieldsElement = item.ToServiceXml();
+            if (fieldsElement != null)
+            {
+                method.Add(fieldsElement.Descendants("Field").Where(f => f.Attribute("Name").Value != "ID").ToArray());
+            }
+            var add =
+                new XElement("Batch",
+                    new XAttribute("OnError", "Continue"),
+                    new XAttribute("PreCalc", "TRUE"));
+            add.Add(method);
+
+            var listClient = ServiceClients.GetListServiceClient(listUrlFormatted.Substring(0, listUrlFormatted.LastIndexOf('/')));
+            using (new System.ServiceModel.OperationContextScope(listClient.InnerChannel))
+            {
+                AddClaimsHeader();
+                var result = new ServiceResponse<XElement> { Response = listClient.UpdateListItems(listName, add) };
+                var errorText = result.Response.Descendants(XName.Get("ErrorText", "http://schemas.microsoft.com/sharepoint/soap/")).FirstOrDefault();
+                if (errorText != null)
+                {
+                    result.MessageCode = ServiceResponseMessageCode.Error;
+                    result.Message = string.Format("Failed to add item.  Error: {0}", errorText.Value);
+                }
+                return result;
+            }
         }
 
         public static ServiceResponse DeleteItem(string listUrl, int listRelativeId)
@@ -67,17 +96,123 @@ namespace SlamCms.SharePointServices
 
         public static ServiceResponse<T> GetItem<T>(string listUrl, int listRelativeId)
         {
-            return null;
+            return GetItem<T>(listUrl, "ID", "Counter", listRelativeId.ToString());
         }
 
         public static ServiceResponse<T> GetItem<T>(string listUrl, string contentItemId)
         {
-            return null;
+            return GetItem<T>(listUrl, "SLAM_x0020_ID", "Text", contentItemId);
+        }
+
+        private static ServiceResponse<T> GetItem<T>(string listUrl, string fieldName, string valueType, string value)
+        {
+            var query = new XElement("Query",
+                new XElement("Where",
+                    new XElement("Eq",
+                        new XElement("FieldRef",
+                            new XAttribute("Name", fieldName)),
+                        new XElement("Value",
+                            new XAttribute("Type", valueType),
+                            new XText(value)))));
+
+            var row = GetListItemRows(listUrl, query, "1").FirstOrDefault();
+            var result = new ServiceResponse<T>();
+            if (row == null)
+            {
+                result.MessageCode = ServiceResponseMessageCode.Error;
+                result.Message = string.Format("Item with {0} {1} not found.", fieldName, value);
+                return result;
+            }
+            result.Response = ToItem<T>(row);
+            return result;
         }
 
         public static ServiceResponse<IEnumerable<T>> GetItems<T>(string listUrl)
         {
-            return null;
+            return new ServiceResponse<IEnumerable<T>>
+            {
+                Response = GetListItemRows(listUrl, null, int.MaxValue.ToString()).Select(ToItem<T>).ToList()
+            };
+        }
+
+        /// <summary>
+        /// The z:row elements of the list's items matching the query, across all its folders.
+        /// </summary>
+        private static IEnumerable<XElement> GetListItemRows(string listUrl, XElement query, string rowLimit)
+        {
+            string listUrlFormatted = listUrl.TrimEnd('/');
+            string listName = listUrlFormatted.Substring(listUrl.TrimEnd('/').LastIndexOf("/") + 1);
+
+            var listOptions =
+                new XElement("QueryOptions",
+                    new XElement("ViewAttributes",
+                        new XAttribute("Scope", "Recursive")));
+
+            var listClient = ServiceClients.GetListServiceClient(listUrlFormatted.Substring(0, listUrlFormatted.LastIndexOf('/')));
+            using (new System.ServiceModel.OperationContextScope(listClient.InnerChannel))
+            {
+                AddClaimsHeader();
+                var items = listClient.GetListItems(listName, null, query, null, rowLimit, listOptions, null);
+                return items.Descendants(XName.Get("row", "#RowsetSchema")).ToList();
+            }
+        }
+
+        /// <summary>
+        /// A row as T: the row itself when T is XElement, otherwise a new T whose public
+        /// properties take the row's ows_[Name] values (values that do not convert are skipped).
+        /// </summary>
+        private static T ToItem<T>(XElement row)
+        {
+            if (typeof(T).IsAssignableFrom(typeof(XElement)))
+            {
+                return (T)(object)row;
+            }
+            var item = Activator.CreateInstance<T>();
+            foreach (var property in typeof(T).GetProperties().Where(p => p.CanWrite))
+            {
+                var attribute = row.Attribute("ows_" + property.Name);
+                if (attribute == null)
+                {
+                    continue;
+                }
+                var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                try
+                {
+                    object value;
+                    if (type == typeof(Guid))
+                    {
+                        value = new Guid(attribute.Value);
+                    }
+                    else if (type.IsEnum)
+                    {
+                        value = Enum.Parse(type, attribute.Value, true);
+                    }
+                    else if (type == typeof(bool))
+                    {
+                        value = attribute.Value == "1" || attribute.Value.Equals("TRUE", StringComparison.OrdinalIgnoreCase);
+                    }
+                    else
+                    {
+                        value = Convert.ChangeType(attribute.Value, type, System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    property.SetValue(item, value, null);
+                }
+                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+                {
+                }
+            }
+            return item;
+        }
+
+        private static void AddClaimsHeader()
+        {
+            if (!string.IsNullOrEmpty(ConfigurationManager.Environment.NetworkCredential.ClaimsAuthenticationType))
+            {
+                var authProperty = new System.ServiceModel.Channels.HttpRequestMessageProperty();
+                authProperty.Headers.Add("X-FORMS_BASED_AUTH_ACCEPTED", "f");
+                System.ServiceModel.OperationContext.Current.OutgoingMessageProperties[System.ServiceModel.Channels.HttpRequestMessageProperty.Name] =
+                    authProperty;
+            }
         }
 
         public static ServiceResponse UpdateItem(string listUrl, int listRelativeId, ISharePointServiceItem item)

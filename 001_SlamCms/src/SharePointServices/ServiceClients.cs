@@ -152,7 +152,7 @@ namespace SlamCms.SharePointServices
                         var formsAuthCookie = authService.Response;
                         // The returned cookie is copied field by field into a System.Net.Cookie
                         // the container accepts.
-                        cookie = new Cookie(formsAuthCookie.Name, formsAuthCookie.Value, formsAuthCookie.Path, formsAuthCookie.Domain)
+                        cookie = new Cookie(formsAuthCookie.Name, formsAuthCookie.Value, formsAuthCookie.Path, formsAuthCookie.Domain ?? uri.Host)
                         {
                             Expires = formsAuthCookie.Expires,
                             HttpOnly = formsAuthCookie.HttpOnly

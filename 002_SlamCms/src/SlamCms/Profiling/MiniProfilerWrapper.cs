@@ -1,9 +1,5 @@
 using System;
 using StackExchange.Profiling;
-using StackExchange.Profiling.Helpers;
-using StackExchange.Profiling.Helpers.Dapper;
-using StackExchange.Profiling.SqlFormatters;
-using StackExchange.Profiling.UI;
 namespace SlamCms.Profiling
 {
 	/// <summary>

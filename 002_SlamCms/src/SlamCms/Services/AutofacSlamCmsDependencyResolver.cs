@@ -18,7 +18,7 @@ namespace SlamCms.Services
         }
 
         public AutofacSlamCmsDependencyResolver(IContainer container, Action<ContainerBuilder> configurationAction)
-            : base(container)
+            : base(container.BeginLifetimeScope(configurationAction))
         {
 
         }

@@ -6,6 +6,9 @@ using Pulsus;
 using SlamCms.Common;
 using SlamCms.Configuration;
 using StackExchange.Profiling;
+
+[assembly: PreApplicationStartMethod(typeof(SlamCms.Web.PreApplicationStartCode), "Start")]
+
 namespace SlamCms.Web
 {
 	[EditorBrowsable(EditorBrowsableState.Never)]

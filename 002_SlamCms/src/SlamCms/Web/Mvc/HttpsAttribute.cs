@@ -37,7 +37,7 @@ namespace SlamCms.Web.Mvc
                 throw new ArgumentNullException("filterContext");
             }
 
-            if (filterContext.IsChildAction || ConfigurationHelpers.GetEnvironmentSetting<bool>("HttpsEnabled", true))
+            if (filterContext.IsChildAction || !ConfigurationHelpers.GetEnvironmentSetting<bool>("HttpsEnabled", true))
             {
                 return;
             }

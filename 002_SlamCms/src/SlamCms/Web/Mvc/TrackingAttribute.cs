@@ -46,7 +46,7 @@ namespace SlamCms.Web.Mvc
 
         public override void OnActionExecuted(ActionExecutedContext filterContext)
         {
-            if (TrackingBehavior == TrackingBehavior.DoNotTrack)
+            if (TrackingBehavior == TrackingBehavior.NoTrack)
                 return;
 
             // Do not record child action requests, we want a 1 to 1 match between a visitor and a handler only

@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Mvc.Html;
 using SlamCms.Common;
-using SlamCms.Installation;
 namespace SlamCms.Web.Sitemaps
 {
 	/// <summary>

@@ -47,7 +47,7 @@ namespace System.Web.Mvc
             // A missing route value makes ToString throw, so the parameter must always have a
             // value, for example a route default.
             var value = values[parameterName].ToString();
-            if (Scope == ListConstraintScope.Out)
+            if (Scope == ListConstraintScope.NotIn)
             {
                 // Key not within our list
                 return !Values.Contains(value, StringComparer.InvariantCultureIgnoreCase);

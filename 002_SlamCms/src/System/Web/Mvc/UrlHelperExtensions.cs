@@ -139,8 +139,8 @@ namespace System.Web.Mvc
 
         public static string ContentItemDownload(this UrlHelper urlHelper, string contentItemId, string slug = null)
         {
-            // Requires a route registered under the name "ContentItemDownload".
-            return urlHelper.RouteUrl("ContentItemDownload", new { contentItemId, slug });
+            // Requires a route registered under the name "SharepointDownload".
+            return urlHelper.RouteUrl("SharepointDownload", new { contentItemId, slug });
         }
         #endregion
 

@@ -5,7 +5,6 @@ using SlamCms.Areas.Admin.Models;
 using SlamCms.Areas.Default.Controllers;
 using SlamCms.Common;
 using SlamCms.Configuration;
-using SlamCms.Validation;
 using SlamCms.Web;
 using SlamCms.Web.Mvc;
 

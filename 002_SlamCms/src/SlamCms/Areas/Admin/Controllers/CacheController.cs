@@ -47,7 +47,7 @@ namespace SlamCms.Areas.Admin.Controllers
 		[HttpGet]
 		public ActionResult InvalidateContentItem(string id)
 		{
-			slamContext.Data.Cache.InvalidateAllQueries();
+			slamContext.Data.Cache.InvalidateQueries();
 
 			if (Request.AcceptTypes != null
                 && (Request.AcceptTypes[0] ?? String.Empty).Equals("application/json", StringComparison.InvariantCultureIgnoreCase))
@@ -61,7 +61,7 @@ namespace SlamCms.Areas.Admin.Controllers
 		[HttpGet]
 		public ActionResult InvalidateAllQueries()
 		{
-			slamContext.Data.Cache.InvalidateAllQueries();
+			slamContext.Data.Cache.InvalidateQueries();
 
 			if (Request.AcceptTypes != null
                 && (Request.AcceptTypes[0] ?? String.Empty).Equals("application/json", StringComparison.InvariantCultureIgnoreCase))

@@ -19,7 +19,6 @@ namespace SlamCms.Areas.Admin.Views
     #line default
     #line hidden
     using System.Web;
-    using System.Web.Helpers;
     using System.Web.Mvc;
     using System.Web.Mvc.Ajax;
     using System.Web.Mvc.Html;
@@ -34,7 +33,6 @@ namespace SlamCms.Areas.Admin.Views
     using SlamCms.Common;
     using SlamCms.Configuration;
     using SlamCms.Data;
-    using SlamCms.Validation;
     using SlamCms.Web;
     using SlamCms.Web.Mvc;
     

@@ -21,7 +21,6 @@ namespace SlamCms.Areas.Admin.Views.Bar
     #line default
     #line hidden
     using System.Web;
-    using System.Web.Helpers;
     using System.Web.Mvc;
     using System.Web.Mvc.Ajax;
     using System.Web.Mvc.Html;
@@ -36,7 +35,6 @@ namespace SlamCms.Areas.Admin.Views.Bar
     using SlamCms.Common;
     using SlamCms.Configuration;
     using SlamCms.Data;
-    using SlamCms.Validation;
     using SlamCms.Web;
     using SlamCms.Web.Mvc;
     

@@ -1,12 +1,10 @@
 using System.Web;
-using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.Mvc.Ajax;
 using System.Web.Mvc.Html;
 using System.Web.Routing;
 using System.Web.Security;
 using System.Web.UI;
-using FluentValidation;
 using SlamCms.Collections;
 using SlamCms.Common;
 using SlamCms.Data;
@@ -15,7 +13,6 @@ using SlamCms.Web.Mvc;
 namespace SlamCms.Areas.Default.Views.Shared.DisplayTemplates
 {
     using System.Web;
-    using System.Web.Helpers;
     using System.Web.Mvc;
     using System.Web.Mvc.Ajax;
     using System.Web.Mvc.Html;
@@ -23,7 +20,6 @@ namespace SlamCms.Areas.Default.Views.Shared.DisplayTemplates
     using System.Web.Security;
     using System.Web.UI;
     using SlamCms.Web.Mvc;
-    using FluentValidation;
     using SlamCms.Collections;
     using SlamCms.Common;
     using SlamCms.Data;

@@ -1,14 +1,12 @@
 using System;
 using System.Linq;
 using System.Web;
-using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.Mvc.Ajax;
 using System.Web.Mvc.Html;
 using System.Web.Routing;
 using System.Web.Security;
 using System.Web.UI;
-using FluentValidation;
 using SlamCms.Collections;
 using SlamCms.Common;
 using SlamCms.Data;
@@ -83,7 +81,6 @@ namespace SlamCms.Areas.Default.Views.Shared.DisplayTemplates
     #line hidden
     
     #line 14 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTreeNode.cshtml"
-    using System.Web.Helpers;
     
     #line default
     #line hidden
@@ -136,7 +133,6 @@ namespace SlamCms.Areas.Default.Views.Shared.DisplayTemplates
     #line hidden
     
     #line 23 "..\..\Areas\Default\Views\Shared\DisplayTemplates\TagTreeNode.cshtml"
-    using FluentValidation;
     
     #line default
     #line hidden

@@ -1,0 +1,8 @@
+namespace SlamCms.Common
+{
+    public enum ServiceResponseMessageCode
+    {
+        None = 0,
+        Error = 1
+    }
+}

@@ -1,0 +1,12 @@
+namespace SlamCms.SharePointServices.Authentication {
+    
+    
+    public enum LoginErrorCode {
+        
+        NoError,
+        
+        NotInFormsAuthenticationMode,
+        
+        PasswordNotMatch,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SlamCms.Areas.Default.Models
+{
+	public class LayoutTopBarViewModel
+	{
+		public string Title { get; set; }
+	}
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="SlamCmsDemo.Web.MvcApplication" Language="C#" %>

@@ -1,0 +1,270 @@
+// Stands in for SQL Server (the server side of System.Data.SqlClient): runs a parsed T-SQL batch
+// on SQLite. Plain statements are rewritten by TSqlRewriter and run one by one; if/else,
+// begin/end, declare and set @v run here, their conditions and values computed by SQLite.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using Mono.Data.Sqlite;
+
+namespace SlamCms.Stubs.SqlServer
+{
+	internal sealed class TSqlBatch
+	{
+		private readonly SqliteConnection _connection;
+		private readonly SqliteTransaction _transaction;
+		private readonly IDictionary<string, SqlServerParameter> _parameters;
+		private readonly Dictionary<string, object> _variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+		private readonly List<DataTable> _results = new List<DataTable>();
+		private SqliteCommand _pendingSelect;
+		private bool _readResults;
+		private int _recordsAffected = -1;
+
+		public TSqlBatch(SqliteConnection connection, SqliteTransaction transaction, IEnumerable<SqlServerParameter> parameters)
+		{
+			_connection = connection;
+			_transaction = transaction;
+			_parameters = new Dictionary<string, SqlServerParameter>(StringComparer.OrdinalIgnoreCase);
+			foreach (var parameter in parameters)
+				_parameters["@" + parameter.ParameterName.TrimStart('@', ':', '?')] = parameter;
+		}
+
+		/// <summary>
+		/// Runs the batch; returns the number of rows the insert, update and delete statements
+		/// changed, or -1 when none ran.
+		/// </summary>
+		public int ExecuteNonQuery(string sql)
+		{
+			Run(sql);
+			return _recordsAffected;
+		}
+
+		/// <summary>
+		/// Runs the batch and returns its result sets. A batch whose only result set comes from
+		/// its last statement gets SQLite's own reader; otherwise the result sets, read as they
+		/// were produced, come back in a DataTableReader.
+		/// </summary>
+		public DbDataReader ExecuteReader(string sql, CommandBehavior behavior)
+		{
+			_readResults = true;
+			Run(sql);
+			if (_pendingSelect != null && _results.Count == 0)
+				return _pendingSelect.ExecuteReader(behavior);
+			FlushPendingSelect();
+			if (_results.Count == 0)
+				_results.Add(new DataTable());
+			if ((behavior & CommandBehavior.CloseConnection) != 0)
+				_connection.Close();
+			return new DataTableReader(_results.ToArray());
+		}
+
+		private void Run(string sql)
+		{
+			foreach (var statement in TSqlParser.Parse(sql))
+				Execute(statement);
+		}
+
+		private void Execute(TSqlStatement statement)
+		{
+			switch (statement.Kind)
+			{
+				case TSqlStatement.StatementKind.Block:
+					foreach (var inner in statement.Body)
+						Execute(inner);
+					break;
+				case TSqlStatement.StatementKind.If:
+					var condition = new List<TSqlToken>(TSqlTokenizer.Tokenize("select case when"));
+					condition.AddRange(statement.Tokens);
+					condition.AddRange(TSqlTokenizer.Tokenize("then 1 else 0 end"));
+					if (Convert.ToInt64(Scalar(condition)) == 1)
+						Execute(statement.Then);
+					else if (statement.Else != null)
+						Execute(statement.Else);
+					break;
+				case TSqlStatement.StatementKind.Declare:
+					foreach (var variable in statement.Body)
+					{
+						if (_variables.ContainsKey(variable.Name) || _parameters.ContainsKey(variable.Name))
+							throw new SqlServerException("The variable name '" + variable.Name + "' has already been declared.");
+						_variables[variable.Name] = DBNull.Value;
+						if (variable.Tokens != null)
+							Execute(variable);
+					}
+					break;
+				case TSqlStatement.StatementKind.SetVariable:
+					if (!_variables.ContainsKey(statement.Name))
+						throw new SqlServerException("Must declare the scalar variable \"" + statement.Name + "\".");
+					var value = new List<TSqlToken> { new TSqlToken(TSqlToken.TokenKind.Word, "select") };
+					value.AddRange(statement.Tokens);
+					_variables[statement.Name] = Scalar(value) ?? DBNull.Value;
+					break;
+				default:
+					ExecuteSql(statement.Tokens);
+					break;
+			}
+		}
+
+		private void ExecuteSql(List<TSqlToken> tokens)
+		{
+			// (select ...) as a whole statement: SQLite wants it without the parentheses.
+			while (tokens.Count > 1 && tokens[0].IsSymbol("(") && TSqlRewriter.FindClose(tokens, 0) == tokens.Count - 1)
+				tokens = tokens.GetRange(1, tokens.Count - 2);
+			var first = tokens[0];
+			// The rewriter drops schema names ([SLAM].X is X), so a schema needs no creating.
+			if (first.IsWord("create") && tokens.Count == 3 && tokens[1].IsWord("schema"))
+				return;
+			if (first.IsWord("select"))
+			{
+				if (tokens.Count > 2 && tokens[1].Kind == TSqlToken.TokenKind.Variable && tokens[2].IsSymbol("="))
+				{
+					SelectIntoVariables(tokens);
+					return;
+				}
+				var into = IndexAtDepth(tokens, 0, "into");
+				if (into < 0)
+				{
+					// The select's rows are read once the next statement runs or the batch ends.
+					FlushPendingSelect();
+					var select = CreateCommand(tokens);
+					if (_readResults)
+						_pendingSelect = select;
+					else
+						using (select)
+							select.ExecuteNonQuery();
+					return;
+				}
+				// select ... into #T from ... creates #T from the rows (a temp table for #names).
+				var name = tokens[into + 1];
+				var create = TSqlTokenizer.Tokenize(name.Text.StartsWith("#") ? "create temp table" : "create table");
+				create.Add(name);
+				create.Add(new TSqlToken(TSqlToken.TokenKind.Word, "as"));
+				create.AddRange(tokens.Where((t, i) => i != into && i != into + 1));
+				tokens = create;
+			}
+			FlushPendingSelect();
+			using (var command = CreateCommand(tokens))
+			{
+				var changes = command.ExecuteNonQuery();
+				if (first.IsWord("insert", "update", "delete"))
+					_recordsAffected = Math.Max(_recordsAffected, 0) + changes;
+			}
+		}
+
+		/// <summary>
+		/// select @a = x, @b = y from ...: each row assigns in turn, so the last row's values
+		/// stay; no row leaves the variables as they were.
+		/// </summary>
+		private void SelectIntoVariables(List<TSqlToken> tokens)
+		{
+			var names = new List<string>();
+			var select = new List<TSqlToken> { tokens[0] };
+			int depth = 0;
+			for (int i = 1; i < tokens.Count; i++)
+			{
+				var token = tokens[i];
+				bool itemStart = i == 1 || (depth == 0 && tokens[i - 1].IsSymbol(","));
+				if (itemStart && token.Kind == TSqlToken.TokenKind.Variable && i + 1 < tokens.Count && tokens[i + 1].IsSymbol("="))
+				{
+					if (!_variables.ContainsKey(token.Text))
+						throw new SqlServerException("Must declare the scalar variable \"" + token.Text + "\".");
+					names.Add(token.Text);
+					i++;
+					continue;
+				}
+				if (token.IsSymbol("("))
+					depth++;
+				else if (token.IsSymbol(")"))
+					depth--;
+				select.Add(token);
+			}
+			FlushPendingSelect();
+			using (var command = CreateCommand(select))
+			using (var reader = command.ExecuteReader())
+				while (reader.Read())
+					for (int i = 0; i < names.Count; i++)
+						_variables[names[i]] = reader.GetValue(i);
+		}
+
+		private object Scalar(List<TSqlToken> tokens)
+		{
+			FlushPendingSelect();
+			using (var command = CreateCommand(tokens))
+			{
+				var value = command.ExecuteScalar();
+				return value is DBNull ? null : value;
+			}
+		}
+
+		private void FlushPendingSelect()
+		{
+			if (_pendingSelect == null)
+				return;
+			using (var command = _pendingSelect)
+			using (var reader = command.ExecuteReader())
+			{
+				_pendingSelect = null;
+				var table = new DataTable();
+				for (int i = 0; i < reader.FieldCount; i++)
+					table.Columns.Add(UniqueColumnName(table, reader.GetName(i)), reader.GetFieldType(i));
+				var values = new object[reader.FieldCount];
+				while (reader.Read())
+				{
+					reader.GetValues(values);
+					table.Rows.Add(values);
+				}
+				_results.Add(table);
+			}
+		}
+
+		private static string UniqueColumnName(DataTable table, string name)
+		{
+			var unique = name;
+			for (int n = 1; table.Columns.Contains(unique); n++)
+				unique = name + n;
+			return unique;
+		}
+
+		private SqliteCommand CreateCommand(List<TSqlToken> tokens)
+		{
+			var names = new List<string>();
+			var command = new SqliteCommand(TSqlRewriter.Rewrite(tokens, names), _connection, _transaction);
+			foreach (var name in names)
+			{
+				object variable;
+				SqlServerParameter parameter;
+				if (_variables.TryGetValue(name, out variable))
+					command.Parameters.Add(new SqliteParameter(name, variable));
+				else if (_parameters.TryGetValue(name, out parameter))
+				{
+					var value = parameter.Value ?? DBNull.Value;
+					if (parameter.HasDbType)
+						command.Parameters.Add(new SqliteParameter(name, parameter.DbType) { Value = value });
+					else
+						command.Parameters.Add(new SqliteParameter(name, value));
+				}
+				else
+				{
+					command.Dispose();
+					throw new SqlServerException("Must declare the scalar variable \"" + name + "\".");
+				}
+			}
+			return command;
+		}
+
+		private static int IndexAtDepth(List<TSqlToken> tokens, int start, string word)
+		{
+			int depth = 0;
+			for (int i = start; i < tokens.Count; i++)
+			{
+				if (tokens[i].IsSymbol("("))
+					depth++;
+				else if (tokens[i].IsSymbol(")"))
+					depth--;
+				else if (depth == 0 && tokens[i].IsWord(word))
+					return i;
+			}
+			return -1;
+		}
+	}
+}

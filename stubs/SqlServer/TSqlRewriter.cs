@@ -1,0 +1,286 @@
+// Stands in for SQL Server (the server side of System.Data.SqlClient): rewrites the T-SQL of one
+// statement into SQLite's dialect. Each rewrite keeps the statement's meaning; nothing is
+// answered here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace SlamCms.Stubs.SqlServer
+{
+	internal static class TSqlRewriter
+	{
+		private static readonly string[] TableHints = { "nolock", "readuncommitted", "readcommitted", "rowlock", "updlock", "holdlock", "readpast", "tablock", "tablockx", "paglock", "xlock", "serializable", "repeatableread" };
+		private static readonly string[] Schemas = { "dbo", "slam" };
+		private static readonly string[] TextTypes = { "char", "nchar", "varchar", "nvarchar", "text", "ntext", "uniqueidentifier" };
+		private static readonly string[] DatePartFunctions = { "datediff" };
+
+		/// <summary>
+		/// Rewrites the tokens and returns SQLite text; the @names it refers to are added to
+		/// variables.
+		/// </summary>
+		public static string Rewrite(IEnumerable<TSqlToken> statement, ICollection<string> variables)
+		{
+			var tokens = statement.ToList();
+			RemoveTableHints(tokens);
+			RemoveSchemas(tokens);
+			RewriteCreateTable(tokens);
+			RewriteTop(tokens);
+			RewriteFunctions(tokens);
+			RewriteStringConcatenation(tokens);
+			RewriteOrderByStringAliases(tokens);
+
+			var sb = new StringBuilder();
+			foreach (var token in tokens)
+			{
+				if (token.Kind == TSqlToken.TokenKind.Variable && !variables.Contains(token.Text, StringComparer.OrdinalIgnoreCase))
+					variables.Add(token.Text);
+				if (sb.Length > 0)
+					sb.Append(' ');
+				sb.Append(token.ToSqlite());
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>
+		/// Index of the ')' matching the '(' at open, or -1.
+		/// </summary>
+		public static int FindClose(List<TSqlToken> tokens, int open)
+		{
+			int depth = 0;
+			for (int i = open; i < tokens.Count; i++)
+			{
+				if (tokens[i].IsSymbol("("))
+					depth++;
+				else if (tokens[i].IsSymbol(")") && --depth == 0)
+					return i;
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// with (nolock) and the other table hints: SQLite reads committed data and takes no row
+		/// locks.
+		/// </summary>
+		private static void RemoveTableHints(List<TSqlToken> tokens)
+		{
+			for (int i = 0; i + 2 < tokens.Count; i++)
+			{
+				if (tokens[i].IsWord("with") && tokens[i + 1].IsSymbol("(") && tokens[i + 2].IsWord(TableHints))
+				{
+					var close = FindClose(tokens, i + 1);
+					if (close > 0)
+						tokens.RemoveRange(i, close - i + 1);
+				}
+			}
+		}
+
+		/// <summary>
+		/// [dbo].X and [SLAM].X name tables of one SQLite database, so the schema is dropped.
+		/// </summary>
+		private static void RemoveSchemas(List<TSqlToken> tokens)
+		{
+			for (int i = 0; i + 2 < tokens.Count; i++)
+			{
+				if (tokens[i].IsName && Schemas.Contains(tokens[i].Text, StringComparer.OrdinalIgnoreCase) && tokens[i + 1].IsSymbol(".") && tokens[i + 2].IsName
+					&& (i == 0 || !tokens[i - 1].IsSymbol(".")))
+					tokens.RemoveRange(i, 2);
+			}
+		}
+
+		/// <summary>
+		/// create table: an identity column becomes SQLite's integer primary key autoincrement,
+		/// (max) lengths go, text and uniqueidentifier columns compare case-insensitively as
+		/// under SQL Server's default collation, and clustered / on [filegroup] go.
+		/// </summary>
+		private static void RewriteCreateTable(List<TSqlToken> tokens)
+		{
+			if (tokens.Count < 3 || !tokens[0].IsWord("create") || !tokens[1].IsWord("table"))
+				return;
+			tokens.RemoveAll(t => t.IsWord("clustered", "nonclustered"));
+			var open = tokens.FindIndex(t => t.IsSymbol("("));
+			var close = open < 0 ? -1 : FindClose(tokens, open);
+			if (close < 0)
+				return;
+			if (close + 1 < tokens.Count && tokens[close + 1].IsWord("on"))
+				tokens.RemoveRange(close + 1, tokens.Count - close - 1);
+
+			var columns = new List<List<TSqlToken>>();
+			var current = new List<TSqlToken>();
+			for (int i = open + 1, depth = 0; i < close; i++)
+			{
+				if (tokens[i].IsSymbol("("))
+					depth++;
+				else if (tokens[i].IsSymbol(")"))
+					depth--;
+				if (depth == 0 && tokens[i].IsSymbol(","))
+				{
+					columns.Add(current);
+					current = new List<TSqlToken>();
+				}
+				else
+					current.Add(tokens[i]);
+			}
+			columns.Add(current);
+
+			var body = new List<TSqlToken>();
+			foreach (var column in columns)
+			{
+				if (body.Count > 0)
+					body.Add(new TSqlToken(TSqlToken.TokenKind.Symbol, ","));
+				body.AddRange(RewriteColumn(column));
+			}
+			tokens.RemoveRange(open + 1, close - open - 1);
+			tokens.InsertRange(open + 1, body);
+		}
+
+		private static List<TSqlToken> RewriteColumn(List<TSqlToken> column)
+		{
+			if (column.Count < 2 || column[0].IsWord("constraint", "primary", "unique", "foreign", "check", "index"))
+				return column;
+			var result = new List<TSqlToken> { column[0], column[1] };
+			int i = 2;
+			bool textType = column[1].IsWord(TextTypes);
+			if (i < column.Count && column[i].IsSymbol("("))
+			{
+				var close = FindClose(column, i);
+				if (!column[i + 1].IsWord("max"))
+					result.AddRange(column.GetRange(i, close - i + 1));
+				i = close + 1;
+			}
+			var rest = column.Skip(i).ToList();
+			var identity = rest.FindIndex(t => t.IsWord("identity"));
+			if (identity >= 0)
+			{
+				if (identity + 1 < rest.Count && rest[identity + 1].IsSymbol("("))
+					rest.RemoveRange(identity, FindClose(rest, identity + 1) - identity + 1);
+				else
+					rest.RemoveAt(identity);
+				for (int k = 0; k + 1 < rest.Count; k++)
+					if (rest[k].IsWord("primary") && rest[k + 1].IsWord("key"))
+						rest.RemoveRange(k, 2);
+				result = new List<TSqlToken> { column[0] };
+				result.AddRange(TSqlTokenizer.Tokenize("integer primary key autoincrement"));
+			}
+			else if (textType && !rest.Any(t => t.IsWord("collate")))
+				result.AddRange(TSqlTokenizer.Tokenize("collate nocase"));
+			result.AddRange(rest);
+			return result;
+		}
+
+		/// <summary>
+		/// select [distinct] top N ... becomes select [distinct] ... limit N, the limit placed at
+		/// the end of that select (its closing parenthesis, a union, or the statement's end).
+		/// </summary>
+		private static void RewriteTop(List<TSqlToken> tokens)
+		{
+			for (int i = 0; i < tokens.Count; i++)
+			{
+				if (!tokens[i].IsWord("select"))
+					continue;
+				int top = i + 1;
+				if (top < tokens.Count && tokens[top].IsWord("distinct", "all"))
+					top++;
+				if (top + 1 >= tokens.Count || !tokens[top].IsWord("top"))
+					continue;
+				List<TSqlToken> count;
+				if (tokens[top + 1].IsSymbol("("))
+				{
+					var close = FindClose(tokens, top + 1);
+					count = tokens.GetRange(top + 1, close - top);
+				}
+				else
+					count = new List<TSqlToken> { tokens[top + 1] };
+				tokens.RemoveRange(top, count.Count + 1);
+
+				int end = top, depth = 0;
+				for (; end < tokens.Count; end++)
+				{
+					if (tokens[end].IsSymbol("("))
+						depth++;
+					else if (tokens[end].IsSymbol(")") && --depth < 0)
+						break;
+					else if (depth == 0 && tokens[end].IsWord("union", "except", "intersect"))
+						break;
+				}
+				tokens.Insert(end, new TSqlToken(TSqlToken.TokenKind.Word, "limit"));
+				tokens.InsertRange(end + 1, count);
+			}
+		}
+
+		/// <summary>
+		/// isnull → ifnull; @@identity and scope_identity() → last_insert_rowid(); the date part
+		/// of datediff becomes a string for the functions the connection registers
+		/// (getdate, datediff); object_id('X') asks sqlite_master (sqlite_temp_master for
+		/// tempdb..#X).
+		/// </summary>
+		private static void RewriteFunctions(List<TSqlToken> tokens)
+		{
+			for (int i = 0; i < tokens.Count; i++)
+			{
+				var token = tokens[i];
+				bool call = i + 1 < tokens.Count && tokens[i + 1].IsSymbol("(");
+				if (call && token.IsWord("isnull"))
+					tokens[i] = new TSqlToken(TSqlToken.TokenKind.Word, "ifnull");
+				else if (call && token.IsWord("scope_identity"))
+					tokens[i] = new TSqlToken(TSqlToken.TokenKind.Word, "last_insert_rowid");
+				else if (token.Kind == TSqlToken.TokenKind.Variable && string.Equals(token.Text, "@@identity", StringComparison.OrdinalIgnoreCase))
+				{
+					tokens.RemoveAt(i);
+					tokens.InsertRange(i, TSqlTokenizer.Tokenize("last_insert_rowid()"));
+				}
+				else if (call && token.IsWord(DatePartFunctions) && i + 2 < tokens.Count && tokens[i + 2].Kind == TSqlToken.TokenKind.Word)
+					tokens[i + 2] = new TSqlToken(TSqlToken.TokenKind.String, tokens[i + 2].Text);
+				else if (call && token.IsWord("object_id") && i + 3 < tokens.Count && tokens[i + 2].Kind == TSqlToken.TokenKind.String && tokens[i + 3].IsSymbol(")"))
+				{
+					var name = tokens[i + 2].Text;
+					var master = "sqlite_master";
+					if (name.StartsWith("tempdb.", StringComparison.OrdinalIgnoreCase))
+					{
+						master = "sqlite_temp_master";
+						name = name.Substring(name.LastIndexOf('.') + 1);
+					}
+					name = TSqlTokenizer.Tokenize(name).Last().Text;
+					tokens.RemoveRange(i, 4);
+					var lookup = TSqlTokenizer.Tokenize("(select 1 from " + master + " where type = 'table' and name = @name)");
+					lookup[lookup.Count - 2] = new TSqlToken(TSqlToken.TokenKind.String, name);
+					tokens.InsertRange(i, lookup);
+				}
+			}
+		}
+
+		/// <summary>
+		/// + next to a string literal joins strings: SQLite's || operator.
+		/// </summary>
+		private static void RewriteStringConcatenation(List<TSqlToken> tokens)
+		{
+			for (int i = 1; i + 1 < tokens.Count; i++)
+				if (tokens[i].IsSymbol("+") && (tokens[i - 1].Kind == TSqlToken.TokenKind.String || tokens[i + 1].Kind == TSqlToken.TokenKind.String))
+					tokens[i] = new TSqlToken(TSqlToken.TokenKind.Symbol, "||");
+		}
+
+		/// <summary>
+		/// order by 'A.B': SQL Server reads a string there as a column alias, SQLite as a constant,
+		/// so it becomes the quoted name "A.B".
+		/// </summary>
+		private static void RewriteOrderByStringAliases(List<TSqlToken> tokens)
+		{
+			for (int i = 0; i + 1 < tokens.Count; i++)
+			{
+				if (!tokens[i].IsWord("order") || !tokens[i + 1].IsWord("by"))
+					continue;
+				for (int k = i + 2, depth = 0; k < tokens.Count && depth >= 0; k++)
+				{
+					if (tokens[k].IsSymbol("("))
+						depth++;
+					else if (tokens[k].IsSymbol(")"))
+						depth--;
+					else if (depth == 0 && tokens[k].Kind == TSqlToken.TokenKind.String
+						&& (tokens[k - 1].IsWord("by") || tokens[k - 1].IsSymbol(","))
+						&& (k + 1 == tokens.Count || tokens[k + 1].IsSymbol(",") || tokens[k + 1].IsSymbol(")") || tokens[k + 1].IsWord("asc", "desc", "limit")))
+						tokens[k] = new TSqlToken(TSqlToken.TokenKind.QuotedName, tokens[k].Text);
+				}
+			}
+		}
+	}
+}
