@@ -14,7 +14,8 @@ namespace SharePointServer
     /// Answers on http://127.0.0.1:port/, one request at a time:
     /// .../_vti_bin/Lists.asmx, .../_vti_bin/search.asmx, .../_vti_bin/Authentication.asmx
     /// (SOAP 1.1 POST), /_windows/default.aspx (Windows sign-in that sets the FedAuth cookie),
-    /// and GET/PUT of files in document libraries. When users.xml exists, everything but
+    /// the SlamCms redirector page .../_layouts/SlamCMS/Redirector.aspx, and GET/PUT of files in
+    /// document libraries. When users.xml exists, everything but
     /// Authentication.asmx needs a FedAuth session cookie or NTLM.
     /// </summary>
     public class Server
@@ -26,6 +27,7 @@ namespace SharePointServer
         private readonly ListsWebService _lists;
         private readonly SearchWebService _search;
         private readonly AuthenticationWebService _authentication;
+        private readonly RedirectorPage _redirector;
 
         public Server(int port, ListStore store, UserStore users)
         {
@@ -35,6 +37,7 @@ namespace SharePointServer
             _lists = new ListsWebService(store);
             _search = new SearchWebService(store);
             _authentication = new AuthenticationWebService(users);
+            _redirector = new RedirectorPage(store);
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
@@ -115,6 +118,10 @@ namespace SharePointServer
             else if (path.EndsWith("/_vti_bin/search.asmx", StringComparison.OrdinalIgnoreCase))
             {
                 HandleSoap(context, operation => _search.Invoke(operation, request.Url));
+            }
+            else if (request.HttpMethod == "GET" && RedirectorPage.Handles(path))
+            {
+                _redirector.Invoke(context);
             }
             else if (request.HttpMethod == "GET")
             {

@@ -9,8 +9,8 @@ namespace SlamCms.Data
     /// Fluent builder for content queries. Each method fills the QueryParameters and returns the
     /// builder; Get, GetFirstOrDefault, GetPage and Count run the query. SqlQueryGenerator
     /// writes the SQL and QueryResult reads the typed items. Unless caching is disabled, results
-    /// are kept in the data context cache under "SLAMCMS_Query_&lt;type&gt;_&lt;parameters hash&gt;"
-    /// for QueryParameters.Cache.Duration minutes, or until DataContextCache.InvalidateQueries.
+    /// are kept in the data context cache under "SLAMCMS_Query_..." (see GetCacheKey) for
+    /// QueryParameters.Cache.Duration minutes, or until DataContextCache.InvalidateQueries.
     /// </summary>
     public class QueryBuilder
     {
@@ -370,11 +370,13 @@ namespace SlamCms.Data
         }
 
         /// <summary>
-        /// "Query_Article_12345" is stored as "SLAMCMS_Query_Article_12345".
+        /// "Query_&lt;type&gt;_&lt;parameters hash&gt;_&lt;MD5 of the SQL&gt;", stored as "SLAMCMS_Query_...". The
+        /// SQL tells apart parameter sets whose hashes collide; the hash tells apart those that give
+        /// the same SQL (Take with IncludeTags is applied while reading).
         /// </summary>
         public static string GetCacheKey<T>(QueryParameters parameters) where T : ContentItem
         {
-            return "Query_{0}_{1}".F(typeof(T).Name, parameters.GetHashCode());
+            return "Query_{0}_{1}_{2}".F(typeof(T).Name, parameters.GetHashCode(), SqlQueryGenerator.Generate(parameters).GetMD5Hash());
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace SlamCms.Web.Mvc
 			// Wrapping in HttpException makes GetHttpCode report the code of an HttpException
 			// inside it, and 500 for most other exceptions. Only 500s are handled here, so a 404
 			// HttpException is left to default handling.
-			var httpEx = new HttpException(null, e);
+			var httpEx = e as HttpException ?? new HttpException(null, e);
             //if the result is not a 500 use the default handling
             if (httpEx.GetHttpCode() != 500)
             {
