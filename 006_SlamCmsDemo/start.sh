@@ -77,6 +77,7 @@ rm -rf "$SITE/App_Data/Documents" "$SITE/App_Data/Images"
 # 3. The SharePoint stand-in (its lists and files are kept in .run/SharePointData).
 SHAREPOINT_PROJECT=$ROOT/stubs/SharePointServer/SharePointServer.csproj
 if [ -f "$SHAREPOINT_PROJECT" ] && dotnet build "$SHAREPOINT_PROJECT" -o "$RUN/SharePointServer" >"$RUN/sharepoint-build.log" 2>&1; then
+	rm -rf "$RUN/SharePointData"
 	mkdir -p "$RUN/SharePointData"
 	if [ -d "$DEMO/sharepoint" ]; then
 		cp -R "$DEMO/sharepoint/." "$RUN/SharePointData/"
