@@ -236,6 +236,27 @@ insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('f0000000-0000-4
 insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('f0000000-0000-4000-8000-000000000003', '105')
 insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('f0000000-0000-4000-8000-000000000004', '107')
 
+-- Tagging stores the ancestor tags of every chosen tag too (the tag browser's nested links
+-- filter on a tag and all its ancestors; the tree counts items on the top-level tags).
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('a0000000-0000-4000-8000-000000000001', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('a0000000-0000-4000-8000-000000000001', '801')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('a0000000-0000-4000-8000-000000000001-p', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('a0000000-0000-4000-8000-000000000001-p', '801')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('a0000000-0000-4000-8000-000000000002', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('a0000000-0000-4000-8000-000000000003', '104')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('a0000000-0000-4000-8000-000000000004', '801')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('d0000000-0000-4000-8000-000000000001', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('d0000000-0000-4000-8000-000000000001', '801')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('d0000000-0000-4000-8000-000000000002', '104')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('e0000000-0000-4000-8000-000000000001', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('e0000000-0000-4000-8000-000000000001', '801')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('e0000000-0000-4000-8000-000000000002', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('e0000000-0000-4000-8000-000000000003', '104')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('e0000000-0000-4000-8000-000000000003', '804')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('f0000000-0000-4000-8000-000000000001', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('f0000000-0000-4000-8000-000000000002', '101')
+insert into [ContentItemTag] ([ContentItemID], [TagID]) values ('f0000000-0000-4000-8000-000000000003', '104')
+
 -- Feature levels: on the home page (items without a row get -10 and are left out there)
 insert into [ContentItemFeatureLocation] ([ContentItemID], [FeatureLocationID], [FeatureLevel]) values ('a0000000-0000-4000-8000-000000000001', 'home', 3)
 insert into [ContentItemFeatureLocation] ([ContentItemID], [FeatureLocationID], [FeatureLevel]) values ('d0000000-0000-4000-8000-000000000001', 'home', 2)

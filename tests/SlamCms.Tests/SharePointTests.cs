@@ -125,6 +125,7 @@ namespace SlamCms.Tests
             var task = AddTask("Draft title");
 
             ListService.UpdateItem(TasksUrl, task.ID, new TaskItem { Title = "Final title" });
+            Assert.Null(System.ServiceModel.OperationContext.Current);
 
             Assert.Equal("Final title", ListService.GetItem<TaskItem>(TasksUrl, task.ID).Response.Title);
         }
@@ -135,6 +136,7 @@ namespace SlamCms.Tests
             var task = AddTask("Needs approval");
 
             ListService.UpdateItemModerationStatus(TasksUrl, task.ID, ModerationStatus.Approved);
+            Assert.Null(System.ServiceModel.OperationContext.Current);
 
             Assert.Equal((int)ModerationStatus.Approved, ListService.GetItem<TaskItem>(TasksUrl, task.ID).Response._ModerationStatus);
         }

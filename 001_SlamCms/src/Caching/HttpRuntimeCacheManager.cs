@@ -112,6 +112,13 @@ namespace SlamCms.Caching
                 return;
             }
 
+            // A metadata entry goes with its value: removed alone, it would leave a dirty value
+            // looking fresh (InvalidateKeys passes metadata keys too).
+            if (Cache.Get(key) is CacheEntryMetadata)
+            {
+                return;
+            }
+
             Cache.Remove(key);
         }
 

@@ -44,9 +44,8 @@ namespace SlamCms.Collections
         
         public IEnumerable<TKey> Keys
         {
-            // Keys runs lazily over the live dictionary without the lock, so enumerating it while
-            // another thread writes can throw.
-            get { return from x in _dictionary select x.Key; }
+            // A copy taken under the lock, so enumerating it while another thread writes is safe.
+            get { lock (_padlock) { return (from x in _dictionary select x.Key).ToList(); } }
         }
     }
 }

@@ -268,6 +268,7 @@ namespace SlamCms.SharePointServices
             {
                 result.Response = listClient.UpdateListItems(listName, updates);
             }
+            individualQueryScope.Dispose();
 
             return result;
         }
@@ -344,6 +345,7 @@ namespace SlamCms.SharePointServices
             moderate.Add(method);
 
             result.Response = listClient.UpdateListItems(listName, moderate);
+            individualQueryScope.Dispose();
 
             return result;
         }

@@ -95,7 +95,9 @@ namespace SlamCms.SharePointServices
                 }
             }
 
-            var dataSet = client.QueryEx(query.ToString());
+            DataSet dataSet;
+            try { dataSet = client.QueryEx(query.ToString()); }
+            finally { operationContext.Dispose(); }
             var results = new DataTable();
             // An answer without a RelevantResults table yields an empty DataTable rather than
             // null.
@@ -103,8 +105,6 @@ namespace SlamCms.SharePointServices
             {
                 results = dataSet.Tables["RelevantResults"];
             }
-            // Not reached if QueryEx throws, so the scope then stays open on this thread.
-            operationContext.Dispose();
             return new ServiceResponse<DataTable>
             {
                 Response = results

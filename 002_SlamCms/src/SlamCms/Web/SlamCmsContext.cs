@@ -94,8 +94,8 @@ namespace SlamCms.Web
         }
 
         /// <summary>
-        /// Builds a content query with status filters. Preview mode adds Draft on top of the base
-        /// status filter and turns caching off, so drafts are never served from the cache. A null
+        /// Builds a content query with status filters. Preview mode adds drafts on top of the base
+        /// status filter (a draft stands in for its live item) and turns caching off, so drafts are never served from the cache. A null
         /// or empty zone array leaves the query unfiltered by zone.
         /// </summary>
         public QueryBuilder CreateQuery(string[] zoneIds)
@@ -115,7 +115,7 @@ namespace SlamCms.Web
 
             if (_previewMode)
             {
-                query.FilterStatus(FilterStatus.Draft);
+                query.FilterStatus(FilterStatus.PreviewMode);
                 query.Cache(QueryCacheBehavior.Disabled);
             }
 

@@ -35,7 +35,9 @@ namespace SlamCmsDemo.Web.Core
             response.Write("CREATED:" + DateTime.Now.ToString("yyyyMMddT172948Z") + "\r\n");
             // Markup tags are stripped by a non-greedy match that can span newlines, so only the
             // visible text is kept.
-            response.Write("DESCRIPTION:" + Regex.Replace( Event.Description, "<(.|\\n)*?>",string.Empty) + "\r\n");
+            // A missing description gives an empty line; line breaks are escaped as \n (RFC 5545
+            // text), so the description stays on one line.
+            response.Write("DESCRIPTION:" + Regex.Replace(Regex.Replace( Event.Description ?? string.Empty, "<(.|\\n)*?>",string.Empty), "\r?\n", "\\n") + "\r\n");
             response.Write("DTSTAMP:" + DateTime.Now.ToString("yyyyMMdd") + "\r\n");
             response.Write("DTSTART:" + Event.StartDate.ToString("yyyyMMddTHHmmssZ") + "\r\n");
             response.Write("DTEND:" + Event.EndDate.ToString("yyyyMMddTHHmmssZ") + "\r\n");

@@ -30,6 +30,48 @@ namespace SlamCms.Areas.Admin.Controllers
 			return PartialView();
 		}
 
+		/// <summary>
+		/// The bar's markup as a JavaScript string, which Bar/Index prepends to the page's body.
+		/// </summary>
+		[ChildActionOnly]
+		public ActionResult IndexHtml()
+		{
+			var bar = _slamCmsContext.AdministrationBar;
+			var model = new BarIndexViewModel
+			{
+				ShowLogo = true,
+				UserName = _slamCmsContext.User != null ? _slamCmsContext.User.Name : null,
+				AdminUrl = ConfigurationManager.Environment.DefaultApplication.AdminUrl,
+				PreviewMode = bar.PreviewMode
+			};
+
+			var contentItem = bar.ContentItem;
+			if (contentItem != null)
+			{
+				var info = new ContentItemInfo
+				{
+					ContentItemId = contentItem.ContentItemId,
+					IsDraft = contentItem.IsDraft(),
+					CanEdit = bar.CustomCanEdit ?? true,
+					EditUrl = bar.CustomEditUrl ?? Url.ContentItemEdit(contentItem),
+					MenuItems = bar.MenuItems
+				};
+
+				// The expiration box shows when expiration is on and the item has a date.
+				if (ConfigurationHelpers.GetEnvironmentSetting("ContentExpiration.Enabled", true) && contentItem.ExpirationDate.HasValue)
+				{
+					info.ShowExpirationBox = true;
+					info.ExpirationDate = contentItem.ExpirationDate.Value;
+					info.Expired = info.ExpirationDate <= DateTime.Now;
+					info.ExpirationMessage = info.Expired ? "Expired on" : "Expires on";
+				}
+
+				model.ContentItem = info;
+			}
+
+			return this.JavascriptEmbeddedHtml("IndexHtml", model);
+		}
+
 		[HttpGet]
 		public ActionResult Open(bool? goToAdmin)
 		{

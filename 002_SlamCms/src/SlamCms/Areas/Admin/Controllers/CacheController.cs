@@ -20,7 +20,7 @@ namespace SlamCms.Areas.Admin.Controllers
 		[AuthenticatedOnly(AuthenticatedOnly.Disabled)]
 		public ActionResult Invalidate(string id)
 		{
-			switch (id.ToLowerInvariant())
+			switch ((id ?? String.Empty).ToLowerInvariant())
 			{
 				case "tags":
 					slamContext.Data.Cache.InvalidateTags();

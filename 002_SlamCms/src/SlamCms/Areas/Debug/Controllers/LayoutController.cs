@@ -77,5 +77,16 @@ namespace SlamCms.Areas.Debug.Controllers
 
 			return PartialView();
 		}
+
+		/// <summary>
+		/// The side bar's tabs as a tab strip (Html.RenderTabs), the given tab selected.
+		/// </summary>
+		[ChildActionOnly]
+		public ActionResult Tabs(string selectedTab)
+		{
+			var result = (PartialViewResult)SideBar(selectedTab);
+			result.ViewName = "Tabs";
+			return result;
+		}
 	}
 }

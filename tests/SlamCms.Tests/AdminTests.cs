@@ -1,0 +1,396 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Security.Principal;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using System.Web.Security;
+using SlamCms.Areas.Admin.Controllers;
+using SlamCms.Areas.Admin.Models;
+using SlamCms.Areas.Debug.Models;
+using SlamCms.Areas.Default.Controllers;
+using SlamCms.Areas.Default.Models;
+using SlamCms.Caching;
+using SlamCms.Common;
+using SlamCms.Data;
+using SlamCms.Data.Repositories;
+using SlamCms.Services;
+using SlamCms.Web;
+using SlamCms.Web.Mvc;
+using SlamCmsDemo.Web.Controllers;
+using Xunit;
+using DebugDashboardController = SlamCms.Areas.Debug.Controllers.DashboardController;
+using DebugLayoutController = SlamCms.Areas.Debug.Controllers.LayoutController;
+using ReportsController = SlamCms.Areas.Debug.Controllers.ReportsController;
+
+namespace SlamCms.Tests
+{
+    /// <summary>
+    /// The admin bar, cache administration, sign-in, debug area, static resources and URL manager,
+    /// driven through their controllers over a small fake HTTP context.
+    /// </summary>
+    [Collection("Database")]
+    public class AdminTests
+    {
+        private readonly DemoDatabase _database;
+
+        public AdminTests(DemoDatabase database)
+        {
+            _database = database;
+        }
+
+        // J8: the bar
+
+        [Fact]
+        public void AdministratorGetsTheBarAndReaderDoesNot()
+        {
+            var admin = new FakeHttpContext("admin");
+            using (new RequestScope(_database, admin))
+            {
+                var adminContext = CreateSlamCmsContext(admin);
+                Assert.Equal("admin", adminContext.User.UserName);
+                Assert.True(adminContext.AdministrationBar.Visible);
+                Assert.Equal("1", admin.Response.Cookies["_ab"].Value);
+            }
+
+            var reader = new FakeHttpContext("reader", "_ab=1");
+            using (new RequestScope(_database, reader))
+            {
+                Assert.NotNull(CreateSlamCmsContext(reader).User);
+                Assert.IsType<EmptyResult>(Create(new BarController(CreateSlamCmsContext(reader)), reader, "admin").Index());
+            }
+        }
+
+        [Fact]
+        public void BarHtmlDescribesThePreviewModeAndTheShownContentItem()
+        {
+            var http = new FakeHttpContext("admin", "_ab=1", "_pm=1");
+            ContentItem item;
+            JavascriptEmbeddedHtmlViewResult result;
+            using (new RequestScope(_database, http))
+            {
+                var slamCmsContext = CreateSlamCmsContext(http);
+                item = slamCmsContext.CreateQuery().FilterContentItemId("a0000000-0000-4000-8000-000000000002").GetFirstOrDefault();
+                slamCmsContext.AdministrationBar.SetContentItem(item);
+
+                result = Assert.IsType<JavascriptEmbeddedHtmlViewResult>(Create(new BarController(slamCmsContext), http, "admin").IndexHtml());
+            }
+
+            var model = Assert.IsType<BarIndexViewModel>(result.Model);
+            Assert.Equal("IndexHtml", result.ViewName);
+            Assert.True(model.PreviewMode);
+            Assert.Equal(item.ContentItemId, model.ContentItem.ContentItemId);
+            Assert.Contains("to=editform", model.ContentItem.EditUrl);
+            Assert.True(model.ContentItem.ShowExpirationBox);
+            Assert.False(model.ContentItem.Expired);
+        }
+
+        [Fact]
+        public void TogglePreviewModeSetsThenRemovesTheCookie()
+        {
+            var http = new FakeHttpContext("admin", "_ab=1");
+            using (new RequestScope(_database, http))
+                Assert.IsType<RedirectToRefererResult>(Create(new BarController(CreateSlamCmsContext(http)), http, "admin").TogglePreviewMode());
+            Assert.Equal("1", http.Response.Cookies["_pm"].Value);
+
+            var again = new FakeHttpContext("admin", "_ab=1", "_pm=1");
+            using (new RequestScope(_database, again))
+                Create(new BarController(CreateSlamCmsContext(again)), again, "admin").TogglePreviewMode();
+            Assert.True(again.Response.Cookies["_pm"].Expires < DateTime.Now);
+
+            var close = new FakeHttpContext("admin", "_ab=1", "_pm=1");
+            using (new RequestScope(_database, close))
+                Create(new BarController(CreateSlamCmsContext(close)), close, "admin").Close();
+            Assert.Equal("0", close.Response.Cookies["_ab"].Value);
+        }
+
+        // J9: cache administration
+
+        [Fact]
+        public void InvalidateTagsMarksTheTagEntriesDirtyAndAnswersJson()
+        {
+            var http = new FakeHttpContext("admin") { AcceptJson = true };
+            using (new RequestScope(_database, http))
+            {
+            var controller = Create(new CacheController(CreateSlamCmsContext(http)), http, "admin");
+            var cache = new HttpRuntimeCacheManager();
+            Assert.False(cache.GetCacheEntryMetadata("SLAMCMS_Tag").IsDirty);
+
+            Assert.IsType<JsonResult>(controller.Invalidate("tags"));
+
+            Assert.True(cache.GetCacheEntryMetadata("SLAMCMS_Tag").IsDirty);
+            Assert.True(cache.GetCacheEntryMetadata("SLAMCMS_TagTree").IsDirty);
+            Assert.False(cache.GetCacheEntryMetadata("SLAMCMS_User").IsDirty);
+            _database.CreateDataContext();
+            Assert.False(cache.GetCacheEntryMetadata("SLAMCMS_Tag").IsDirty);
+            }
+        }
+
+        [Fact]
+        public void InvalidateAllQueriesStopsServingCachedResults()
+        {
+            var http = new FakeHttpContext("admin");
+            using (new RequestScope(_database, http))
+            {
+            var slamCmsContext = CreateSlamCmsContext(http);
+            slamCmsContext.Data.CreateQuery().Get().ToList();
+            var cache = new HttpRuntimeCacheManager();
+            var keys = cache.Keys.Where(k => k.StartsWith("SLAMCMS_Query") && !k.EndsWith("_m")).ToList();
+            Assert.NotEmpty(keys);
+
+            var result = Create(new CacheController(slamCmsContext), http, "admin").InvalidateAllQueries();
+
+            Assert.IsType<RedirectToRefererResult>(result);
+            Assert.All(keys, k => Assert.Null(cache.Get<object>(k, false)));
+            }
+        }
+
+        [Fact]
+        public void InvalidateWithoutNameOnlyRedirects()
+        {
+            var http = new FakeHttpContext(null);
+            using (new RequestScope(_database, http))
+            {
+                var controller = Create(new CacheController(CreateSlamCmsContext(http)), http, "admin");
+                controller.Invalidate(null).ExecuteResult(controller.ControllerContext);
+            }
+
+            Assert.Equal("/", http.Response.RedirectLocation);
+        }
+
+        // J15 login target: forms sign-in with the configured credentials. Signing in with the
+        // Web.config credentials needs the web host's configuration (checked on the running
+        // demo); here, the refusals.
+
+        [Fact]
+        public void LoginRefusesAWrongOrMissingPasswordWithoutACookie()
+        {
+            var previousPath = AppDomain.CurrentDomain.GetData(".appVPath");
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
+            try
+            {
+                foreach (var password in new[] { "wrong", "" })
+                {
+                    var http = new FakeHttpContext(null);
+                    var controller = Create(new MembershipController(), http, null);
+                    var view = Assert.IsType<ViewResult>(controller.Login("admin", password, "http://localhost/_admin/UrlHandler"));
+                    Assert.False(controller.ModelState.IsValid);
+                    Assert.Equal("http://localhost/_admin/UrlHandler", view.ViewData["ReturnUrl"]);
+                    Assert.Empty(http.Response.Cookies.AllKeys);
+                }
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                AppDomain.CurrentDomain.SetData(".appVPath", previousPath);
+            }
+        }
+
+        // J10: debug area
+
+        [Fact]
+        public void CacheReportSeparatesQueryResultsFromOtherEntries()
+        {
+            var http = new FakeHttpContext("admin");
+            using (new RequestScope(_database, http))
+                CreateSlamCmsContext(http).Data.CreateQuery().Get().ToList();
+            HttpRuntime.Cache.Insert("admin-tests-plain", new object());
+
+            var controller = Create(new ReportsController(new Lazy<HttpRuntimeCacheManager>(() => new HttpRuntimeCacheManager())), http, "debug");
+            controller.Cache();
+
+            var model = Assert.IsType<ReportsCacheViewModel>(controller.ViewData.Model);
+            var query = model.SlamCmsQueryResults.First(e => e.ContentType == "ContentItem");
+            Assert.True(query.Items > 0);
+            Assert.Contains(model.SlamCms, e => e.Key == "SLAMCMS_User" && e.Data != null);
+            Assert.Contains(model.Other, e => e.Key == "admin-tests-plain" && e.Type == "Object");
+            Assert.DoesNotContain(model.SlamCms, e => e.Key.EndsWith("_m"));
+        }
+
+        [Fact]
+        public void ProfilerToggleAndTabsOfTheDebugArea()
+        {
+            var http = new FakeHttpContext(null);
+            Create(new DebugDashboardController(), http, "debug").Profiler();
+            Assert.Equal("1", http.Response.Cookies["_pf"].Value);
+
+            var enabled = new FakeHttpContext(null, "_pf=1");
+            Create(new DebugDashboardController(), enabled, "debug").Profiler();
+            Assert.True(enabled.Response.Cookies["_pf"].Expires < DateTime.Now);
+
+            PartialViewResult tabs;
+            using (new RequestScope(_database, enabled))
+                tabs = Assert.IsType<PartialViewResult>(Create(new DebugLayoutController(), enabled, "debug").Tabs("reports"));
+            var model = Assert.IsType<LayoutSideBarViewModel>(tabs.Model);
+            Assert.Equal("Tabs", tabs.ViewName);
+            Assert.Equal("reports", model.Tabs.Single(t => t.IsSelected).Id);
+            Assert.Contains(model.Tabs.Single(t => t.Id == "settings").MenuItems, m => m.Text == "Disable Profiler");
+        }
+
+        // J11: static resources
+
+        [Fact]
+        public void StaticResourceHasAnETagAndARepeatGets304()
+        {
+            var http = new FakeHttpContext(null);
+            var controller = Create(new StaticController(), http, "default");
+            controller.Index("admin-bar.css").ExecuteResult(controller.ControllerContext);
+
+            var etag = http.Response.Headers["ETag"];
+            Assert.Equal(200, http.Response.StatusCode);
+            Assert.Equal("text/css", http.Response.ContentType);
+            Assert.Contains("#adminBar", http.Out.Text);
+
+            var repeat = new FakeHttpContext(null);
+            repeat.Request.Headers["If-None-Match"] = etag;
+            var again = Create(new StaticController(), repeat, "default");
+            again.Index("admin-bar.css").ExecuteResult(again.ControllerContext);
+            Assert.Equal(304, repeat.Response.StatusCode);
+            Assert.Equal(0, repeat.Response.OutputStream.Length);
+        }
+
+        [Fact]
+        public void EveryResourceNamedByTheViewsIsEmbeddedAndOthersAre404()
+        {
+            var names = new[] { "admin-bar.css", "bootstrap-w-font-awesome.css", "jquery.pageslide.css", "style.css", "bootstrap.min.js", "jquery.pageslide.min.js",
+                "madmin.js", "application.js", "slamcmslogo.jpg", "draft.jpg", "preview-on.jpg", "preview-off.jpg", "edit-on.jpg", "edit-off.jpg", "arrowbutton.jpg",
+                "xbox.jpg", "not-available.gif" };
+            foreach (var name in names)
+                Assert.True(new StaticController().Index(name) is EmbeddedResourceFileResult, name);
+
+            Assert.Equal(404, Assert.Throws<HttpException>(() => new StaticController().Index("missing.css")).GetHttpCode());
+            Assert.Equal(404, Assert.Throws<HttpException>(() => new StaticController().Index("../SlamCms.dll")).GetHttpCode());
+        }
+
+        // URL manager
+
+        [Fact]
+        public void UrlHandlersAreAddedEditedAndDeleted()
+        {
+            var http = new FakeHttpContext("admin");
+            using (new RequestScope(_database, http))
+            {
+            var repository = new UrlHandlerRepository(new DefaultDbConnectionResolver(SlamCmsConfiguration.Instance).GetConnection());
+            var controller = Create(new UrlHandlerController(repository, CreateSlamCmsContext(http)), http, "admin");
+
+            var invalid = Assert.IsType<ViewResult>(controller.Add(new UrlHandler { Url = "/old", StatusCode = 301 }));
+            Assert.Equal("Edit", invalid.ViewName);
+            Assert.False(controller.ModelState.IsValid);
+
+            controller = Create(new UrlHandlerController(repository, CreateSlamCmsContext(http)), http, "admin");
+            Assert.IsType<RedirectToRouteResult>(controller.Add(new UrlHandler { Url = "/admin-tests-old", StatusCode = 301, RedirectUrl = "/new" }));
+            var added = repository.GetAll().Single(h => h.Url == "/admin-tests-old");
+            Assert.Equal(1, added.CreatedByUserId);
+
+            controller.Edit(added.UrlHandlerId, new UrlHandler { Url = "/admin-tests-old", StatusCode = 410 });
+            var edited = repository.GetAll().Single(h => h.Url == "/admin-tests-old");
+            Assert.Equal(410, edited.StatusCode);
+            Assert.Null(repository.Get(added.UrlHandlerId));
+
+            controller.Delete(edited.UrlHandlerId);
+            Assert.DoesNotContain(repository.GetAll(), h => h.Url == "/admin-tests-old");
+            Assert.IsType<HttpNotFoundResult>(controller.Edit(edited.UrlHandlerId));
+            }
+        }
+
+        // Helpers
+
+        private SlamCmsContext CreateSlamCmsContext(HttpContextBase http)
+        {
+            return new SlamCmsContext(http, _database.CreateDataContext(), SlamCmsConfiguration.Instance);
+        }
+
+        private static T Create<T>(T controller, HttpContextBase http, string area) where T : Controller
+        {
+            var routeData = new RouteData();
+            routeData.Values["controller"] = typeof(T).Name.Replace("Controller", "");
+            routeData.Values["action"] = "Index";
+            if (area != null)
+                routeData.DataTokens["area"] = area;
+            controller.ControllerContext = new ControllerContext(http, routeData, controller);
+            controller.Url = new UrlHelper(new RequestContext(http, routeData), new RouteCollection());
+            return controller;
+        }
+
+        private class FakeHttpContext : HttpContextBase
+        {
+            private readonly FakeRequest _request = new FakeRequest();
+            private readonly FakeResponse _response = new FakeResponse();
+            private readonly Hashtable _items = new Hashtable();
+
+            /// <summary>
+            /// A request by the named user (anonymous when null) carrying the given "name=value"
+            /// cookies.
+            /// </summary>
+            public FakeHttpContext(string userName, params string[] cookies)
+            {
+                User = new GenericPrincipal(new GenericIdentity(userName ?? ""), new string[0]);
+                foreach (var cookie in cookies)
+                    _request.Cookies.Add(new HttpCookie(cookie.Split('=')[0], cookie.Split('=')[1]));
+            }
+
+            public bool AcceptJson
+            {
+                set { _request.Accept = value ? new[] { "application/json" } : null; }
+            }
+
+            public override HttpRequestBase Request { get { return _request; } }
+            public override HttpResponseBase Response { get { return _response; } }
+            public FakeResponse Out { get { return _response; } }
+            public override IPrincipal User { get; set; }
+            public override IDictionary Items { get { return _items; } }
+        }
+
+        private class FakeRequest : HttpRequestBase
+        {
+            private readonly HttpCookieCollection _cookies = new HttpCookieCollection();
+            private readonly NameValueCollection _headers = new NameValueCollection();
+            private readonly NameValueCollection _empty = new NameValueCollection();
+
+            public string[] Accept { get; set; }
+            public override HttpCookieCollection Cookies { get { return _cookies; } }
+            public override NameValueCollection Headers { get { return _headers; } }
+            public override NameValueCollection QueryString { get { return _empty; } }
+            public override NameValueCollection Form { get { return _empty; } }
+            public override string this[string key] { get { return null; } }
+            public override string[] AcceptTypes { get { return Accept; } }
+            public override Uri Url { get { return new Uri("http://localhost/"); } }
+            public override Uri UrlReferrer { get { return null; } }
+            public override string ApplicationPath { get { return "/"; } }
+            public override string AppRelativeCurrentExecutionFilePath { get { return "~/"; } }
+            public override string PathInfo { get { return ""; } }
+            public override string HttpMethod { get { return "GET"; } }
+            public override bool IsSecureConnection { get { return false; } }
+        }
+
+        private class FakeResponse : HttpResponseBase
+        {
+            private readonly HttpCookieCollection _cookies = new HttpCookieCollection();
+            private readonly NameValueCollection _headers = new NameValueCollection();
+            private readonly MemoryStream _output = new MemoryStream();
+
+            public FakeResponse()
+            {
+                StatusCode = 200;
+            }
+
+            public string Text { get { return System.Text.Encoding.UTF8.GetString(_output.ToArray()); } }
+            public override HttpCookieCollection Cookies { get { return _cookies; } }
+            public override NameValueCollection Headers { get { return _headers; } }
+            public override Stream OutputStream { get { return _output; } }
+            public override int StatusCode { get; set; }
+            public override string ContentType { get; set; }
+            public override bool SuppressContent { get; set; }
+            public override string RedirectLocation { get; set; }
+            public override void AppendCookie(HttpCookie cookie) { _cookies.Add(cookie); }
+            public override void AppendHeader(string name, string value) { _headers.Add(name, value); }
+            public override void AddHeader(string name, string value) { _headers.Add(name, value); }
+            public override string ApplyAppPathModifier(string virtualPath) { return virtualPath; }
+            public override void Redirect(string url, bool endResponse) { RedirectLocation = url; StatusCode = 302; }
+        }
+    }
+}
