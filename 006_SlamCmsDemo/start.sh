@@ -60,6 +60,11 @@ if [ "$SKIP_BUILD" != "1" ]; then
 	# stand-ins) into src/Web/bin and copies the area views.
 	dotnet build "$DEMO/SlamCmsDemo.Web.csproj"
 fi
+# jQuery (npm) for the layout's local fallback, when its CDN can't be reached.
+if [ ! -f "$SITE/Scripts/jquery.min.js" ] && (cd "$RUN" && npm pack jquery@1.12.4 >/dev/null 2>&1); then
+	mkdir -p "$SITE/Scripts"
+	tar -xzf "$RUN/jquery-1.12.4.tgz" -O package/dist/jquery.min.js > "$SITE/Scripts/jquery.min.js"
+fi
 
 # 2. The database, created afresh by the stand-in from the T-SQL scripts.
 SCRIPTS="\"$ROOT/001_SlamCms/sql/SlamCms.sql\""
