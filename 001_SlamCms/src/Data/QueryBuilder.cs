@@ -144,62 +144,11 @@ namespace SlamCms.Data
         }
 
         /// <summary>
-        /// Keeps the items of these lists. An empty list matches no item.
-        /// </summary>
-        public QueryBuilder FilterList(IEnumerable<Guid> listIds)
-        {
-            var ids = (listIds ?? Enumerable.Empty<Guid>()).ToList();
-            if (ids.Count == 0)
-                return Filter(MatchNothing);
-
-            _parameters.Lists.AddRange(ids.Where(x => !_parameters.Lists.Contains(x)).Distinct());
-            return this;
-        }
-
-        /// <summary>
         /// Replaces the status filter; the last call wins.
         /// </summary>
         public QueryBuilder FilterStatus(FilterStatus status)
         {
             _parameters.Status = status;
-            return this;
-        }
-
-        /// <summary>
-        /// Keeps the items featured on the tag at a level that satisfies the comparison, e.g.
-        /// (tag, FilterOperator.GreaterThanOrEqual, 1). Each call adds a condition.
-        /// </summary>
-        public QueryBuilder FilterFeaturedOnTag(string tagIdentifier, FilterOperator filterOperator, int featureLevel)
-        {
-            Ensure.ArgumentNotNull(tagIdentifier, "tagIdentifier");
-            Ensure.ArgumentNotNull(filterOperator, "filterOperator");
-
-            _parameters.FeaturedOnAllTags.Add(QueryParameters.FeaturedOnTagFilter.Create(tagIdentifier, filterOperator, featureLevel));
-            return this;
-        }
-
-        /// <summary>
-        /// Like FilterFeaturedOnTag, but an item passes when it satisfies any one of these calls.
-        /// </summary>
-        public QueryBuilder FilterFeaturedOnAnyTag(string tagIdentifier, FilterOperator filterOperator, int featureLevel)
-        {
-            Ensure.ArgumentNotNull(tagIdentifier, "tagIdentifier");
-            Ensure.ArgumentNotNull(filterOperator, "filterOperator");
-
-            _parameters.FeaturedOnAnyTags.Add(QueryParameters.FeaturedOnTagFilter.Create(tagIdentifier, filterOperator, featureLevel));
-            return this;
-        }
-
-        /// <summary>
-        /// Keeps the items featured on the feature location at a level that satisfies the
-        /// comparison. A later call replaces it.
-        /// </summary>
-        public QueryBuilder FilterFeaturedOnLocation(string location, FilterOperator filterOperator, int featureLevel)
-        {
-            Ensure.ArgumentNotNull(location, "location");
-            Ensure.ArgumentNotNull(filterOperator, "filterOperator");
-
-            _parameters.FeaturedOnLocation = QueryParameters.FeaturedOnLocationFilter.Create(location, filterOperator, featureLevel);
             return this;
         }
 
@@ -322,16 +271,6 @@ namespace SlamCms.Data
             var parameters = CreateParameters(typeof(T));
             parameters.Take = 1;
             return Execute<T>(parameters).FirstOrDefault();
-        }
-
-        public QueryPagedResult<ContentItem> GetPage(int pageNumber, int pageSize = 10)
-        {
-            return Get().GetPage(pageNumber, pageSize);
-        }
-
-        public QueryPagedResult<T> GetPage<T>(int pageNumber, int pageSize = 10) where T : ContentItem
-        {
-            return Get<T>().GetPage(pageNumber, pageSize);
         }
 
         /// <summary>
