@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Security.Principal;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -30,7 +27,7 @@ namespace SlamCms.Tests
 {
     /// <summary>
     /// The admin bar, cache administration, sign-in, debug area, static resources and URL manager,
-    /// driven through their controllers over a small fake HTTP context.
+    /// driven through their controllers over a FakeHttpContext.
     /// </summary>
     [Collection("Database")]
     public class AdminTests
@@ -47,32 +44,32 @@ namespace SlamCms.Tests
         [Fact]
         public void AdministratorGetsTheBarAndReaderDoesNot()
         {
-            var admin = new FakeHttpContext("admin");
+            var admin = new FakeHttpContext("/", "admin");
             using (new RequestScope(_database, admin))
             {
-                var adminContext = CreateSlamCmsContext(admin);
+                var adminContext = _database.CreateSlamCmsContext(admin);
                 Assert.Equal("admin", adminContext.User.UserName);
                 Assert.True(adminContext.AdministrationBar.Visible);
                 Assert.Equal("1", admin.Response.Cookies["_ab"].Value);
             }
 
-            var reader = new FakeHttpContext("reader", "_ab=1");
+            var reader = new FakeHttpContext("/", "reader", "_ab=1");
             using (new RequestScope(_database, reader))
             {
-                Assert.NotNull(CreateSlamCmsContext(reader).User);
-                Assert.IsType<EmptyResult>(Create(new BarController(CreateSlamCmsContext(reader)), reader, "admin").Index());
+                Assert.NotNull(_database.CreateSlamCmsContext(reader).User);
+                Assert.IsType<EmptyResult>(Create(new BarController(_database.CreateSlamCmsContext(reader)), reader, "admin").Index());
             }
         }
 
         [Fact]
         public void BarHtmlDescribesThePreviewModeAndTheShownContentItem()
         {
-            var http = new FakeHttpContext("admin", "_ab=1", "_pm=1");
+            var http = new FakeHttpContext("/", "admin", "_ab=1", "_pm=1");
             ContentItem item;
             JavascriptEmbeddedHtmlViewResult result;
             using (new RequestScope(_database, http))
             {
-                var slamCmsContext = CreateSlamCmsContext(http);
+                var slamCmsContext = _database.CreateSlamCmsContext(http);
                 item = slamCmsContext.CreateQuery().FilterContentItemId("a0000000-0000-4000-8000-000000000002").GetFirstOrDefault();
                 slamCmsContext.AdministrationBar.SetContentItem(item);
 
@@ -91,19 +88,19 @@ namespace SlamCms.Tests
         [Fact]
         public void TogglePreviewModeSetsThenRemovesTheCookie()
         {
-            var http = new FakeHttpContext("admin", "_ab=1");
+            var http = new FakeHttpContext("/", "admin", "_ab=1");
             using (new RequestScope(_database, http))
-                Assert.IsType<RedirectToRefererResult>(Create(new BarController(CreateSlamCmsContext(http)), http, "admin").TogglePreviewMode());
+                Assert.IsType<RedirectToRefererResult>(Create(new BarController(_database.CreateSlamCmsContext(http)), http, "admin").TogglePreviewMode());
             Assert.Equal("1", http.Response.Cookies["_pm"].Value);
 
-            var again = new FakeHttpContext("admin", "_ab=1", "_pm=1");
+            var again = new FakeHttpContext("/", "admin", "_ab=1", "_pm=1");
             using (new RequestScope(_database, again))
-                Create(new BarController(CreateSlamCmsContext(again)), again, "admin").TogglePreviewMode();
+                Create(new BarController(_database.CreateSlamCmsContext(again)), again, "admin").TogglePreviewMode();
             Assert.True(again.Response.Cookies["_pm"].Expires < DateTime.Now);
 
-            var close = new FakeHttpContext("admin", "_ab=1", "_pm=1");
+            var close = new FakeHttpContext("/", "admin", "_ab=1", "_pm=1");
             using (new RequestScope(_database, close))
-                Create(new BarController(CreateSlamCmsContext(close)), close, "admin").Close();
+                Create(new BarController(_database.CreateSlamCmsContext(close)), close, "admin").Close();
             Assert.Equal("0", close.Response.Cookies["_ab"].Value);
         }
 
@@ -112,10 +109,11 @@ namespace SlamCms.Tests
         [Fact]
         public void InvalidateTagsMarksTheTagEntriesDirtyAndAnswersJson()
         {
-            var http = new FakeHttpContext("admin") { AcceptJson = true };
+            var http = new FakeHttpContext("/", "admin");
+            http.FakeRequest.Accept = new[] { "application/json" };
             using (new RequestScope(_database, http))
             {
-            var controller = Create(new CacheController(CreateSlamCmsContext(http)), http, "admin");
+            var controller = Create(new CacheController(_database.CreateSlamCmsContext(http)), http, "admin");
             var cache = new HttpRuntimeCacheManager();
             Assert.False(cache.GetCacheEntryMetadata("SLAMCMS_Tag").IsDirty);
 
@@ -132,10 +130,10 @@ namespace SlamCms.Tests
         [Fact]
         public void InvalidateAllQueriesStopsServingCachedResults()
         {
-            var http = new FakeHttpContext("admin");
+            var http = new FakeHttpContext("/", "admin");
             using (new RequestScope(_database, http))
             {
-            var slamCmsContext = CreateSlamCmsContext(http);
+            var slamCmsContext = _database.CreateSlamCmsContext(http);
             slamCmsContext.Data.CreateQuery().Get().ToList();
             var cache = new HttpRuntimeCacheManager();
             var keys = cache.Keys.Where(k => k.StartsWith("SLAMCMS_Query") && !k.EndsWith("_m")).ToList();
@@ -151,10 +149,10 @@ namespace SlamCms.Tests
         [Fact]
         public void InvalidateWithoutNameOnlyRedirects()
         {
-            var http = new FakeHttpContext(null);
+            var http = new FakeHttpContext("/");
             using (new RequestScope(_database, http))
             {
-                var controller = Create(new CacheController(CreateSlamCmsContext(http)), http, "admin");
+                var controller = Create(new CacheController(_database.CreateSlamCmsContext(http)), http, "admin");
                 controller.Invalidate(null).ExecuteResult(controller.ControllerContext);
             }
 
@@ -175,7 +173,7 @@ namespace SlamCms.Tests
             {
                 foreach (var password in new[] { "wrong", "" })
                 {
-                    var http = new FakeHttpContext(null);
+                    var http = new FakeHttpContext("/");
                     var controller = Create(new MembershipController(), http, null);
                     var view = Assert.IsType<ViewResult>(controller.Login("admin", password, "http://localhost/_admin/UrlHandler"));
                     Assert.False(controller.ModelState.IsValid);
@@ -195,9 +193,9 @@ namespace SlamCms.Tests
         [Fact]
         public void CacheReportSeparatesQueryResultsFromOtherEntries()
         {
-            var http = new FakeHttpContext("admin");
+            var http = new FakeHttpContext("/", "admin");
             using (new RequestScope(_database, http))
-                CreateSlamCmsContext(http).Data.CreateQuery().Get().ToList();
+                _database.CreateSlamCmsContext(http).Data.CreateQuery().Get().ToList();
             HttpRuntime.Cache.Insert("admin-tests-plain", new object());
 
             var controller = Create(new ReportsController(new Lazy<HttpRuntimeCacheManager>(() => new HttpRuntimeCacheManager())), http, "debug");
@@ -214,11 +212,11 @@ namespace SlamCms.Tests
         [Fact]
         public void ProfilerToggleAndTabsOfTheDebugArea()
         {
-            var http = new FakeHttpContext(null);
+            var http = new FakeHttpContext("/");
             Create(new DebugDashboardController(), http, "debug").Profiler();
             Assert.Equal("1", http.Response.Cookies["_pf"].Value);
 
-            var enabled = new FakeHttpContext(null, "_pf=1");
+            var enabled = new FakeHttpContext("/", null, "_pf=1");
             Create(new DebugDashboardController(), enabled, "debug").Profiler();
             Assert.True(enabled.Response.Cookies["_pf"].Expires < DateTime.Now);
 
@@ -236,16 +234,16 @@ namespace SlamCms.Tests
         [Fact]
         public void StaticResourceHasAnETagAndARepeatGets304()
         {
-            var http = new FakeHttpContext(null);
+            var http = new FakeHttpContext("/");
             var controller = Create(new StaticController(), http, "default");
             controller.Index("admin-bar.css").ExecuteResult(controller.ControllerContext);
 
             var etag = http.Response.Headers["ETag"];
             Assert.Equal(200, http.Response.StatusCode);
             Assert.Equal("text/css", http.Response.ContentType);
-            Assert.Contains("#adminBar", http.Out.Text);
+            Assert.Contains("#adminBar", http.FakeResponse.Text);
 
-            var repeat = new FakeHttpContext(null);
+            var repeat = new FakeHttpContext("/");
             repeat.Request.Headers["If-None-Match"] = etag;
             var again = Create(new StaticController(), repeat, "default");
             again.Index("admin-bar.css").ExecuteResult(again.ControllerContext);
@@ -271,17 +269,17 @@ namespace SlamCms.Tests
         [Fact]
         public void UrlHandlersAreAddedEditedAndDeleted()
         {
-            var http = new FakeHttpContext("admin");
+            var http = new FakeHttpContext("/", "admin");
             using (new RequestScope(_database, http))
             {
             var repository = new UrlHandlerRepository(new DefaultDbConnectionResolver(SlamCmsConfiguration.Instance).GetConnection());
-            var controller = Create(new UrlHandlerController(repository, CreateSlamCmsContext(http)), http, "admin");
+            var controller = Create(new UrlHandlerController(repository, _database.CreateSlamCmsContext(http)), http, "admin");
 
             var invalid = Assert.IsType<ViewResult>(controller.Add(new UrlHandler { Url = "/old", StatusCode = 301 }));
             Assert.Equal("Edit", invalid.ViewName);
             Assert.False(controller.ModelState.IsValid);
 
-            controller = Create(new UrlHandlerController(repository, CreateSlamCmsContext(http)), http, "admin");
+            controller = Create(new UrlHandlerController(repository, _database.CreateSlamCmsContext(http)), http, "admin");
             Assert.IsType<RedirectToRouteResult>(controller.Add(new UrlHandler { Url = "/admin-tests-old", StatusCode = 301, RedirectUrl = "/new" }));
             var added = repository.GetAll().Single(h => h.Url == "/admin-tests-old");
             Assert.Equal(1, added.CreatedByUserId);
@@ -299,11 +297,6 @@ namespace SlamCms.Tests
 
         // Helpers
 
-        private SlamCmsContext CreateSlamCmsContext(HttpContextBase http)
-        {
-            return new SlamCmsContext(http, _database.CreateDataContext(), SlamCmsConfiguration.Instance);
-        }
-
         private static T Create<T>(T controller, HttpContextBase http, string area) where T : Controller
         {
             var routeData = new RouteData();
@@ -314,83 +307,6 @@ namespace SlamCms.Tests
             controller.ControllerContext = new ControllerContext(http, routeData, controller);
             controller.Url = new UrlHelper(new RequestContext(http, routeData), new RouteCollection());
             return controller;
-        }
-
-        private class FakeHttpContext : HttpContextBase
-        {
-            private readonly FakeRequest _request = new FakeRequest();
-            private readonly FakeResponse _response = new FakeResponse();
-            private readonly Hashtable _items = new Hashtable();
-
-            /// <summary>
-            /// A request by the named user (anonymous when null) carrying the given "name=value"
-            /// cookies.
-            /// </summary>
-            public FakeHttpContext(string userName, params string[] cookies)
-            {
-                User = new GenericPrincipal(new GenericIdentity(userName ?? ""), new string[0]);
-                foreach (var cookie in cookies)
-                    _request.Cookies.Add(new HttpCookie(cookie.Split('=')[0], cookie.Split('=')[1]));
-            }
-
-            public bool AcceptJson
-            {
-                set { _request.Accept = value ? new[] { "application/json" } : null; }
-            }
-
-            public override HttpRequestBase Request { get { return _request; } }
-            public override HttpResponseBase Response { get { return _response; } }
-            public FakeResponse Out { get { return _response; } }
-            public override IPrincipal User { get; set; }
-            public override IDictionary Items { get { return _items; } }
-        }
-
-        private class FakeRequest : HttpRequestBase
-        {
-            private readonly HttpCookieCollection _cookies = new HttpCookieCollection();
-            private readonly NameValueCollection _headers = new NameValueCollection();
-            private readonly NameValueCollection _empty = new NameValueCollection();
-
-            public string[] Accept { get; set; }
-            public override HttpCookieCollection Cookies { get { return _cookies; } }
-            public override NameValueCollection Headers { get { return _headers; } }
-            public override NameValueCollection QueryString { get { return _empty; } }
-            public override NameValueCollection Form { get { return _empty; } }
-            public override string this[string key] { get { return null; } }
-            public override string[] AcceptTypes { get { return Accept; } }
-            public override Uri Url { get { return new Uri("http://localhost/"); } }
-            public override Uri UrlReferrer { get { return null; } }
-            public override string ApplicationPath { get { return "/"; } }
-            public override string AppRelativeCurrentExecutionFilePath { get { return "~/"; } }
-            public override string PathInfo { get { return ""; } }
-            public override string HttpMethod { get { return "GET"; } }
-            public override bool IsSecureConnection { get { return false; } }
-        }
-
-        private class FakeResponse : HttpResponseBase
-        {
-            private readonly HttpCookieCollection _cookies = new HttpCookieCollection();
-            private readonly NameValueCollection _headers = new NameValueCollection();
-            private readonly MemoryStream _output = new MemoryStream();
-
-            public FakeResponse()
-            {
-                StatusCode = 200;
-            }
-
-            public string Text { get { return System.Text.Encoding.UTF8.GetString(_output.ToArray()); } }
-            public override HttpCookieCollection Cookies { get { return _cookies; } }
-            public override NameValueCollection Headers { get { return _headers; } }
-            public override Stream OutputStream { get { return _output; } }
-            public override int StatusCode { get; set; }
-            public override string ContentType { get; set; }
-            public override bool SuppressContent { get; set; }
-            public override string RedirectLocation { get; set; }
-            public override void AppendCookie(HttpCookie cookie) { _cookies.Add(cookie); }
-            public override void AppendHeader(string name, string value) { _headers.Add(name, value); }
-            public override void AddHeader(string name, string value) { _headers.Add(name, value); }
-            public override string ApplyAppPathModifier(string virtualPath) { return virtualPath; }
-            public override void Redirect(string url, bool endResponse) { RedirectLocation = url; StatusCode = 302; }
         }
     }
 }

@@ -60,6 +60,14 @@ namespace SlamCms.Tests
         {
             return new DataContext(SlamCmsConfiguration.Instance);
         }
+
+        /// <summary>
+        /// The library's per-request context for the request, over a new data context.
+        /// </summary>
+        public SlamCmsContext CreateSlamCmsContext(System.Web.HttpContextBase httpContext)
+        {
+            return new SlamCmsContext(httpContext, CreateDataContext(), SlamCmsConfiguration.Instance);
+        }
     }
 
     [CollectionDefinition("Database")]

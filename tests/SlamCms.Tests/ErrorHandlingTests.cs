@@ -37,25 +37,14 @@ namespace SlamCms.Tests
             public ActionResult Missing() { throw new HttpException(404, "no such page"); }
         }
 
-        /// <summary>
-        /// Runs the action through MVC's invoker (filters included) and keeps the result instead of
-        /// rendering it.
-        /// </summary>
-        private class CapturingInvoker : ControllerActionInvoker
-        {
-            public ActionResult Result;
-
-            protected override void InvokeActionResult(ControllerContext controllerContext, ActionResult actionResult)
-            {
-                Result = actionResult;
-            }
-        }
+        private static readonly ActionDescriptor CrashAction =
+            new ReflectedActionDescriptor(typeof(ThrowingController).GetMethod("Crash"), "Crash", new ReflectedControllerDescriptor(typeof(ThrowingController)));
 
         private static ActionResult Invoke(string action, FakeHttpContext context)
         {
             var controller = new ThrowingController();
             controller.ControllerContext = new ControllerContext(context, new RouteData(), controller);
-            var invoker = new CapturingInvoker();
+            var invoker = new ResultKeepingActionInvoker();
             invoker.InvokeAction(controller.ControllerContext, action);
             return invoker.Result;
         }
@@ -82,6 +71,8 @@ namespace SlamCms.Tests
         public void AnApplicationExceptionIsAMessageForTheUser()
         {
             var context = new FakeHttpContext("/refuse");
+            // A status set before the failure; the message is an ordinary page.
+            context.Response.StatusCode = 403;
             var view = Assert.IsType<ViewResult>(Invoke("Refuse", context));
             Assert.Equal("Message", view.ViewName);
             Assert.Equal("You may not do that.", ((MessageViewModel)view.ViewData.Model).Description.ToString());
@@ -132,7 +123,7 @@ namespace SlamCms.Tests
             context.FakeRequest.Secure = secure;
             context.FakeRequest.HttpMethodValue = method;
             var controller = new ThrowingController();
-            var filterContext = new AuthorizationContext(new ControllerContext(context, new RouteData(), controller), new ReflectedActionDescriptor(typeof(ThrowingController).GetMethod("Crash"), "Crash", new ReflectedControllerDescriptor(typeof(ThrowingController))));
+            var filterContext = new AuthorizationContext(new ControllerContext(context, new RouteData(), controller), CrashAction);
             new HttpsAttribute(behavior).OnAuthorization(filterContext);
             var result = filterContext.Result as RedirectResult;
             return result == null ? null : result.Url;
@@ -178,7 +169,7 @@ namespace SlamCms.Tests
             var controller = new ThrowingController();
             var routeData = new RouteData();
             routeData.Values["area"] = area;
-            var context = new ActionExecutingContext(new ControllerContext(new FakeHttpContext("/"), routeData, controller), new ReflectedActionDescriptor(typeof(ThrowingController).GetMethod("Crash"), "Crash", new ReflectedControllerDescriptor(typeof(ThrowingController))), new Dictionary<string, object>());
+            var context = new ActionExecutingContext(new ControllerContext(new FakeHttpContext("/"), routeData, controller), CrashAction, new Dictionary<string, object>());
             new CacheInvalidatorFilterAttribute().OnActionExecuting(context);
         }
     }

@@ -54,7 +54,7 @@ namespace SlamCms.Tests
 
         private static void AssertRoute(string url, string controller, string action, string key, string value)
         {
-            var routeData = PageRequest.Routes.GetRouteData(new TestHttpContext(url));
+            var routeData = PageRequest.Routes.GetRouteData(new FakeHttpContext(url));
             Assert.NotNull(routeData);
             Assert.Equal(controller, routeData.Values["controller"]);
             Assert.Equal(action, (string)routeData.Values["action"], StringComparer.OrdinalIgnoreCase);
@@ -241,9 +241,9 @@ namespace SlamCms.Tests
             {
                 var result = (FileResult)request.Run();
                 result.ExecuteResult(request.Controller.ControllerContext);
-                var ics = request.HttpContext.TestResponse.Text;
+                var ics = request.HttpContext.FakeResponse.Text;
 
-                Assert.Equal("text/calendar", request.HttpContext.TestResponse.ContentType);
+                Assert.Equal("text/calendar", request.HttpContext.FakeResponse.ContentType);
                 Assert.Equal("CalendarEvent.ics", result.FileDownloadName);
                 Assert.StartsWith("BEGIN:VCALENDAR\r\n", ics);
                 Assert.Contains("\r\nSUMMARY:Cloud summit London\r\n", ics);
@@ -256,9 +256,9 @@ namespace SlamCms.Tests
                 foreach (var description in new[] { null, "First line.\r\nSecond line." })
                 {
                     var quiet = new Event { Title = "Quiet event", Description = description, StartDate = new DateTime(2027, 1, 5, 10, 0, 0), EndDate = new DateTime(2027, 1, 5, 11, 0, 0) };
-                    var http = new TestHttpContext("~/");
+                    var http = new FakeHttpContext("~/");
                     new CalendarResult(quiet).ExecuteResult(new ControllerContext(http, new System.Web.Routing.RouteData(), request.Controller));
-                    var lines = http.TestResponse.Text.Split(new[] { "\r\n" }, StringSplitOptions.None);
+                    var lines = http.FakeResponse.Text.Split(new[] { "\r\n" }, StringSplitOptions.None);
                     Assert.Single(lines, l => l.StartsWith("DESCRIPTION:"));
                     Assert.Contains("SUMMARY:Quiet event", lines);
                     Assert.DoesNotContain(lines, l => l.StartsWith("Second line"));

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Web;
 using System.Web.Mvc;
 using System.Xml.Linq;
 using SharePointServer;
@@ -104,9 +103,17 @@ namespace SlamCms.Tests
             }
         }
 
+        /// <summary>
+        /// A request whose Server.MapPath maps "~/" to the folder "site" of the data folder.
+        /// </summary>
+        private FakeHttpContext SiteRequest()
+        {
+            return new FakeHttpContext("/") { ApplicationFolder = Path.Combine(sharePoint.DataFolder, "site") };
+        }
+
         private SharePointDocumentService DocumentService()
         {
-            return new SharePointDocumentService(new TestHttpContext(Path.Combine(sharePoint.DataFolder, "site")));
+            return new SharePointDocumentService(SiteRequest());
         }
 
         [Fact]
@@ -244,44 +251,11 @@ namespace SlamCms.Tests
                 bitmap.Save(sharePoint.FilePath(url), ImageFormat.Png);
             }
 
-            var data = new SharePointImageService(new TestHttpContext(Path.Combine(sharePoint.DataFolder, "site"))).Retrieve(url, width: 10);
+            var data = new SharePointImageService(SiteRequest()).Retrieve(url, width: 10);
 
             using (var image = Image.FromStream(data.Content))
             {
                 Assert.Equal(new Size(10, 5), image.Size);
-            }
-        }
-
-        /// <summary>
-        /// A request context whose Server.MapPath maps "~/" to a folder.
-        /// </summary>
-        private class TestHttpContext : HttpContextBase
-        {
-            private readonly HttpServerUtilityBase server;
-
-            public TestHttpContext(string root)
-            {
-                server = new TestServerUtility(root);
-            }
-
-            public override HttpServerUtilityBase Server
-            {
-                get { return server; }
-            }
-        }
-
-        private class TestServerUtility : HttpServerUtilityBase
-        {
-            private readonly string root;
-
-            public TestServerUtility(string root)
-            {
-                this.root = root;
-            }
-
-            public override string MapPath(string path)
-            {
-                return Path.Combine(root, path.TrimStart('~', '/'));
             }
         }
     }

@@ -28,10 +28,7 @@ namespace SlamCms.Tests
 
         private static FakeHttpContext Request(string url, string user = "reader", Guid? visit = null)
         {
-            var context = new FakeHttpContext(url, user);
-            if (visit.HasValue)
-                context.Request.Cookies.Add(new HttpCookie("_t", visit.Value.ToString("N")));
-            return context;
+            return visit.HasValue ? new FakeHttpContext(url, user, "_t=" + visit.Value.ToString("N")) : new FakeHttpContext(url, user);
         }
 
         [Fact]
