@@ -19,32 +19,11 @@ namespace SlamCms.Data
         public const string DefaultProviderName = "System.Data.SqlClient";
 
         private readonly SlamCmsConfiguration _configuration;
-        private string _connectionString;
-        private string _providerName;
-        private DbProviderFactory _factory;
 
         public Database(DataContext dataContext)
         {
             Ensure.ArgumentNotNull(dataContext, "dataContext");
             _configuration = dataContext.Configuration;
-        }
-
-        /// <summary>
-        /// SlamCmsConfiguration.ConnectionString when it is set, else the first connection string
-        /// of Environment.config.
-        /// </summary>
-        public string ConnectionString
-        {
-            get { EnsureConnectionSettings(); return _connectionString; }
-        }
-
-        /// <summary>
-        /// The invariant name given to DbProviderFactories.GetFactory; System.Data.SqlClient
-        /// unless the connection string names another.
-        /// </summary>
-        public string ProviderName
-        {
-            get { EnsureConnectionSettings(); return _providerName; }
         }
 
         /// <summary>
@@ -59,14 +38,7 @@ namespace SlamCms.Data
         /// </summary>
         public IDbConnection CreateConnection()
         {
-            EnsureConnectionSettings();
-
-            var connection = _factory.CreateConnection();
-            if (connection == null)
-                throw new InvalidOperationException("Provider {0} did not create a connection.".F(_providerName));
-
-            connection.ConnectionString = _connectionString;
-            return connection;
+            return CreateConnection(_configuration);
         }
 
         /// <summary>
@@ -183,19 +155,6 @@ namespace SlamCms.Data
             return popularities
                 .Where(x => x.TagId != null)
                 .ToDictionary(x => x.TagId, StringComparer.OrdinalIgnoreCase);
-        }
-
-        private void EnsureConnectionSettings()
-        {
-            if (_factory != null)
-                return;
-
-            string connectionString, providerName;
-            GetConnectionSettings(_configuration, out connectionString, out providerName);
-
-            _connectionString = connectionString;
-            _providerName = providerName;
-            _factory = DbProviderFactories.GetFactory(providerName);
         }
 
         internal static IDbConnection CreateConnection(SlamCmsConfiguration configuration)
