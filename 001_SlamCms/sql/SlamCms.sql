@@ -40,7 +40,8 @@ create table [Zone] (
 	[ZoneID] nvarchar(50) not null primary key,
 	[Title] nvarchar(255) not null,
 	[Icon] nvarchar(255) null,
-	[TagTreeID] nvarchar(50) null
+	[TagTreeID] nvarchar(50) null,
+	[ListID] uniqueidentifier null references [SLAM].[List] ([ListID])
 )
 
 create table [ZoneSite] (
@@ -53,12 +54,15 @@ create table [ContentType] (
 	[ContentTypeID] nvarchar(50) not null primary key,
 	[Title] nvarchar(255) not null,
 	[DefaultIcon] nvarchar(255) null,
-	[MatchExtension] nvarchar(50) null
+	[MatchExtension] nvarchar(50) null,
+	[ExpirationPeriod] int null,
+	[ListID] uniqueidentifier null references [SLAM].[List] ([ListID])
 )
 
 create table [FeatureLocation] (
 	[FeatureLocationID] nvarchar(50) not null primary key,
-	[Title] nvarchar(255) not null
+	[Title] nvarchar(255) not null,
+	[ListID] uniqueidentifier null references [SLAM].[List] ([ListID])
 )
 
 create table [FeatureLocationScope] (
@@ -70,7 +74,16 @@ create table [FeatureLocationScope] (
 create table [SiteOrListDefault] (
 	[SiteOrListDefaultID] nvarchar(50) not null primary key,
 	[Title] nvarchar(255) not null,
-	[SiteListUrl] nvarchar(1000) null
+	[SiteListUrl] nvarchar(1000) null,
+	[ListID] uniqueidentifier null references [SLAM].[List] ([ListID])
+)
+
+-- Icons (a SharePoint list, copied by SLAM)
+
+create table [Icon] (
+	[IconID] nvarchar(50) not null primary key,
+	[Title] nvarchar(255) not null,
+	[ListID] uniqueidentifier null references [SLAM].[List] ([ListID])
 )
 
 -- Tags
@@ -79,7 +92,9 @@ create table [TagCategory] (
 	[TagCategoryID] nvarchar(25) not null primary key,
 	[Title] nvarchar(255) not null,
 	[DisplayOrder] int not null,
-	[IsRelatable] bit not null
+	[IsRelatable] bit not null,
+	[ListRelativeID] int not null default 0,
+	[ListID] uniqueidentifier null references [SLAM].[List] ([ListID])
 )
 
 create table [TagCategoryCulture] (
@@ -101,7 +116,8 @@ create table [Tag] (
 	[PageContent] nvarchar(max) null,
 	[CreatedDate] datetime not null,
 	[ModifiedDate] datetime not null,
-	[HideInTagMenu] bit not null
+	[HideInTagMenu] bit not null,
+	[ListID] uniqueidentifier null references [SLAM].[List] ([ListID])
 )
 
 create table [TagScope] (
@@ -127,12 +143,18 @@ create table [TagTree] (
 -- Positions are read ordered by TagTreeID and SortOrder, so a parent's SortOrder is below its
 -- children's.
 create table [TagHierarchyPosition] (
-	[PositionID] int not null primary key,
+	[PositionID] int identity(1,1) not null primary key,
 	[ParentPositionID] int null references [TagHierarchyPosition] ([PositionID]),
 	[TagID] varchar(25) not null references [Tag] ([TagID]),
 	[TagCategoryID] nvarchar(25) not null references [TagCategory] ([TagCategoryID]),
 	[SortOrder] int not null,
 	[TagTreeID] nvarchar(50) not null references [TagTree] ([TagTreeID])
+)
+
+create table [TagTagTree] (
+	[TagID] varchar(25) not null references [Tag] ([TagID]),
+	[TagTreeID] nvarchar(50) not null references [TagTree] ([TagTreeID]),
+	primary key ([TagID], [TagTreeID])
 )
 
 create table [ContentTypeTag] (
@@ -150,7 +172,7 @@ create table [DefaultTag] (
 -- Users
 
 create table [User] (
-	[UserID] int not null primary key,
+	[UserID] int identity(1,1) not null primary key,
 	[UserName] nvarchar(255) not null,
 	[Name] nvarchar(255) null,
 	[Email] nvarchar(255) null,
@@ -158,14 +180,17 @@ create table [User] (
 	[MembershipID] uniqueidentifier null
 )
 
--- The site administrators group is named 9223372036854775807 (long.MaxValue).
+-- The site administrators group is named 9223372036854775807 (long.MaxValue); its
+-- SiteCollectionGroupID is 0, the others' are their SharePoint group ids.
 create table [Group] (
-	[GroupID] int not null primary key,
+	[GroupID] int identity(1,1) not null primary key,
+	[SiteCollectionGroupID] int not null default 0,
 	[Name] varchar(255) not null,
 	[View] bit not null,
 	[Add] bit not null,
 	[Edit] bit not null,
-	[Approve] bit not null
+	[Approve] bit not null,
+	[Delete] bit not null default 0
 )
 
 create table [UserGroup] (
@@ -199,6 +224,7 @@ create table [ContentItem] (
 	[ReferenceTitle] nvarchar(255) null,
 	[Slug] nvarchar(255) null,
 	[Url] nvarchar(1000) null,
+	[FrontEndUrl] nvarchar(1000) null,
 	[CreatedDate] datetime not null,
 	[ModifiedDate] datetime not null,
 	[CreatedByUserID] int not null,

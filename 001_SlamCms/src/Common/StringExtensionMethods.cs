@@ -19,6 +19,12 @@ namespace SlamCms.Common
             return string.IsNullOrEmpty(value);
         }
 
+        public static bool IsGuid(this string value)
+        {
+            Guid guid;
+            return Guid.TryParse(value, out guid);
+        }
+
         /// <summary>
         /// Lowercase hexadecimal MD5 of the UTF-8 bytes, e.g. for file or folder names.
         /// </summary>

@@ -89,6 +89,14 @@ namespace SlamCms.Configuration
         #region Methods
 
         /// <summary>
+        /// Adds the layout, a user control under ~/_controltemplates/, to the control.
+        /// </summary>
+        public static void SetControlLayout(System.Web.UI.Control control, string layoutPath)
+        {
+            control.Controls.Add(control.Page.LoadControl("~/_controltemplates/" + layoutPath.TrimStart('/')));
+        }
+
+        /// <summary>
         /// Recursive upward search returning the nearest ancestor that has a child folder named
         /// config, compared case-insensitively. The starting directory itself is never a candidate.
         /// </summary>

@@ -27,6 +27,7 @@ namespace SlamCms.Data
 		public string ReferenceTitle { get; set; }
 		public string Slug { get; set; }
 		public string Url { get; set; }
+		public string FrontEndUrl { get; set; }
 		public DateTime CreatedDate { get; set; }
 		public DateTime ModifiedDate { get; set; }
 		public int CreatedByUserId { get; set; }

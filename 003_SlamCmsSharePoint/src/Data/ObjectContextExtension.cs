@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Data.EntityClient;
-using System.Data.Mapping;
-using System.Data.Metadata.Edm;
-using System.Data.Objects;
+using System.Data.Entity.Core.EntityClient;
+using System.Data.Entity.Core.Mapping;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Core.Objects;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
-using ItemCollection = System.Data.Metadata.Edm.ItemCollection;
+using ItemCollection = System.Data.Entity.Core.Metadata.Edm.ItemCollection;
 
 namespace SlamCms.SharePoint.Data
 {
@@ -76,7 +76,7 @@ namespace SlamCms.SharePoint.Data
                     new XmlReader[] { ssdlElement.CreateReader() });
                 // The mapping collection is built against the conceptual model already loaded in
                 // the workspace, so the CSpace collection must be present before this point.
-                System.Data.Metadata.Edm.EdmItemCollection conceptualItemColl = context.MetadataWorkspace.GetItemCollection(DataSpace.CSpace) as System.Data.Metadata.Edm.EdmItemCollection;
+                System.Data.Entity.Core.Metadata.Edm.EdmItemCollection conceptualItemColl = context.MetadataWorkspace.GetItemCollection(DataSpace.CSpace) as System.Data.Entity.Core.Metadata.Edm.EdmItemCollection;
                 StorageMappingItemCollection storageMappingItemColl = new StorageMappingItemCollection(conceptualItemColl, storeItemColl,
                     new XmlReader[] { mslElement.CreateReader() });
 

@@ -3,7 +3,6 @@ using Microsoft.SharePoint;
 using System.Data.SqlClient;
 using Slam.Data;
 using SlamCms.Configuration;
-using Slam.SqlDac;
 
 namespace SlamCms.SharePoint.Data
 {

@@ -3,8 +3,8 @@ namespace SlamCms.SharePoint.Data {
     global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0"),
     global::System.Runtime.Serialization.DataContractAttribute(IsReference=true),
     global::System.Serializable()]
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="SiteOrListDefault")]
-    public partial class SiteOrListDefault : global::System.Data.Objects.DataClasses.EntityObject {
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="SiteOrListDefault")]
+    public partial class SiteOrListDefault : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject {
         /// <summary>
         /// Create a new SiteOrListDefault object.
         /// </summary>
@@ -23,7 +23,7 @@ namespace SlamCms.SharePoint.Data {
         /// <summary>
         /// Gets or sets the Site or List url value for this default item.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
         public string SiteOrListDefaultID {
@@ -32,7 +32,7 @@ namespace SlamCms.SharePoint.Data {
             }
             set {
                 this.ReportPropertyChanging("SiteOrListDefaultID");
-                _SiteOrListDefaultID = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                _SiteOrListDefaultID = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("SiteOrListDefaultID");
             }
         }
@@ -42,7 +42,7 @@ namespace SlamCms.SharePoint.Data {
         /// <summary>
         /// Gets or sets the title for the default item.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
         public string Title {
@@ -51,7 +51,7 @@ namespace SlamCms.SharePoint.Data {
             }
             set {
                 this.ReportPropertyChanging("Title");
-                _Title = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                _Title = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("Title");
             }
         }
@@ -61,7 +61,7 @@ namespace SlamCms.SharePoint.Data {
         /// <summary>
         /// Gets or sets the url value for the default item.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
         public string SiteListUrl {
@@ -70,7 +70,7 @@ namespace SlamCms.SharePoint.Data {
             }
             set {
                 this.ReportPropertyChanging("SiteListUrl");
-                _SiteListUrl = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                _SiteListUrl = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("SiteListUrl");
             }
         }
@@ -80,16 +80,16 @@ namespace SlamCms.SharePoint.Data {
         /// There are no comments for List in the schema.
         /// </summary>
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_SiteOrListDefault_List", "List")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_SiteOrListDefault_List", "List")]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::SlamCms.SharePoint.Data.List List {
             get {
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List").Value;
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List").Value;
             }
             set {
-                ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List").Value = value;
+                ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List").Value = value;
             }
         }
         /// <summary>
@@ -98,13 +98,13 @@ namespace SlamCms.SharePoint.Data {
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
         [global::System.ComponentModel.Browsable(false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityReference<global::SlamCms.SharePoint.Data.List> ListReference {
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityReference<global::SlamCms.SharePoint.Data.List> ListReference {
             get {
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List");
             }
             set {
                 if ((value != null)) {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<global::SlamCms.SharePoint.Data.List>("SlamCmsModel.FK_SiteOrListDefault_List", "List", value);
                 }
             }
         }
@@ -112,17 +112,17 @@ namespace SlamCms.SharePoint.Data {
         /// There are no comments for Tag in the schema.
         /// </summary>
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "DefaultTag", "Tag")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "DefaultTag", "Tag")]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<global::SlamCms.SharePoint.Data.Tag> Tags {
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<global::SlamCms.SharePoint.Data.Tag> Tags {
             get {
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<global::SlamCms.SharePoint.Data.Tag>("SlamCmsModel.DefaultTag", "Tag");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<global::SlamCms.SharePoint.Data.Tag>("SlamCmsModel.DefaultTag", "Tag");
             }
             set {
                 if ((value != null)) {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<global::SlamCms.SharePoint.Data.Tag>("SlamCmsModel.DefaultTag", "Tag", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<global::SlamCms.SharePoint.Data.Tag>("SlamCmsModel.DefaultTag", "Tag", value);
                 }
             }
         }
@@ -133,8 +133,8 @@ namespace SlamCms.SharePoint.Data {
     global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0"),
     global::System.Runtime.Serialization.DataContractAttribute(IsReference=true),
     global::System.Serializable()]
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="Status")]
-    public partial class Status : global::System.Data.Objects.DataClasses.EntityObject {
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="Status")]
+    public partial class Status : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject {
         /// <summary>
         /// Create a new Status object.
         /// </summary>
@@ -151,7 +151,7 @@ namespace SlamCms.SharePoint.Data {
         /// <summary>
         /// Gets or sets the unique identifier key for this status
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
         public int StatusID {
@@ -160,7 +160,7 @@ namespace SlamCms.SharePoint.Data {
             }
             set {
                 this.ReportPropertyChanging("StatusID");
-                _StatusID = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value);
+                _StatusID = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value);
                 this.ReportPropertyChanged("StatusID");
             }
         }
@@ -170,7 +170,7 @@ namespace SlamCms.SharePoint.Data {
         /// <summary>
         /// Gets or sets the name or title of the status.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
         public string Name {
@@ -179,7 +179,7 @@ namespace SlamCms.SharePoint.Data {
             }
             set {
                 this.ReportPropertyChanging("Name");
-                _Name = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                _Name = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("Name");
             }
         }
@@ -189,17 +189,17 @@ namespace SlamCms.SharePoint.Data {
         /// There are no comments for ContentItem in the schema.
         /// </summary>
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Entity.Design.EntityClassGenerator", "4.0.0.0")]
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_Status1", "ContentItem")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_Status1", "ContentItem")]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<global::SlamCms.SharePoint.Data.ContentItem> ContentItems {
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<global::SlamCms.SharePoint.Data.ContentItem> ContentItems {
             get {
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<global::SlamCms.SharePoint.Data.ContentItem>("SlamCmsModel.FK_ContentItem_Status1", "ContentItem");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<global::SlamCms.SharePoint.Data.ContentItem>("SlamCmsModel.FK_ContentItem_Status1", "ContentItem");
             }
             set {
                 if ((value != null)) {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<global::SlamCms.SharePoint.Data.ContentItem>("SlamCmsModel.FK_ContentItem_Status1", "ContentItem", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<global::SlamCms.SharePoint.Data.ContentItem>("SlamCmsModel.FK_ContentItem_Status1", "ContentItem", value);
                 }
             }
         }

@@ -3,7 +3,7 @@ namespace SlamCms.SharePoint.Data
     using System;
     using System.CodeDom.Compiler;
     using System.ComponentModel;
-    using System.Data.Objects.DataClasses;
+    using System.Data.Entity.Core.Objects.DataClasses;
     using System.Runtime.Serialization;
     using System.Xml.Serialization;
 

@@ -7,8 +7,8 @@ namespace SlamCms.SharePoint.Data
     /// </summary>
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="User")]
-    public class User : global::System.Data.Objects.DataClasses.EntityObject
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="User")]
+    public class User : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
     
@@ -36,7 +36,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Int32 UserID
         {
@@ -54,7 +54,7 @@ namespace SlamCms.SharePoint.Data
                 // UserID is the entity key. Once the entity is tracked by a context, setting it to
                 // a new value throws instead of re-keying the row. The Int32 overload of
                 // SetValidValue cannot reject anything.
-                this._UserID = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value);
+                this._UserID = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value);
                 this.ReportPropertyChanged("UserID");
             }
         }
@@ -63,7 +63,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String UserName
         {
@@ -77,7 +77,7 @@ namespace SlamCms.SharePoint.Data
                 // The false argument makes a null value throw a ConstraintException before the
                 // field changes. This matches IsNullable=false, so the null is caught here rather
                 // than at save time. An empty string is still accepted.
-                this._UserName = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                this._UserName = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("UserName");
             }
         }
@@ -86,7 +86,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Name
         {
@@ -99,7 +99,7 @@ namespace SlamCms.SharePoint.Data
                 this.ReportPropertyChanging("Name");
                 // Name is also non-nullable, so a null throws here. The factory relies on this:
                 // CreateUser with a null name fails.
-                this._Name = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                this._Name = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("Name");
             }
         }
@@ -108,7 +108,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute()]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute()]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Email
         {
@@ -121,7 +121,7 @@ namespace SlamCms.SharePoint.Data
                 this.ReportPropertyChanging("Email");
                 // True allows null because the column is optional. Passing false would make every
                 // user without an email fail on load and on assignment.
-                this._Email = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true);
+                this._Email = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true);
                 this.ReportPropertyChanged("Email");
             }
         }
@@ -130,7 +130,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute()]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute()]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Language
         {
@@ -142,7 +142,7 @@ namespace SlamCms.SharePoint.Data
             {
                 this.ReportPropertyChanging("Language");
                 // Language may be null, with the same rule as Email.
-                this._Language = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true);
+                this._Language = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true);
                 this.ReportPropertyChanged("Language");
             }
         }
@@ -151,7 +151,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute()]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute()]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Guid> MembershipID
         {
@@ -164,7 +164,7 @@ namespace SlamCms.SharePoint.Data
                 this.ReportPropertyChanging("MembershipID");
                 // Nullable Guid: null means no membership is linked. The value is stored as given,
                 // with no lookup against a membership store.
-                this._MembershipID = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value);
+                this._MembershipID = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value);
                 this.ReportPropertyChanged("MembershipID");
             }
         }
@@ -176,18 +176,18 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_User2", "ContentItem")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_User2", "ContentItem")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<ContentItem> ContentItemsCreated
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<ContentItem> ContentItemsCreated
         {
             get
             {
                 // Each call asks the relationship manager for the collection, so it is the same
                 // tracked collection every time and never null. Loading it from the database still
                 // needs Load() or an Include in the query.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User2", "ContentItem");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User2", "ContentItem");
             }
             set
             {
@@ -197,7 +197,7 @@ namespace SlamCms.SharePoint.Data
                 // tracked items.
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User2", "ContentItem", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User2", "ContentItem", value);
                 }
             }
         }
@@ -205,24 +205,24 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_User3", "ContentItem")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_User3", "ContentItem")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<ContentItem> ContentItemsModified
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<ContentItem> ContentItemsModified
         {
             get
             {
                 // ContentItemsModified and ContentItemsCreated come from two separate foreign
                 // keys, User3 and User2. A single ContentItem can appear in both for the same
                 // user, and adding it to one does not add it to the other.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User3", "ContentItem");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User3", "ContentItem");
             }
             set
             {
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User3", "ContentItem", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User3", "ContentItem", value);
                 }
             }
         }
@@ -230,24 +230,24 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "UserGroup", "Group")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "UserGroup", "Group")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<Group> Groups
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<Group> Groups
         {
             get
             {
                 // UserGroup has no FK_ prefix, unlike the content item links. The same group may
                 // hold many users. Adding a group here also adds the user to that group's side
                 // once both are tracked.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Group>("SlamCmsModel.UserGroup", "Group");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Group>("SlamCmsModel.UserGroup", "Group");
             }
             set
             {
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Group>("SlamCmsModel.UserGroup", "Group", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Group>("SlamCmsModel.UserGroup", "Group", value);
                 }
             }
         }
@@ -255,23 +255,23 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "TagOwner", "Tag")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "TagOwner", "Tag")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<Tag> Tags
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<Tag> Tags
         {
             get
             {
                 // TagOwner links the tags this user owns. Removing a tag from this collection
                 // clears the link; it does not delete the tag.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Tag>("SlamCmsModel.TagOwner", "Tag");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Tag>("SlamCmsModel.TagOwner", "Tag");
             }
             set
             {
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Tag>("SlamCmsModel.TagOwner", "Tag", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Tag>("SlamCmsModel.TagOwner", "Tag", value);
                 }
             }
         }
@@ -279,23 +279,23 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_User4", "ContentItem")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_ContentItem_User4", "ContentItem")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<ContentItem> ContentItems2
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<ContentItem> ContentItems2
         {
             get
             {
                 // FK_ContentItem_User4 is a third foreign key from ContentItem to User, separate
                 // from the created and modified links.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User4", "ContentItem");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User4", "ContentItem");
             }
             set
             {
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User4", "ContentItem", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<ContentItem>("SlamCmsModel.FK_ContentItem_User4", "ContentItem", value);
                 }
             }
         }
@@ -308,8 +308,8 @@ namespace SlamCms.SharePoint.Data
     /// </summary>
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="Zone")]
-    public class Zone : global::System.Data.Objects.DataClasses.EntityObject
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SlamCmsModel", Name="Zone")]
+    public class Zone : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
     
@@ -334,7 +334,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String ZoneID
         {
@@ -347,7 +347,7 @@ namespace SlamCms.SharePoint.Data
                 this.ReportPropertyChanging("ZoneID");
                 // ZoneID is a string key, and false makes a null key throw. Like UserID, it cannot
                 // be changed once a context tracks the zone.
-                this._ZoneID = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                this._ZoneID = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("ZoneID");
             }
         }
@@ -356,7 +356,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Title
         {
@@ -368,7 +368,7 @@ namespace SlamCms.SharePoint.Data
             {
                 this.ReportPropertyChanging("Title");
                 // Title is required, so null throws here rather than at save time.
-                this._Title = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
+                this._Title = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false);
                 this.ReportPropertyChanged("Title");
             }
         }
@@ -377,7 +377,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute()]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute()]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Icon
         {
@@ -389,7 +389,7 @@ namespace SlamCms.SharePoint.Data
             {
                 this.ReportPropertyChanging("Icon");
                 // Icon is optional and may be null.
-                this._Icon = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true);
+                this._Icon = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true);
                 this.ReportPropertyChanged("Icon");
             }
         }
@@ -401,7 +401,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_Zone_TagTree", "TagTree")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_Zone_TagTree", "TagTree")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
@@ -411,11 +411,11 @@ namespace SlamCms.SharePoint.Data
             {
                 // Value is null when no tag tree is linked or the reference has not been loaded. A
                 // null does not prove that the row has no tag tree.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree").Value;
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree").Value;
             }
             set
             {
-                ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree").Value = value;
+                ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree").Value = value;
             }
         }
     
@@ -424,14 +424,14 @@ namespace SlamCms.SharePoint.Data
         /// </summary>
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.ComponentModel.Browsable(false)]
-        public global::System.Data.Objects.DataClasses.EntityReference<TagTree> TagTreeReference
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityReference<TagTree> TagTreeReference
         {
             get
             {
                 // TagTreeReference exposes the same link as TagTree, and it is where Load() and
                 // the key of the related tree live. It is hidden from designers but still
                 // serialized, so the link can travel without the tree itself.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree");
             }
             set
             {
@@ -439,7 +439,7 @@ namespace SlamCms.SharePoint.Data
                 // missing.
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<TagTree>("SlamCmsModel.FK_Zone_TagTree", "TagTree", value);
                 }
             }
         }
@@ -447,7 +447,7 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_Zone_List", "List")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "FK_Zone_List", "List")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
@@ -456,11 +456,11 @@ namespace SlamCms.SharePoint.Data
             get
             {
                 // Same rules as TagTree: null means either no list or not loaded.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List").Value;
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List").Value;
             }
             set
             {
-                ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List").Value = value;
+                ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List").Value = value;
             }
         }
     
@@ -469,18 +469,18 @@ namespace SlamCms.SharePoint.Data
         /// </summary>
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.ComponentModel.Browsable(false)]
-        public global::System.Data.Objects.DataClasses.EntityReference<List> ListReference
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityReference<List> ListReference
         {
             get
             {
                 // Gives access to Load() and the key of the linked list without reading Value.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List");
             }
             set
             {
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<List>("SlamCmsModel.FK_Zone_List", "List", value);
                 }
             }
         }
@@ -488,24 +488,24 @@ namespace SlamCms.SharePoint.Data
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "ZoneSite", "Site")]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmRelationshipNavigationPropertyAttribute("SlamCmsModel", "ZoneSite", "Site")]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         [global::System.Xml.Serialization.XmlIgnoreAttribute()]
         [global::System.Xml.Serialization.SoapIgnoreAttribute()]
-        public global::System.Data.Objects.DataClasses.EntityCollection<Site> Sites
+        public global::System.Data.Entity.Core.Objects.DataClasses.EntityCollection<Site> Sites
         {
             get
             {
                 // ZoneSite lets a zone belong to many sites and a site hold many zones. Removing a
                 // site here only removes the link.
-                return ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Site>("SlamCmsModel.ZoneSite", "Site");
+                return ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Site>("SlamCmsModel.ZoneSite", "Site");
             }
             set
             {
                 // Null is ignored, as for the other collection setters.
                 if ((value != null))
                 {
-                    ((global::System.Data.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Site>("SlamCmsModel.ZoneSite", "Site", value);
+                    ((global::System.Data.Entity.Core.Objects.DataClasses.IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Site>("SlamCmsModel.ZoneSite", "Site", value);
                 }
             }
         }

@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Administration;
 using Slam.FieldTypes;

@@ -10,7 +10,6 @@ using Slam.FieldTypes;
 using Slam.SharePoint;
 using SlamCms.Common;
 using SlamCms.Configuration;
-using SlamCms.SharePoint.Core.S2010;
 using SlamCms.SharePoint.Core.Extensions;
 using Microsoft.SharePoint.PowerShell;
 using SlamCms.SharePoint.Core;

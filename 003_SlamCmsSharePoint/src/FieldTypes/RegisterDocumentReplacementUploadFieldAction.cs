@@ -10,7 +10,6 @@ using System.Web;
 using Slam;
 using Slam.SharePoint;
 using Slam.Events;
-using Slam.WorkItems;
 using SlamCms.SharePoint.Core;
 
 

@@ -9,8 +9,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Taxonomy;
-using Microsoft.SharePoint.Administration.Claims;
 using Slam.FieldTypes;
 
 namespace SlamCms.SharePoint.FieldTypes

@@ -8,18 +8,12 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Workflow;
 using Slam.FieldTypes;
 using SlamCms;
-using SlamCms.Caching.Projection;
 using SlamCms.Configuration;
 using SlamCms.Data;
 using SlamCms.Data.Repositories;
-using SlamCms.Publishing;
 using SlamCms.SharePoint.Core;
-using SlamCms.SharePoint.Security;
-using SlamCms.Text;
-using SlamCms.ExtensionMethods;
 
 namespace SlamCms.SharePoint.FieldTypes
 {

@@ -1,7 +1,6 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Navigation;
-using Microsoft.SharePoint.Workflow;
 using SlamCms.Common;
 using Slam;
 using Slam.SharePoint;

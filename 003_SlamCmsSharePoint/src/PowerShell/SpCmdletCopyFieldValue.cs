@@ -3,7 +3,6 @@ using System.Management.Automation;
 using System.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Administration.Backup;
 using Microsoft.SharePoint.PowerShell;
 
 namespace SlamCms.SharePoint.PowerShell

@@ -6,12 +6,12 @@ using System.Web;
 using Microsoft.SharePoint;
 using SlamCms.SharePoint.Data;
 using SlamCms.SharePoint.UserManagement.Data;
+using Queries = SlamCms.SharePoint.UserManagement.Data.Queries;
 using System.Threading;
 using Microsoft.SharePoint.Utilities;
 using Slam;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using Slam.Configuration;
-using SlamCms.Core;
 using SlamCms.SharePoint.Core;
 
 namespace SlamCms.SharePoint.UserManagement

@@ -15,11 +15,12 @@ using SlamCms.SharePoint.Data;
 using SlamCms.Data;
 using SlamCms.SharePoint.Tagging;
 using SlamCms.SharePoint.UserManagement.Data;
+using Queries = SlamCms.SharePoint.UserManagement.Data.Queries;
+using AutoCompleteItem = SlamCms.SharePoint.Tagging.AutoCompleteItem;
 using SlamCms.Common;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using Slam;
 using Slam.Configuration;
-using SlamCms.Core.Data;
 
 namespace SlamCms.SharePoint.UserManagement
 {

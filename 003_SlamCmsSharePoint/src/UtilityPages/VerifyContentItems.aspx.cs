@@ -18,7 +18,6 @@ using SlamCms.SharePoint.SlamProfiles.ContentItem;
 using SlamCms.Data;
 using SlamCms.Common;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Taxonomy;
 
 namespace SlamCms.SharePoint.UtilityPages
 {
@@ -513,7 +512,7 @@ namespace SlamCms.SharePoint.UtilityPages
                                 SlamCms.Data.ContentItem foundSlamContentItem = contentitemsInSlam.Where(o => o.ContentItemId.Equals(Convert.ToString(item["SLAM ID"]))).FirstOrDefault();
                                 if (foundSlamContentItem == null)
                                 {
-                                    itemStatus = new ContentItemSyncStatus(missing: true, listIdMismatch: false, listRelativeIDMismatch: false);
+                                    itemStatus = new ContentItemSyncStatus(Missing: true, ListIDMismatch: false, ListRelativeIDMismatch: false);
 
                                     //If 'fix' is set then republish the ContentItem
                                     if (_fix)
@@ -532,14 +531,14 @@ namespace SlamCms.SharePoint.UtilityPages
                                     //Check ListID
                                     if (!foundSlamContentItem.ListId.Equals(list.ID))
                                     {
-                                        itemStatus = new ContentItemSyncStatus(missing: false, listIdMismatch: true, listRelativeIDMismatch: false);
+                                        itemStatus = new ContentItemSyncStatus(Missing: false, ListIDMismatch: true, ListRelativeIDMismatch: false);
                                     }
                                     else
                                     {
                                         //Check ListRelativeID
                                         if (!foundSlamContentItem.ListRelativeId.Equals(item.ID))
                                         {
-                                            itemStatus = new ContentItemSyncStatus(missing: false, listIdMismatch: false, listRelativeIDMismatch: true);
+                                            itemStatus = new ContentItemSyncStatus(Missing: false, ListIDMismatch: false, ListRelativeIDMismatch: true);
 
                                             //If 'fix' is set then fix ListRelativeID
                                             if (_fix)
@@ -561,7 +560,7 @@ namespace SlamCms.SharePoint.UtilityPages
                                         }
                                         else
                                         {
-                                            itemStatus = new ContentItemSyncStatus(missing: false, listIdMismatch: false, listRelativeIDMismatch: false);
+                                            itemStatus = new ContentItemSyncStatus(Missing: false, ListIDMismatch: false, ListRelativeIDMismatch: false);
                                         }
                                     }
                                 }
@@ -605,7 +604,7 @@ namespace SlamCms.SharePoint.UtilityPages
                                     SlamCms.Data.ContentItem foundSlamContentItem = contentitemsInSlam.Where(o => o.ContentItemId.Equals(Convert.ToString(item["SLAM ID"]))).FirstOrDefault();
                                     if (foundSlamContentItem == null)
                                     {
-                                        itemStatus = new ContentItemSyncStatus(missing: true, listIdMismatch: false, listRelativeIDMismatch: false);
+                                        itemStatus = new ContentItemSyncStatus(Missing: true, ListIDMismatch: false, ListRelativeIDMismatch: false);
 
                                         //If 'fix' is set then republish the ContentItem
                                         if (_fix)
@@ -622,14 +621,14 @@ namespace SlamCms.SharePoint.UtilityPages
                                         //Check ListID
                                         if (!foundSlamContentItem.ListId.Equals(list.ID))
                                         {
-                                            itemStatus = new ContentItemSyncStatus(missing: false, listIdMismatch: true, listRelativeIDMismatch: false);
+                                            itemStatus = new ContentItemSyncStatus(Missing: false, ListIDMismatch: true, ListRelativeIDMismatch: false);
                                         }
                                         else
                                         {
                                             //Check ListRelativeID
                                             if (!foundSlamContentItem.ListRelativeId.Equals(item.ID))
                                             {
-                                                itemStatus = new ContentItemSyncStatus(missing: false, listIdMismatch: false, listRelativeIDMismatch: true);
+                                                itemStatus = new ContentItemSyncStatus(Missing: false, ListIDMismatch: false, ListRelativeIDMismatch: true);
 
                                                 //If 'fix' is set then fix ListRelativeID
                                                 if (_fix)
@@ -647,7 +646,7 @@ namespace SlamCms.SharePoint.UtilityPages
                                             }
                                             else
                                             {
-                                                itemStatus = new ContentItemSyncStatus(missing: false, listIdMismatch: false, listRelativeIDMismatch: false);
+                                                itemStatus = new ContentItemSyncStatus(Missing: false, ListIDMismatch: false, ListRelativeIDMismatch: false);
                                             }
                                         }
                                     }

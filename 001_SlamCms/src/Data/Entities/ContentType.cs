@@ -17,6 +17,7 @@ namespace SlamCms.Data
 		public string Title { get; set; }
 		public string DefaultIcon { get; set; }
 		public string MatchExtension { get; set; }
+		public int? ExpirationPeriod { get; set; }
 
 		public List<Tag> DefaultTags { get; set; }
 	}

@@ -14,6 +14,7 @@ namespace SlamCms.Data
 		}
 
 		public int GroupId { get; set; }
+		public int SiteCollectionGroupId { get; set; }
 		public string Name { get; set; }
 		public bool View { get; set; }
 		public bool Add { get; set; }

@@ -4,7 +4,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
 using SlamCms.Common;
-using SlamCms.SharePoint.Security;
 using SlamCms.SharePoint.Core.Extensions;
 using System.Data.SqlClient;
 using Microsoft.SharePoint.Security;

@@ -1,13 +1,10 @@
 using System;
 using System.Data.Linq.Mapping;
 using System.Data.Linq;
-using SlamCms.SharePoint.SlamProfiles.ContentItem.Entities;
 using Microsoft.SharePoint;
 using Slam.Configuration;
 using System.Web;
-using Slam.DynamicData;
 using System.Data.Common;
-using Slam.Extensions;
 using Slam.SharePoint;
 
 namespace SlamCms.SharePoint.Publishing.Services

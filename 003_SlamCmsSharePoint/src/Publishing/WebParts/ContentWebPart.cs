@@ -6,5 +6,4 @@ namespace SlamCms.SharePoint.Publishing.WebParts
     /// Whether content is being created or edited.
     /// </summary>
     public enum ControlMode { New, Edit }
-    public enum PublishingContentStatus { Draft, Published }
 }

@@ -7,7 +7,6 @@ using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using SlamCms.SharePoint.Core;
-using SlamCms.IO;
 using SlamCms.Data;
 using SlamCms.Configuration;
 using System.ComponentModel;

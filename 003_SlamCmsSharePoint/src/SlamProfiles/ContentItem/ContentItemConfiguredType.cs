@@ -2,12 +2,9 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
 {
     using System;
 
-    using Slam.Caching;
     using Slam.Configuration;
 
     using Slam.SharePoint;
-    using Slam.Utilities;
-    using SlamCms.SharePoint.Extensions;
 
     using System.Data.Linq.Mapping;
 

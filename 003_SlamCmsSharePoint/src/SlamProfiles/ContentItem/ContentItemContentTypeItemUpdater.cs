@@ -7,7 +7,6 @@ using Microsoft.SharePoint;
 using Slam.Configuration;
 using Slam.Data;
 using Slam.Logging;
-using Slam.Web;
 using Slam.Events;
 using Slam.SharePoint;
 

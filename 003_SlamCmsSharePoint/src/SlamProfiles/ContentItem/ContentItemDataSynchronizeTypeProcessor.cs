@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using StructureMap;
 using System.Data.Linq;
-using SlamCms.SharePoint.SlamProfiles.ContentItem.Entities;
 using System.Collections;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
@@ -300,7 +299,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                                                         SPList listsitems = i_web.Lists[j];
                                                         try
                                                         {
-                                                            if (listsitems.ContentTypes.Contains(contentType))
+                                                            if (listsitems.ContentTypes.Cast<SPContentType>().Contains(contentType))
                                                             {
                                                                 SPListItem item = listsitems.Items.Add();
 
@@ -615,7 +614,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                                                                     for (int i = 0; i < i_web.Lists.Count; i++)
                                                                     {
                                                                         SPList listsitems = i_web.Lists[i];
-                                                                        if (listsitems.ContentTypes.Contains(contentType))
+                                                                        if (listsitems.ContentTypes.Cast<SPContentType>().Contains(contentType))
                                                                         {
                                                                             _logger.LogMessage("Information", "Updating data of Content Type: " + contentType.Name + " from List: " + listsitems.RootFolder.ServerRelativeUrl + " for " + tableName);
                                                                             int j = 0;
@@ -737,7 +736,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                 listItem.SystemUpdate(false);
             }
 
-            SPListItemExtender.SlamUpdate(listItem);
+            listItem.SlamUpdate();
         }
     }
 }

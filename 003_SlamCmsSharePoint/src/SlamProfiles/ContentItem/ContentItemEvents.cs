@@ -14,7 +14,6 @@ using Slam.Data;
 using Slam.FieldTypes;
 using Slam.Logging;
 using Slam.SharePoint;
-using SlamCms.Core.Data;
 using SlamCms.SharePoint.Core;
 using SlamCms.SharePoint.SlamProfiles.ContentItem.Data;
 using SlamCms.SharePoint.SlamProfiles.ContentItem.Services;
@@ -334,7 +333,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
 									foreach (var featureOnTag in featureOnTags)
 									{
 
-										if (featureOnTag.Type == FeatureOnTagType.Tag)
+										if (featureOnTag.Type == FeatureType.Tag)
 										{
 
 											// A tag id that repeats across fields is inserted only
@@ -1111,7 +1110,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
 								foreach (var featureOnTag in featureOnTags)
 								{
 
-									if (featureOnTag.Type == FeatureOnTagType.Tag)
+									if (featureOnTag.Type == FeatureType.Tag)
 									{
 
 										if (!tags.Contains(featureOnTag.Id))

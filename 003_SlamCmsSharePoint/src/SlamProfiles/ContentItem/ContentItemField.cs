@@ -1,6 +1,5 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.Client;
 using System.Web.UI.WebControls;
 using SlamCms.Collections;
@@ -9,12 +8,8 @@ using Slam.Configuration;
 using SlamCms.SharePoint.SlamProfiles.ContentItem.Data;
 using System.Data.SqlClient;
 using SlamCms.Configuration;
-using Slam.Data.SqlClient;
 using Slam.SharePoint;
 using System.Data.Sql;
-using Slam.Services;
-using Slam.Workflow;
-using Slam.SharePoint.Query;
 
 namespace SlamCms.SharePoint.SlamProfiles.ContentItem
 {

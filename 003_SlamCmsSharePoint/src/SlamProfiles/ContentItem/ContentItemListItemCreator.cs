@@ -3,7 +3,6 @@ using Slam;
 using Slam.Configuration;
 using Slam.Data;
 using Slam.Events;
-using Slam.Events.Services;
 using Slam.Logging;
 using SlamCms.SharePoint.SlamProfiles.ContentItem.Data;
 

@@ -5,8 +5,6 @@ using Slam.Configuration;
 using Slam.Data;
 using Slam.Events;
 using Slam.Logging;
-using SlamCms.SharePoint.Galleries;
-using Slam.Providers;
 using SlamCms.SharePoint.Core;
 using System.Threading;
 using SlamCms.Data.Repositories;

@@ -1,4 +1,4 @@
-using StructureMap.Configuration.DSL;
+using StructureMap;
 using StructureMap.Configuration.DSL.Expressions;
 using Slam;
 using Slam.StructureMap;

@@ -1,12 +1,12 @@
 using Slam.Events;
 using Slam.StructureMap;
-using StructureMap.Configuration.DSL;
+using StructureMap;
 
 namespace SlamCms.SharePoint.SlamProfiles.Tags
 {
     public class ContentTypeTypeProfile : ITypeProfile
     {
-        public void CreateProfile(StructureMap.Configuration.DSL.Registry registry, string name)
+        public void CreateProfile(StructureMap.Registry registry, string name)
         {
             registry.Profile(name, p => p.For<IItemCreator>().Use<TagContentTypeItemCreator>());
             registry.Profile(name, p => p.For<IItemDeleter>().Use<Slam.Events.ContentTypeItemDeleter>());

@@ -4,7 +4,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Utilities;
-using SlamCms.SharePoint.Tagging.Client.Managed;
 
 namespace SlamCms.SharePoint.Tagging.Services
 {

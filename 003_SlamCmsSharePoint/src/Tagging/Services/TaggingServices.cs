@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using SlamCms.SharePoint.Data;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using Slam.SharePoint;
 
 namespace SlamCms.SharePoint.Tagging.Services
@@ -114,7 +114,7 @@ namespace SlamCms.SharePoint.Tagging.Services
 				_connectionString = mgr.GetSection<Slam.Configuration.ConnectionStringSection>("ConnectionStrings").GetConnectionString(_connectionString);
 			}
 			
-			System.Data.EntityClient.EntityConnectionStringBuilder entBuilder = new System.Data.EntityClient.EntityConnectionStringBuilder();
+			System.Data.Entity.Core.EntityClient.EntityConnectionStringBuilder entBuilder = new System.Data.Entity.Core.EntityClient.EntityConnectionStringBuilder();
 
 			entBuilder.Provider = "System.Data.SqlClient";
 
