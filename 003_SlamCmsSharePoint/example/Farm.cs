@@ -46,6 +46,7 @@ namespace SharePointHost
 			Directory.CreateDirectory(dataFolder);
 			AppDomain.CurrentDomain.SetData("DataDirectory", dataFolder);
 			SqlServerProviderFactory.Register();
+			SqlServerProviderServices.Register();
 			var database = Path.Combine(dataFolder, DatabaseFileName);
 			if (!File.Exists(database))
 				CreateDatabase(database);

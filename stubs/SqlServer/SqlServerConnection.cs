@@ -101,18 +101,25 @@ namespace SlamCms.Stubs.SqlServer
 				_sqlite.Dispose();
 			_sqlite = new SqliteConnection(builder.ConnectionString);
 			_sqlite.Open();
+			OnStateChange(new StateChangeEventArgs(ConnectionState.Closed, ConnectionState.Open));
 		}
 
+		/// <summary>
+		/// Open and Close raise StateChange, as SqlConnection does (Entity Framework follows it).
+		/// </summary>
 		public override void Close()
 		{
-			if (_sqlite != null)
-				_sqlite.Close();
+			if (State == ConnectionState.Closed)
+				return;
+			_sqlite.Close();
+			OnStateChange(new StateChangeEventArgs(ConnectionState.Open, ConnectionState.Closed));
 		}
 
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && _sqlite != null)
 			{
+				Close();
 				_sqlite.Dispose();
 				_sqlite = null;
 			}

@@ -238,8 +238,10 @@ namespace SlamCms.Stubs.SqlServer
 				else if (_parameters.TryGetValue(name, out parameter))
 				{
 					var value = parameter.Value ?? DBNull.Value;
+					// SQLite's provider writes a DateTime2 as DateTime.ToString(): bound as DateTime it is
+					// stored in the ISO form that it reads back.
 					if (parameter.HasDbType)
-						command.Parameters.Add(new SqliteParameter(name, parameter.DbType) { Value = value });
+						command.Parameters.Add(new SqliteParameter(name, parameter.DbType == DbType.DateTime2 ? DbType.DateTime : parameter.DbType) { Value = value });
 					else
 						command.Parameters.Add(new SqliteParameter(name, value));
 				}

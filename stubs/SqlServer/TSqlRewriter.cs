@@ -22,6 +22,7 @@ namespace SlamCms.Stubs.SqlServer
 		public static string Rewrite(IEnumerable<TSqlToken> statement, ICollection<string> variables)
 		{
 			var tokens = statement.ToList();
+			AddOptionalKeywords(tokens);
 			RemoveTableHints(tokens);
 			RemoveSchemas(tokens);
 			RewriteCreateTable(tokens);
@@ -56,6 +57,16 @@ namespace SlamCms.Stubs.SqlServer
 					return i;
 			}
 			return -1;
+		}
+
+		/// <summary>
+		/// insert T (...) and delete T where ...: T-SQL may leave out the into and the from that
+		/// SQLite needs.
+		/// </summary>
+		private static void AddOptionalKeywords(List<TSqlToken> tokens)
+		{
+			if (tokens.Count > 1 && tokens[0].IsWord("insert", "delete") && tokens[1].IsName && !tokens[1].IsWord("into", "from"))
+				tokens.Insert(1, new TSqlToken(TSqlToken.TokenKind.Word, tokens[0].IsWord("insert") ? "into" : "from"));
 		}
 
 		/// <summary>
@@ -209,7 +220,8 @@ namespace SlamCms.Stubs.SqlServer
 		}
 
 		/// <summary>
-		/// isnull → ifnull; @@identity and scope_identity() → last_insert_rowid(); the date part
+		/// isnull → ifnull; len(x) → length(rtrim(x)); @@identity and scope_identity() →
+		/// last_insert_rowid(); @@rowcount → changes(); the date part
 		/// of datediff becomes a string for the functions the connection registers
 		/// (getdate, datediff); object_id('X') asks sqlite_master (sqlite_temp_master for
 		/// tempdb..#X).
@@ -220,14 +232,23 @@ namespace SlamCms.Stubs.SqlServer
 			{
 				var token = tokens[i];
 				bool call = i + 1 < tokens.Count && tokens[i + 1].IsSymbol("(");
+				var variable = token.Kind == TSqlToken.TokenKind.Variable ? token.Text.ToLowerInvariant() : null;
 				if (call && token.IsWord("isnull"))
 					tokens[i] = new TSqlToken(TSqlToken.TokenKind.Word, "ifnull");
+				else if (call && token.IsWord("len"))
+				{
+					tokens.Insert(FindClose(tokens, i + 1), new TSqlToken(TSqlToken.TokenKind.Symbol, ")"));
+					tokens[i] = new TSqlToken(TSqlToken.TokenKind.Word, "length");
+					tokens.InsertRange(i + 2, TSqlTokenizer.Tokenize("rtrim("));
+				}
+				else if (call && token.IsWord("charindex"))
+					RewriteCharIndex(tokens, i);
 				else if (call && token.IsWord("scope_identity"))
 					tokens[i] = new TSqlToken(TSqlToken.TokenKind.Word, "last_insert_rowid");
-				else if (token.Kind == TSqlToken.TokenKind.Variable && string.Equals(token.Text, "@@identity", StringComparison.OrdinalIgnoreCase))
+				else if (variable == "@@identity" || variable == "@@rowcount")
 				{
 					tokens.RemoveAt(i);
-					tokens.InsertRange(i, TSqlTokenizer.Tokenize("last_insert_rowid()"));
+					tokens.InsertRange(i, TSqlTokenizer.Tokenize(variable == "@@identity" ? "last_insert_rowid()" : "changes()"));
 				}
 				else if (call && token.IsWord(DatePartFunctions) && i + 2 < tokens.Count && tokens[i + 2].Kind == TSqlToken.TokenKind.Word)
 					tokens[i + 2] = new TSqlToken(TSqlToken.TokenKind.String, tokens[i + 2].Text);
@@ -247,6 +268,33 @@ namespace SlamCms.Stubs.SqlServer
 					tokens.InsertRange(i, lookup);
 				}
 			}
+		}
+
+		/// <summary>
+		/// charindex(a, b) → instr(upper(b), upper(a)): the position of a in b, found ignoring
+		/// case as under SQL Server's default collation.
+		/// </summary>
+		private static void RewriteCharIndex(List<TSqlToken> tokens, int i)
+		{
+			int close = FindClose(tokens, i + 1), comma = -1;
+			for (int k = i + 2, depth = 0; k < close && comma < 0; k++)
+			{
+				if (tokens[k].IsSymbol("("))
+					depth++;
+				else if (tokens[k].IsSymbol(")"))
+					depth--;
+				else if (depth == 0 && tokens[k].IsSymbol(","))
+					comma = k;
+			}
+			if (comma < 0)
+				return;
+			var call = TSqlTokenizer.Tokenize("instr(upper(");
+			call.AddRange(tokens.GetRange(comma + 1, close - comma - 1));
+			call.AddRange(TSqlTokenizer.Tokenize("), upper("));
+			call.AddRange(tokens.GetRange(i + 2, comma - i - 2));
+			call.AddRange(TSqlTokenizer.Tokenize("))"));
+			tokens.RemoveRange(i, close - i + 1);
+			tokens.InsertRange(i, call);
 		}
 
 		/// <summary>
