@@ -140,8 +140,8 @@ create table [TagTree] (
 	[SortOrder] int not null
 )
 
--- Positions are read ordered by TagTreeID and SortOrder, so a parent's SortOrder is below its
--- children's.
+-- Positions are read ordered by TagTreeID and SortOrder; SortOrder orders the siblings of a
+-- parent (the tree is built parents first).
 create table [TagHierarchyPosition] (
 	[PositionID] int identity(1,1) not null primary key,
 	[ParentPositionID] int null references [TagHierarchyPosition] ([PositionID]),

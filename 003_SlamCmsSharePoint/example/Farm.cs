@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using SlamCms.Stubs.SqlServer;
 
 namespace SharePointHost
@@ -22,6 +23,7 @@ namespace SharePointHost
 		public SPWeb KnowledgeCenter { get; private set; }
 		public SPWeb Events { get; private set; }
 		public string DataFolder { get; private set; }
+		public SPWebApplication WebApplication { get; private set; }
 
 		public static string RepositoryRoot
 		{
@@ -55,11 +57,19 @@ namespace SharePointHost
 			var url = SlamCms.Configuration.ConfigurationManager.Environment.DefaultApplication.AdminUrl;
 			farm.Site = SPSite.Create(url, "SlamCms");
 			farm.RootWeb = farm.Site.RootWeb;
+			farm.WebApplication = farm.Site.WebApplication;
+			farm.WebApplication.IisSettings[SPUrlZone.Default] = new SPIisSettings(IisFolder());
+			FeatureJob.RegisterAll();
+			// Fixed web ids, so that the rows the product writes for webs (SLAM's Site table) match on every run.
+			farm.RootWeb.ID = new Guid("51000000-0000-4000-8000-000000000000");
 			farm.GlobalSettings = farm.RootWeb.Webs.Add(SlamCms.SharePoint.Constants.SiteNames.GlobalSettings, "Global Settings", "", 1033, "STS#0", false, false);
+			farm.GlobalSettings.ID = new Guid("51000000-0000-4000-8000-000000000003");
 			foreach (var name in new[] { "Content Types", "Feature Locations", "Site/List Defaults", "Tags", "Tag Categories", "Tag Trees", "Zones" })
 				farm.GlobalSettings.Lists.Add(name, "", SPListTemplateType.GenericList);
 			farm.KnowledgeCenter = farm.RootWeb.Webs.Add("knowledge-center", "Knowledge Center", "", 1033, "STS#0", false, false);
 			farm.Events = farm.RootWeb.Webs.Add("events", "Events", "", 1033, "STS#0", false, false);
+			farm.KnowledgeCenter.Lists.Add("Documents", "", SPListTemplateType.DocumentLibrary);
+			farm.KnowledgeCenter.Lists.Add("Images", "", SPListTemplateType.PictureLibrary);
 			farm.BuildGlobalSettings();
 			farm.BuildContent();
 			SPContext.Current = new SPContext(farm.RootWeb);
@@ -72,6 +82,21 @@ namespace SharePointHost
 			SqlServerProviderFactory.CreateDatabase(path,
 				Path.Combine(root, "001_SlamCms", "sql", "SlamCms.sql"),
 				Path.Combine(root, "006_SlamCmsDemo", "sql", "DemoData.sql"));
+		}
+
+		/// <summary>
+		/// The web application's IIS folder: the appSetting SharePointHost.IisPath (relative to the
+		/// program's folder), holding SharePoint's stock web.config and global.asax when first made.
+		/// </summary>
+		public static DirectoryInfo IisFolder()
+		{
+			var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["SharePointHost.IisPath"] ?? "wwwroot");
+			Directory.CreateDirectory(path);
+			if (!File.Exists(Path.Combine(path, "web.config")))
+				File.WriteAllText(Path.Combine(path, "web.config"), "<configuration>\n  <system.web>\n    <httpModules />\n  </system.web>\n</configuration>\n");
+			if (!File.Exists(Path.Combine(path, "global.asax")))
+				File.WriteAllText(Path.Combine(path, "global.asax"), "<%@ Assembly Name=\"Microsoft.SharePoint\"%><%@ Application Language=\"C#\" Inherits=\"Microsoft.SharePoint.ApplicationRuntime.SPHttpApplication\" %>");
+			return new DirectoryInfo(path);
 		}
 
 		partial void BuildGlobalSettings();

@@ -79,9 +79,9 @@ insert into [SiteOrListDefault] ([SiteOrListDefaultID], [Title], [SiteListUrl]) 
 insert into [SiteOrListDefault] ([SiteOrListDefaultID], [Title], [SiteListUrl]) values ('documents-library', 'Documents library', '/knowledge-center/Documents')
 
 -- Tags: categories 1 Topic, 2 Type, 8 Location
-insert into [TagCategory] ([TagCategoryID], [Title], [DisplayOrder], [IsRelatable]) values ('1', 'Topic', 1, 1)
-insert into [TagCategory] ([TagCategoryID], [Title], [DisplayOrder], [IsRelatable]) values ('2', 'Type', 2, 0)
-insert into [TagCategory] ([TagCategoryID], [Title], [DisplayOrder], [IsRelatable]) values ('8', 'Location', 3, 1)
+insert into [TagCategory] ([TagCategoryID], [Title], [DisplayOrder], [IsRelatable], [ListRelativeID]) values ('1', 'Topic', 1, 1, 1)
+insert into [TagCategory] ([TagCategoryID], [Title], [DisplayOrder], [IsRelatable], [ListRelativeID]) values ('2', 'Type', 2, 0, 2)
+insert into [TagCategory] ([TagCategoryID], [Title], [DisplayOrder], [IsRelatable], [ListRelativeID]) values ('8', 'Location', 3, 1, 3)
 
 insert into [TagCategoryCulture] ([TagCategoryID], [Culture], [Title]) values ('1', 'es-ES', 'Tema')
 insert into [TagCategoryCulture] ([TagCategoryID], [Culture], [Title]) values ('2', 'es-ES', 'Tipo')

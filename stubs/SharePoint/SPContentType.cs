@@ -156,7 +156,7 @@ namespace Microsoft.SharePoint
 			if (child != contentType)
 				foreach (SPFieldLink l in contentType.FieldLinks) child.FieldLinks.Add(new SPFieldLink(l));
 			foreach (SPField f in contentType.Fields)
-				if (!List.Fields.Contains(f.Id)) List.Fields.Add(f);
+				if (!List.Fields.Contains(f.Id)) List.Fields.Add(f, SPAddFieldOptions.AddToNoContentType);
 			child.collection = this;
 			list.Add(child);
 			return child;

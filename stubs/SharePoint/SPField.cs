@@ -42,7 +42,7 @@ namespace Microsoft.SharePoint
 		public string StaticName { get { return Attr("StaticName") ?? InternalName; } set { SetAttr("StaticName", value); } }
 		public string TypeAsString { get { return Attr("Type"); } }
 		public string TypeDisplayName { get { return TypeAsString; } }
-		public string Group { get { return Attr("Group"); } set { SetAttr("Group", value); } }
+		public string Group { get { return Attr("Group") ?? ""; } set { SetAttr("Group", value); } }
 		public bool Hidden { get { return Flag("Hidden"); } set { SetFlag("Hidden", value); } }
 		public bool Required { get { return Flag("Required"); } set { SetFlag("Required", value); } }
 		public bool ReadOnlyField { get { return Flag("ReadOnly"); } set { SetFlag("ReadOnly", value); } }
@@ -126,6 +126,8 @@ namespace Microsoft.SharePoint
 			fields.AddBuiltIn(SPBuiltInFieldId._ModerationStatus, "_ModerationStatus", "Approval Status", "ModStat", true, true);
 			fields.AddBuiltIn(SPBuiltInFieldId._ModerationComments, "_ModerationComments", "Approver Comments", "Note", true, true);
 			fields.AddBuiltIn(SPBuiltInFieldId._UIVersionString, "_UIVersionString", "Version", "Text", true, false);
+			fields.AddBuiltIn(new Guid("4b7403de-8d94-43e8-9f0f-137a3e298126"), "UniqueId", "Unique Id", "Lookup", true, true);
+			fields.AddBuiltIn(new Guid("ae069f25-3ac2-4256-b9c3-15dbc15da0e0"), "GUID", "GUID", "Guid", true, true);
 			if (library)
 			{
 				fields.AddBuiltIn(SPBuiltInFieldId.FileLeafRef, "FileLeafRef", "Name", "File", false, false);
@@ -223,11 +225,13 @@ namespace Microsoft.SharePoint
 		}
 
 		// Adds the field (a copy when it already belongs to another collection) and returns its internal name.
-		public string Add(SPField field)
+		public string Add(SPField field) { return Add(field, SPAddFieldOptions.Default); }
+
+		internal string Add(SPField field, SPAddFieldOptions op)
 		{
 			if (field.ParentCollection != null && field.ParentCollection != this && field.ParentCollection.fields.Contains(field))
 				field = field.CloneInto(this);
-			return Insert(field, SPAddFieldOptions.Default, false);
+			return Insert(field, op, false);
 		}
 
 		public string AddFieldAsXml(string schemaXml) { return AddFieldAsXml(schemaXml, false, SPAddFieldOptions.Default); }

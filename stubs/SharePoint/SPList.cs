@@ -1,6 +1,8 @@
 // Stand-in for SharePoint 2010's SPList, SPListCollection, SPForm(Collection), SPListTemplate(Collection),
 // SPEventReceiverDefinition(Collection) and the list enums (Microsoft.SharePoint). A list keeps its items in
 // memory; its root folder lives in the web's folder tree ("Lists/Name", or "Name" for document libraries).
+// A host may set a list's ID. The receivers of an item event are called by SPListItem: the method named as
+// the event type on the receiver's Class (static, or on a new instance), given the item.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,7 +42,7 @@ namespace Microsoft.SharePoint
 			NavigateForFormsPages = true;
 		}
 
-		public Guid ID { get; private set; }
+		public Guid ID { get; set; }
 		public string Title { get; set; }
 		public string Description { get; set; }
 		public SPWeb ParentWeb { get; private set; }
@@ -90,9 +92,20 @@ namespace Microsoft.SharePoint
 		public bool DoesUserHavePermissions(SPBasePermissions permissionMask) { return ParentWeb.DoesUserHavePermissions(permissionMask); }
 
 		// Saves the list's definition as a custom list template of the site collection; the content is not kept.
+		// The template is an item (titled strName) of the root web's hidden "List Template Gallery"; deleting the item drops it.
 		public void SaveAsTemplate(string strFileName, string strName, string strDescription, bool bSaveData)
 		{
-			ParentWeb.Site.RootWeb.customListTemplates.Add(new SPListTemplate(strName, BaseTemplate) { Source = this });
+			var root = ParentWeb.Site.RootWeb;
+			var gallery = root.Lists.TryGetList("List Template Gallery");
+			if (gallery == null)
+			{
+				gallery = root.Lists[root.Lists.Add("List Template Gallery", "", SPListTemplateType.ListTemplateCatalog)];
+				gallery.Hidden = true;
+			}
+			var entry = gallery.Items.Add();
+			entry["Title"] = strName;
+			entry.Update();
+			root.customListTemplates.Add(new SPListTemplate(strName, BaseTemplate) { Source = this, Entry = entry, SaveData = bSaveData });
 		}
 
 		public void Update() { }
@@ -164,6 +177,14 @@ namespace Microsoft.SharePoint
 					if (list.ContentTypes[ct.Name] == null) list.ContentTypes.Add(ct);
 				list.ContentTypesEnabled = src.ContentTypesEnabled; list.EnableModeration = src.EnableModeration;
 				list.EnableVersioning = src.EnableVersioning; list.OnQuickLaunch = src.OnQuickLaunch;
+				if (template.SaveData)
+					foreach (SPListItem item in src.Items)
+					{
+						var copy = list.Items.Add();
+						foreach (SPField f in src.Fields)
+							if (!f.ReadOnlyField && item[f.Id] != null) copy[f.InternalName] = item[f.Id];
+						copy.Update();
+					}
 			}
 			return id;
 		}
@@ -204,18 +225,20 @@ namespace Microsoft.SharePoint
 		public string Name { get; private set; }
 		public SPListTemplateType Type { get; private set; }
 		internal SPList Source;
+		internal SPListItem Entry;
+		internal bool SaveData;
 	}
 
 	public class SPListTemplateCollection : SPBaseCollection
 	{
 		readonly List<SPListTemplate> list = new List<SPListTemplate>();
-		protected override IList Items { get { return list; } }
+		protected override IList Items { get { list.RemoveAll(t => t.Entry != null && !t.Entry.ParentList.all.Contains(t.Entry)); return list; } }
 		internal void Add(SPListTemplate t) { list.RemoveAll(x => x.Name == t.Name); list.Add(t); }
 		public SPListTemplate this[string name]
 		{
 			get
 			{
-				var t = list.FirstOrDefault(x => x.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+				var t = Items.Cast<SPListTemplate>().FirstOrDefault(x => x.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
 				if (t == null) throw new ArgumentException("List template " + name + " not found.");
 				return t;
 			}
@@ -243,11 +266,24 @@ namespace Microsoft.SharePoint
 		internal readonly List<SPEventReceiverDefinition> list = new List<SPEventReceiverDefinition>();
 		protected override IList Items { get { return list; } }
 		public SPEventReceiverDefinition Add() { var d = new SPEventReceiverDefinition { Owner = this }; list.Add(d); return d; }
+
+		// False when a receiver returned false (SharePoint's properties.Cancel).
+		internal bool Fire(SPEventReceiverType type, SPListItem item)
+		{
+			bool go = true;
+			foreach (var d in list.Where(r => r.Type == type).ToList())
+			{
+				var t = Type.GetType(d.Class + ", " + d.Assembly, true);
+				var m = t.GetMethod(type.ToString(), new[] { typeof(SPListItem) });
+				if (false.Equals(m.Invoke(m.IsStatic ? null : Activator.CreateInstance(t), new object[] { item }))) go = false;
+			}
+			return go;
+		}
 	}
 
 	public enum SPListTemplateType
 	{
-		GenericList = 100, DocumentLibrary = 101, Events = 106, Tasks = 107, PictureLibrary = 109, XMLForm = 115, Issues = 1100
+		GenericList = 100, DocumentLibrary = 101, Events = 106, Tasks = 107, PictureLibrary = 109, ListTemplateCatalog = 114, XMLForm = 115, Issues = 1100
 	}
 
 	public enum SPBaseType

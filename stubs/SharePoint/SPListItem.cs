@@ -2,6 +2,8 @@
 // SPModerationInformation, SPAttachmentCollection and SPQuery (Microsoft.SharePoint). Values are kept by
 // field internal name; Update on a versioned list adds a version (Versions[0] is the latest), and on a
 // moderated list sets the item Pending unless ModerationInformation.Status was set since the last save.
+// Saving calls the list's ItemAdded or ItemUpdated receivers, Delete its ItemDeleting receivers first
+// (one returning false cancels the delete).
 // SPQuery's CAML <Where> (Eq, Neq, Contains, BeginsWith, Gt, Lt, Geq, Leq, IsNull, IsNotNull, And, Or) and
 // <OrderBy> are evaluated over the values.
 using System;
@@ -106,6 +108,7 @@ namespace Microsoft.SharePoint
 				case "FileRef": return SPSite.Combine(Web.ServerRelativeUrl, Url);
 				case "FileDirRef": return SPSite.Combine(Web.ServerRelativeUrl, FolderUrl);
 				case "GUID": return UniqueId;
+				case "UniqueId": return ID + ";#{" + UniqueId + "}";
 				case "_UIVersionString": return versions.Count == 0 ? "1.0" : versions[0].VersionLabel;
 			}
 			object v;
@@ -161,12 +164,14 @@ namespace Microsoft.SharePoint
 			else
 				versions[0].Snapshot();
 			if (!list.EnableVersioning && versions.Count > 1) versions.RemoveRange(1, versions.Count - 1);
+			list.EventReceivers.Fire(isNew ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated, this);
 		}
 
 		static string UserValue(SPUser u) { return u.ID + ";#" + u.Name; }
 
 		public void Delete()
 		{
+			if (!ParentList.EventReceivers.Fire(SPEventReceiverType.ItemDeleting, this)) return;
 			ParentList.all.Remove(this);
 			if (file != null && file.ParentFolder != null) file.ParentFolder.Files.Remove(file);
 			if (folder != null && folder.ParentFolder != null) folder.ParentFolder.SubFolders.Remove(folder);

@@ -1,7 +1,8 @@
 // Stand-in for SharePoint 2010's SPSite, SPWeb and SPWebCollection (Microsoft.SharePoint): an in-memory farm.
 // A host builds a site collection with SPSite.Create("http://host/sites/x", "Title"), which registers it by URL
 // and id; new SPSite(url) / new SPSite(guid) then find it (longest URL prefix), sub webs come from
-// web.Webs.Add(...). The current user is SPSite.CurrentLoginName (settable by the host).
+// web.Webs.Add(...). The current user is SPSite.CurrentLoginName (settable by the host); a host may set a
+// site's or web's ID to line up with existing data.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -72,7 +73,7 @@ namespace Microsoft.SharePoint
 		}
 
 		internal SPSite Home { get { return home; } }
-		public Guid ID { get { return id; } }
+		public Guid ID { get { return id; } set { id = value; } }
 		public string Url { get { return url; } }
 		public string ServerRelativeUrl { get { return UrlPath(url); } }
 		public SPWeb RootWeb { get { return rootWeb; } }
@@ -151,12 +152,17 @@ namespace Microsoft.SharePoint
 			RootFolder = new SPFolder(this, null, null, "");
 			Webs = new SPWebCollection(site, this, children);
 			QuickLaunchEnabled = true;
-			if (parent == null) SPContentType.AddBuiltIns(this);
+			if (parent == null)
+			{
+				// The root web holds the built-in site column Title, which the built-in content types link.
+				Fields.AddBuiltIn(SPBuiltInFieldId.Title, "Title", "Title", "Text", false, false);
+				SPContentType.AddBuiltIns(this);
+			}
 		}
 
 		internal SPWeb(SPSite site, string name) { this.site = site; this.name = name; exists = false; }
 
-		public Guid ID { get; private set; }
+		public Guid ID { get; set; }
 		public string Name { get { return name; } set { name = value; } }
 		public string Title { get; set; }
 		public string Description { get; set; }
@@ -328,7 +334,8 @@ namespace Microsoft.SharePoint
 			}
 		}
 
-		public string[] Names { get { return webs.Select(w => w.Name).ToArray(); } }
+		// A site collection's AllWebs names its webs by site-relative URL.
+		public string[] Names { get { return webs.Select(w => parent == null ? w.SiteRelativeUrl : w.Name).ToArray(); } }
 
 		public SPWeb Add(string strWebUrl, string strTitle, string strDescription, uint nLCID, SPWebTemplate webTemplate, bool useUniquePermissions, bool bConvertIfThere)
 		{
@@ -337,7 +344,15 @@ namespace Microsoft.SharePoint
 
 		public SPWeb Add(string strWebUrl, string strTitle, string strDescription, uint nLCID, string webTemplate, bool useUniquePermissions, bool bConvertIfThere)
 		{
-			if (parent == null) throw new InvalidOperationException("Webs are added through a web's Webs collection.");
+			if (parent == null)
+			{
+				// AllWebs.Add takes a site-relative URL: the web is added under the web of its parent path.
+				string rel = strWebUrl.Trim('/');
+				int cut = rel.LastIndexOf('/');
+				var under = cut < 0 ? site.RootWeb : webs.FirstOrDefault(w => w.SiteRelativeUrl.Equals(rel.Substring(0, cut), StringComparison.OrdinalIgnoreCase));
+				if (under == null) throw new SPException("The parent web of \"" + rel + "\" does not exist.");
+				return under.Webs.Add(rel.Substring(cut + 1), strTitle, strDescription, nLCID, webTemplate, useUniquePermissions, bConvertIfThere);
+			}
 			string name = strWebUrl.Trim('/');
 			if (webs.Any(w => w.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
 				throw new SPException("A web named \"" + name + "\" already exists.");

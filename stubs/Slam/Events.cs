@@ -121,7 +121,11 @@ namespace Slam.Events
 
 		public static bool ItemUpdated(SPListItem item) { return Fire(item, SlamEvent.ItemUpdated, "Update"); }
 
-		public static bool ItemDeleting(SPListItem item) { return Fire(item, null, "Delete"); }
+		// False keeps the item (the deleter retired or restored it, or prevents the delete).
+		public static bool ItemDeleting(SPListItem item)
+		{
+			return EventUtility.Disabled || !SlamTypes.IsActivated(item.ParentList) || item.GetSlamConfiguredType() == null || Fire(item, null, "Delete");
+		}
 
 		static bool Fire(SPListItem item, SlamEvent? slamEvent, string operation)
 		{

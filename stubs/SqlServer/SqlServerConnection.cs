@@ -97,6 +97,8 @@ namespace SlamCms.Stubs.SqlServer
 			// Guids are stored as text, so the script literals and the bound Guid values compare.
 			builder["BinaryGUID"] = "False";
 			builder["Default Timeout"] = "30";
+			// As on SQL Server, an open reader on one connection doesn't stop another's commit.
+			builder["Journal Mode"] = "Wal";
 			if (_sqlite != null)
 				_sqlite.Dispose();
 			_sqlite = new SqliteConnection(builder.ConnectionString);
@@ -128,6 +130,9 @@ namespace SlamCms.Stubs.SqlServer
 
 		public override void ChangeDatabase(string databaseName)
 		{
+			// The file's own database is the one it is on (LINQ to SQL's DatabaseExists asks so).
+			if (string.Equals(databaseName, Database, StringComparison.OrdinalIgnoreCase))
+				return;
 			throw new NotSupportedException("A SQLite file is one database; open another connection instead.");
 		}
 

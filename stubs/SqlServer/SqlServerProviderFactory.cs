@@ -40,9 +40,11 @@ namespace SlamCms.Stubs.SqlServer
 		/// Registers the factory under InvariantName for DbProviderFactories.GetFactory, for hosts
 		/// without a system.data/DbProviderFactories entry in their configuration file (tests,
 		/// tools). GetFactory reads a table it copies once from the configuration; this adds the
-		/// factory's row to that table. Registering twice does nothing.
+		/// factory's row to that table. Registering twice does nothing. Given another invariant name
+		/// (System.Data.SqlClient for code that asks for SQL Server's client by name), the factory
+		/// takes that name's row.
 		/// </summary>
-		public static void Register()
+		public static void Register(string invariantName = InvariantName)
 		{
 			var getTable = typeof(DbProviderFactories).GetMethod("GetProviderTable", BindingFlags.Static | BindingFlags.NonPublic);
 			var table = getTable == null ? null : getTable.Invoke(null, null) as DataTable;
@@ -50,8 +52,11 @@ namespace SlamCms.Stubs.SqlServer
 				throw new NotSupportedException("Register " + InvariantName + " under system.data/DbProviderFactories in the configuration file.");
 			lock (table)
 			{
-				if (table.Rows.Find(InvariantName) == null)
-					table.Rows.Add("SlamCms SQL Server stand-in", "T-SQL run on SQLite", InvariantName, typeof(SqlServerProviderFactory).AssemblyQualifiedName);
+				var row = table.Rows.Find(invariantName);
+				if (row != null && (string)row["AssemblyQualifiedName"] != typeof(SqlServerProviderFactory).AssemblyQualifiedName)
+					table.Rows.Remove(row);
+				if (table.Rows.Find(invariantName) == null)
+					table.Rows.Add("SlamCms SQL Server stand-in", "T-SQL run on SQLite", invariantName, typeof(SqlServerProviderFactory).AssemblyQualifiedName);
 			}
 		}
 

@@ -1,11 +1,14 @@
 // Stands in for SQL Server (the server side of System.Data.SqlClient): runs a parsed T-SQL batch
 // on SQLite. Plain statements are rewritten by TSqlRewriter and run one by one; if/else,
-// begin/end, declare and set @v run here, their conditions and values computed by SQLite.
+// begin/end, declare and set @v run here, their conditions and values computed by SQLite;
+// create trigger becomes SQLite triggers.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace SlamCms.Stubs.SqlServer
@@ -61,8 +64,82 @@ namespace SlamCms.Stubs.SqlServer
 
 		private void Run(string sql)
 		{
+			var trigger = Regex.Match(sql, @"^\s*(create|alter)\s+trigger\s+(.+?)\s+on\s+(.+?)\s+(?:after|for)\s+([\w\s,]+?)\s+as\s+(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			if (trigger.Success)
+			{
+				CreateTrigger(trigger);
+				return;
+			}
 			foreach (var statement in TSqlParser.Parse(sql))
 				Execute(statement);
+		}
+
+		/// <summary>
+		/// create trigger N on T after insert, update as ...: one SQLite trigger per event (N for the
+		/// first, N_event for the others), run for each row; in the body, select C from inserted
+		/// reads the row's new.C and set nocount goes.
+		/// </summary>
+		private void CreateTrigger(Match trigger)
+		{
+			var name = TSqlTokenizer.Tokenize(trigger.Groups[2].Value).Last().Text;
+			var table = TSqlRewriter.Rewrite(TSqlTokenizer.Tokenize(trigger.Groups[3].Value), new List<string>());
+			var body = new StringBuilder();
+			foreach (var statement in TSqlParser.Parse(trigger.Groups[5].Value))
+			{
+				var tokens = statement.Tokens;
+				if (tokens.Count == 0 || (tokens[0].IsWord("set") && tokens.Count > 1 && tokens[1].IsWord("nocount")))
+					continue;
+				for (int i = 0; i + 3 < tokens.Count; i++)
+					if (tokens[i].IsWord("select") && tokens[i + 1].IsName && tokens[i + 2].IsWord("from") && tokens[i + 3].IsWord("inserted"))
+					{
+						tokens.RemoveRange(i + 2, 2);
+						tokens.InsertRange(i + 1, TSqlTokenizer.Tokenize("new ."));
+					}
+				if (tokens[0].IsWord("update") && tokens.Any(t => t.IsWord("inserted")))
+					tokens = UpdateFromInserted(tokens);
+				body.Append(TSqlRewriter.Rewrite(tokens, new List<string>())).Append("; ");
+			}
+			if (trigger.Groups[1].Value.Equals("alter", StringComparison.OrdinalIgnoreCase))
+				DropTrigger(name);
+			var events = trigger.Groups[4].Value.Split(',').Select(e => e.Trim().ToLowerInvariant()).ToList();
+			for (int i = 0; i < events.Count; i++)
+				using (var command = new SqliteCommand("create trigger \"" + name + (i == 0 ? "" : "_" + events[i]) + "\" after " + events[i] + " on " + table + " for each row begin " + body + "end", _connection, _transaction))
+					command.ExecuteNonQuery();
+		}
+
+		/// <summary>
+		/// In a trigger, update A set A.C = v from T A, inserted I where A.K = I.K becomes
+		/// update T set C = v where K = new.K.
+		/// </summary>
+		private static List<TSqlToken> UpdateFromInserted(List<TSqlToken> tokens)
+		{
+			int from = tokens.FindIndex(t => t.IsWord("from")), where = tokens.FindIndex(t => t.IsWord("where"));
+			var sources = new List<List<TSqlToken>> { new List<TSqlToken>() };
+			foreach (var token in tokens.GetRange(from + 1, (where < 0 ? tokens.Count : where) - from - 1))
+				if (token.IsSymbol(","))
+					sources.Add(new List<TSqlToken>());
+				else
+					sources[sources.Count - 1].Add(token);
+			var alias = tokens[1].Text;
+			var inserted = sources.First(p => p[0].IsWord("inserted")).Last().Text;
+			var result = new List<TSqlToken> { tokens[0] };
+			var target = sources.First(p => p.Last().Text == alias);
+			result.AddRange(target.Take(target.Count - 1));
+			result.AddRange(tokens.GetRange(2, from - 2));
+			if (where >= 0)
+				result.AddRange(tokens.Skip(where));
+			for (int k = result.Count - 2; k > 0; k--)
+				if (result[k + 1].IsSymbol(".") && result[k].Text == alias)
+					result.RemoveRange(k, 2);
+				else if (result[k + 1].IsSymbol(".") && result[k].Text == inserted)
+					result[k] = new TSqlToken(TSqlToken.TokenKind.Word, "new");
+			return result;
+		}
+
+		private void DropTrigger(string name)
+		{
+			using (var command = new SqliteCommand("drop trigger if exists \"" + name + "\"; drop trigger if exists \"" + name + "_update\"; drop trigger if exists \"" + name + "_delete\"", _connection, _transaction))
+				command.ExecuteNonQuery();
 		}
 
 		private void Execute(TSqlStatement statement)
@@ -114,6 +191,14 @@ namespace SlamCms.Stubs.SqlServer
 			// The rewriter drops schema names ([SLAM].X is X), so a schema needs no creating.
 			if (first.IsWord("create") && tokens.Count == 3 && tokens[1].IsWord("schema"))
 				return;
+			// A default is part of its column in SQLite: it goes when the column is dropped.
+			if (first.IsWord("alter") && tokens.Where((t, i) => t.IsWord("drop") && i + 1 < tokens.Count && tokens[i + 1].IsWord("constraint")).Any())
+				return;
+			if (first.IsWord("drop") && tokens.Count > 2 && tokens[1].IsWord("trigger"))
+			{
+				DropTrigger(tokens.Last().Text);
+				return;
+			}
 			if (first.IsWord("select"))
 			{
 				if (tokens.Count > 2 && tokens[1].Kind == TSqlToken.TokenKind.Variable && tokens[2].IsSymbol("="))

@@ -171,6 +171,9 @@ namespace SlamCms.Stubs.SqlServer
 							sawSelectOrValues = true;
 						else if (token.IsWord("set") && kind == "update" && !sawSet)
 							sawSet = true;
+						else if (kind == "alter" && token.IsWord("drop", "alter") && Peek(1) != null && Peek(1).IsWord("column", "constraint"))
+						{
+						}
 						else
 							break;
 					}

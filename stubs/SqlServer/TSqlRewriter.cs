@@ -3,6 +3,7 @@
 // answered here.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -26,6 +27,7 @@ namespace SlamCms.Stubs.SqlServer
 			RemoveTableHints(tokens);
 			RemoveSchemas(tokens);
 			RewriteCreateTable(tokens);
+			RewriteAlterTableAdd(tokens);
 			RewriteTop(tokens);
 			RewriteFunctions(tokens);
 			RewriteStringConcatenation(tokens);
@@ -145,13 +147,28 @@ namespace SlamCms.Stubs.SqlServer
 			tokens.InsertRange(open + 1, body);
 		}
 
+		/// <summary>
+		/// alter table T add C type ...: the column is written as in create table.
+		/// </summary>
+		private static void RewriteAlterTableAdd(List<TSqlToken> tokens)
+		{
+			if (tokens.Count < 5 || !tokens[0].IsWord("alter") || !tokens[1].IsWord("table"))
+				return;
+			var add = tokens.FindIndex(t => t.IsWord("add"));
+			if (add < 0 || add + 2 >= tokens.Count || tokens[add + 1].IsWord("constraint", "primary", "foreign", "unique", "check"))
+				return;
+			var column = RewriteColumn(tokens.GetRange(add + 1, tokens.Count - add - 1));
+			tokens.RemoveRange(add + 1, tokens.Count - add - 1);
+			tokens.AddRange(column);
+		}
+
 		private static List<TSqlToken> RewriteColumn(List<TSqlToken> column)
 		{
 			if (column.Count < 2 || column[0].IsWord("constraint", "primary", "unique", "foreign", "check", "index"))
 				return column;
 			var result = new List<TSqlToken> { column[0], column[1] };
 			int i = 2;
-			bool textType = column[1].IsWord(TextTypes);
+			bool textType = column[1].IsName && TextTypes.Contains(column[1].Text, StringComparer.OrdinalIgnoreCase);
 			if (i < column.Count && column[i].IsSymbol("("))
 			{
 				var close = FindClose(column, i);
@@ -252,22 +269,100 @@ namespace SlamCms.Stubs.SqlServer
 				}
 				else if (call && token.IsWord(DatePartFunctions) && i + 2 < tokens.Count && tokens[i + 2].Kind == TSqlToken.TokenKind.Word)
 					tokens[i + 2] = new TSqlToken(TSqlToken.TokenKind.String, tokens[i + 2].Text);
-				else if (call && token.IsWord("object_id") && i + 3 < tokens.Count && tokens[i + 2].Kind == TSqlToken.TokenKind.String && tokens[i + 3].IsSymbol(")"))
+				else if (call && token.IsWord("object_id", "col_length", "schema_id") && i + 3 < tokens.Count && tokens[i + 2].Kind == TSqlToken.TokenKind.String)
+					RewriteCatalogFunction(tokens, i);
+				else if (call && token.IsWord("convert"))
+					RewriteConvert(tokens, i);
+				else if (token.IsWord("information_schema", "sys") && i + 2 < tokens.Count && tokens[i + 1].IsSymbol(".") && tokens[i + 2].IsWord("tables", "triggers"))
 				{
-					var name = tokens[i + 2].Text;
-					var master = "sqlite_master";
-					if (name.StartsWith("tempdb.", StringComparison.OrdinalIgnoreCase))
-					{
-						master = "sqlite_temp_master";
-						name = name.Substring(name.LastIndexOf('.') + 1);
-					}
-					name = TSqlTokenizer.Tokenize(name).Last().Text;
-					tokens.RemoveRange(i, 4);
-					var lookup = TSqlTokenizer.Tokenize("(select 1 from " + master + " where type = 'table' and name = @name)");
-					lookup[lookup.Count - 2] = new TSqlToken(TSqlToken.TokenKind.String, name);
-					tokens.InsertRange(i, lookup);
+					// The tables (each dbo's) and the triggers (each object_id 1, as object_id gives).
+					var trigger = tokens[i + 2].IsWord("triggers");
+					tokens.RemoveRange(i, 3);
+					tokens.InsertRange(i, TSqlTokenizer.Tokenize(trigger ? "(select 1 as object_id, name from sqlite_master where type = 'trigger')"
+						: "(select 'dbo' as TABLE_SCHEMA, name as TABLE_NAME from sqlite_master where type = 'table')"));
+				}
+				else if (token.IsWord("information_schema") && i + 2 < tokens.Count && tokens[i + 1].IsSymbol(".") && tokens[i + 2].IsWord("columns"))
+				{
+					// The columns of every table (the schema is dropped, so each is dbo's); DATA_TYPE is
+					// the declared type without its length.
+					tokens.RemoveRange(i, 3);
+					tokens.InsertRange(i, TSqlTokenizer.Tokenize("(select 'dbo' as TABLE_SCHEMA, m.name as TABLE_NAME, p.name as COLUMN_NAME, "
+						+ "lower(replace(replace(replace(case when instr(p.type, '(') > 0 then substr(p.type, 1, instr(p.type, '(') - 1) else p.type end, '\"', ''), '[', ''), ']', '')) as DATA_TYPE, "
+						+ "p.cid + 1 as ORDINAL_POSITION from sqlite_master m join pragma_table_info(m.name) p where m.type = 'table')"));
 				}
 			}
+		}
+
+		/// <summary>
+		/// object_id('X'[, 'U'|'TR'|'V']) asks sqlite_master (sqlite_temp_master for tempdb..#X);
+		/// col_length('T', 'C') is 1 when T has column C, else null; schema_id('S') is 1 for the
+		/// schemas the rewriter drops, else null.
+		/// </summary>
+		private static void RewriteCatalogFunction(List<TSqlToken> tokens, int i)
+		{
+			var close = FindClose(tokens, i + 1);
+			var args = tokens.GetRange(i + 2, close - i - 2).Where(t => t.Kind == TSqlToken.TokenKind.String).Select(t => t.Text).ToList();
+			var name = args[0];
+			string sql;
+			if (tokens[i].IsWord("schema_id"))
+				sql = Schemas.Contains(name.Trim('[', ']'), StringComparer.OrdinalIgnoreCase) ? "1" : "null";
+			else if (tokens[i].IsWord("col_length"))
+				sql = "(select 1 from pragma_table_info(@name) where name = @column)";
+			else
+			{
+				var master = "sqlite_master";
+				if (name.StartsWith("tempdb.", StringComparison.OrdinalIgnoreCase))
+				{
+					master = "sqlite_temp_master";
+					name = name.Substring(name.LastIndexOf('.') + 1);
+				}
+				var type = args.Count < 2 ? "" : args[1].Trim().ToUpperInvariant();
+				sql = "(select 1 from " + master + " where " + (type == "TR" ? "type = 'trigger'" : type == "V" ? "type = 'view'" : type == "U" ? "type = 'table'" : "type <> 'index'") + " and name = @name)";
+			}
+			var lookup = TSqlTokenizer.Tokenize(sql);
+			for (int k = 0; k < lookup.Count; k++)
+				if (lookup[k].Kind == TSqlToken.TokenKind.Variable)
+					lookup[k] = new TSqlToken(TSqlToken.TokenKind.String, lookup[k].Text == "@name" ? TSqlTokenizer.Tokenize(name).Last().Text : args[1]);
+			tokens.RemoveRange(i, close - i + 1);
+			tokens.InsertRange(i, lookup);
+		}
+
+		/// <summary>
+		/// convert(type, x[, style]) → cast(x as type); a string literal converted to datetime in
+		/// style 101 (mm/dd/yyyy) becomes the ISO text SQLite compares and reads back.
+		/// </summary>
+		private static void RewriteConvert(List<TSqlToken> tokens, int i)
+		{
+			int close = FindClose(tokens, i + 1);
+			var parts = new List<List<TSqlToken>> { new List<TSqlToken>() };
+			for (int k = i + 2, depth = 0; k < close; k++)
+			{
+				if (tokens[k].IsSymbol("("))
+					depth++;
+				else if (tokens[k].IsSymbol(")"))
+					depth--;
+				if (depth == 0 && tokens[k].IsSymbol(","))
+					parts.Add(new List<TSqlToken>());
+				else
+					parts[parts.Count - 1].Add(tokens[k]);
+			}
+			if (parts.Count < 2)
+				return;
+			DateTime date;
+			List<TSqlToken> call;
+			if (parts[0][0].IsWord("datetime", "date", "datetime2", "smalldatetime") && parts[1].Count == 1 && parts[1][0].Kind == TSqlToken.TokenKind.String
+				&& DateTime.TryParse(parts[1][0].Text, parts.Count > 2 ? CultureInfo.GetCultureInfo("en-US") : CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+				call = new List<TSqlToken> { new TSqlToken(TSqlToken.TokenKind.String, date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)) };
+			else
+			{
+				call = TSqlTokenizer.Tokenize("cast(");
+				call.AddRange(parts[1]);
+				call.Add(new TSqlToken(TSqlToken.TokenKind.Word, "as"));
+				call.AddRange(parts[0]);
+				call.Add(new TSqlToken(TSqlToken.TokenKind.Symbol, ")"));
+			}
+			tokens.RemoveRange(i, close - i + 1);
+			tokens.InsertRange(i, call);
 		}
 
 		/// <summary>

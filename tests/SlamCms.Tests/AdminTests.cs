@@ -297,6 +297,16 @@ namespace SlamCms.Tests
 
         // Helpers
 
+        [Fact]
+        public void VersionAnswersTheAssemblyVersionsVersionCheckReads()
+        {
+            var http = new FakeHttpContext("/_admin/version");
+            var result = Assert.IsType<JsonResult>(Create(new VersionController(), http, "admin").Index());
+            Func<object, string, object> get = (o, name) => o.GetType().GetProperty(name).GetValue(o);
+            Assert.Equal(typeof(VersionController).Assembly.GetName().Version.ToString(), get(get(result.Data, "SlamCmsCore"), "AssemblyVersion"));
+            Assert.NotNull(get(get(result.Data, "SlamCms"), "AssemblyVersion"));
+        }
+
         private static T Create<T>(T controller, HttpContextBase http, string area) where T : Controller
         {
             var routeData = new RouteData();

@@ -93,7 +93,7 @@ namespace SlamCms.Data {
 			TagTreeNode parentNode = null;
 			TagTreeNode node;
 
-			foreach (var position in tagHierarchy) {
+			foreach (var position in ParentsFirst(tagHierarchy)) {
 				if (tagDictionary.TryGetValue(position.TagId, out tag)) {
 					if (!position.ParentPositionId.HasValue) {
 						parentNode = tagTree.Root.Children.FirstOrDefault(n => n.TagCategory.TagCategoryId == position.TagCategoryId);
@@ -123,6 +123,24 @@ namespace SlamCms.Data {
 					parentNode.Children.Add(node);
 				}
 			}
+		}
+
+		// SortOrder orders siblings (the SharePoint tag manager numbers each group of siblings from 1),
+		// so a child may sort before its parent: parents are placed first, each group kept in order.
+		// Positions whose parent is missing come last and fail there.
+		private static IEnumerable<TagHierarchyPosition> ParentsFirst(IEnumerable<TagHierarchyPosition> tagHierarchy) {
+			var pending = tagHierarchy.ToList();
+			var placed = new HashSet<int>();
+			var ordered = new List<TagHierarchyPosition>();
+			while (true) {
+				var ready = pending.Where(p => !p.ParentPositionId.HasValue || placed.Contains(p.ParentPositionId.Value)).ToList();
+				if (ready.Count == 0)
+					break;
+				ordered.AddRange(ready);
+				placed.UnionWith(ready.Select(p => p.PositionId));
+				pending = pending.Except(ready).ToList();
+			}
+			return ordered.Concat(pending);
 		}
 
 		private string[] GetIdentifiers(TagTreeNode node) {

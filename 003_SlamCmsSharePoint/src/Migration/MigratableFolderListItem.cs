@@ -32,7 +32,7 @@ namespace SlamCms.SharePoint.Migration
         
         public override XElement ToXml()
         {
-            var element = new XElement("FolderListItem");
+            var element = new XElement("FolderListItem", new XAttribute("ListRelativeId", ListRelativeId));
 
             if (!string.IsNullOrEmpty(SlamId))
             {

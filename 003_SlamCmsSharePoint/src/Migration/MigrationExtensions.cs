@@ -472,9 +472,11 @@ namespace SlamCms.SharePoint.Migration
             if (site.QuickLaunchEnabled)
             {
                 iSite.QuickLaunchItems = Export(site.Navigation.QuickLaunch);
-                // Quick launch URLs are stored relative to the collection path, and import puts
-                // the target collection's path back on.
-                iSite.QuickLaunchItems.ForEach(i => i.Url = i.Url.Substring(site.Site.ServerRelativeUrl.Length));
+                // Quick launch URLs, children's too, are stored relative to the collection path,
+                // and import puts the target collection's path back on.
+                Action<List<MigratableQuickLaunchItem>> cut = null;
+                cut = items => items.ForEach(i => { i.Url = i.Url.Substring(site.Site.ServerRelativeUrl.Length); cut(i.Children); });
+                cut(iSite.QuickLaunchItems);
             }
 
             foreach (System.Collections.DictionaryEntry property in site.Properties)
@@ -1813,8 +1815,8 @@ namespace SlamCms.SharePoint.Migration
             SPFieldCollection collection = null;
 
             // A link from a list-only column resolves against the owning list's fields. Otherwise
-            // it resolves against the fields of the source web. If neither is found, collection
-            // stays null and the lookup below throws.
+            // it resolves against the fields of the source web. If neither is found, no link is
+            // added.
             if (string.IsNullOrEmpty(iFieldLink.SourceList) == false)
             {
                 //this is a list-specific field; there are some peculiar cases where field might not exist but site column may be what drives resulting field
@@ -1832,7 +1834,7 @@ namespace SlamCms.SharePoint.Migration
                 }
             }
 
-            var field = collection.Cast<SPField>().Where(o => o.StaticName.Equals(iFieldLink.StaticName)).FirstOrDefault();
+            var field = collection == null ? null : collection.Cast<SPField>().Where(o => o.StaticName.Equals(iFieldLink.StaticName)).FirstOrDefault();
 
             // A link is added only when the field resolves and is not already linked by id.
             if (field != null && contentType.FieldLinks.Cast<SPFieldLink>().Any(f => f.Id == field.Id) == false)

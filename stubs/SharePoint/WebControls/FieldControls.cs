@@ -129,11 +129,12 @@ namespace Microsoft.SharePoint.WebControls
 
 		public BaseFieldControl() { IsValid = true; }
 
+		// Display mode renders this template, or without one the item's value as text.
 		public virtual string DisplayTemplateName { get { return displayTemplateName; } set { displayTemplateName = value; } }
 
 		public override string TemplateName
 		{
-			get { return ControlMode == SPControlMode.Display && !string.IsNullOrEmpty(DisplayTemplateName) ? DisplayTemplateName : base.TemplateName; }
+			get { return ControlMode == SPControlMode.Display ? DisplayTemplateName : base.TemplateName; }
 			set { base.TemplateName = value; }
 		}
 
@@ -185,6 +186,13 @@ namespace Microsoft.SharePoint.WebControls
 		}
 
 		public virtual void UpdateFieldValueInItem() { ItemFieldValue = Value; }
+
+		// The template's controls exist once the control has loaded.
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			EnsureChildControls();
+		}
 
 		protected override void Render(HtmlTextWriter output)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Data.Linq;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -23,7 +24,9 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem.Data
         // connection string to the SQL database.
         public DataService(string connectionString)
         {
-            this._dataContext = new DataContext(connectionString);
+            var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection();
+            connection.ConnectionString = connectionString;
+            this._dataContext = new DataContext(connection);
             this._connectionString = connectionString;
         }
 

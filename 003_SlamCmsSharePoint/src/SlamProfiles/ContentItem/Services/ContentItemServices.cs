@@ -131,7 +131,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem.Services
                 var list = web.Name == Constants.SiteNames.GlobalSettings ? web.Lists.TryGetList(Constants.ListNames.ContentTypes) : null;
                 var item = list == null ? null : list.Items.Cast<SPListItem>().FirstOrDefault(i => name.Equals(i.Title, StringComparison.OrdinalIgnoreCase));
 
-                if (item != null)
+                if (item != null && item.GetUniqueId() != null)
                 {
                     return item.GetUniqueId();
                 }

@@ -1,0 +1,57 @@
+using System;
+using Microsoft.SharePoint;
+using Slam.Events;
+using SlamCms.Stubs.SqlServer;
+
+namespace SharePointHost
+{
+	/// <summary>
+	/// The content lists SLAM copies (slam.config's types), with the ids of the demo database's
+	/// [SLAM].[Site] and [SLAM].[List] rows so that their items show in the demo's zone, and SLAM
+	/// activated on them as its activation leaves a list: the SLAM ID field and the "SLAM ..."
+	/// receivers. Code asking for SQL Server's client by name gets the stand-in.
+	/// </summary>
+	public partial class Farm
+	{
+		public SPList Articles { get; private set; }
+		public SPList Faqs { get; private set; }
+		public SPList Tags { get; private set; }
+
+		partial void BuildContent()
+		{
+			SqlServerProviderFactory.Register("System.Data.SqlClient");
+			Site.ID = new Guid("5c000000-0000-4000-8000-000000000001");
+			KnowledgeCenter.ID = new Guid("51000000-0000-4000-8000-000000000001");
+			Events.ID = new Guid("51000000-0000-4000-8000-000000000002");
+			Articles = ContentList(KnowledgeCenter, "Articles", "1a000000-0000-4000-8000-000000000001", "Description", "PageContent", "ThumbnailImageUrl");
+			Faqs = ContentList(KnowledgeCenter, "Faqs", "1a000000-0000-4000-8000-000000000003", "Answer", "ThumbnailImageUrl");
+			Tags = ContentList(KnowledgeCenter, "Tags", "1a000000-0000-4000-8000-000000000005", "Identifier");
+			Tags.Fields.Add("HideInTagMenu", SPFieldType.Boolean, false);
+			var tag = new SPContentType(RootWeb.ContentTypes["Item"], RootWeb.ContentTypes, "Tag");
+			RootWeb.ContentTypes.Add(tag);
+			Tags.ContentTypes.Add(tag);
+		}
+
+		// A moderated, versioned list with Note fields, activated for SLAM.
+		static SPList ContentList(SPWeb web, string title, string id, params string[] fields)
+		{
+			var list = web.Lists[web.Lists.Add(title, "", SPListTemplateType.GenericList)];
+			list.ID = new Guid(id);
+			list.EnableModeration = list.EnableVersioning = true;
+			foreach (var field in fields)
+				list.Fields.Add(field, SPFieldType.Note, false);
+			list.Fields.Add("SLAM ID", SPFieldType.Text, false);
+			foreach (var type in new[] { SPEventReceiverType.ItemAdded, SPEventReceiverType.ItemUpdated, SPEventReceiverType.ItemDeleting })
+			{
+				var receiver = list.EventReceivers.Add();
+				receiver.Name = "SLAM " + type;
+				receiver.Type = type;
+				receiver.Assembly = typeof(SlamItemEvents).Assembly.FullName;
+				receiver.Class = typeof(SlamItemEvents).FullName;
+				receiver.Update();
+			}
+			list.Update();
+			return list;
+		}
+	}
+}

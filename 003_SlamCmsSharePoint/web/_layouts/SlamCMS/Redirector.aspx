@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="SlamCms.SharePoint.Redirector, SlamCms.SharePoint" AutoEventWireup="true" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="SlamCms.SharePoint.SlamCmsFileUpload, SlamCms.SharePoint" AutoEventWireup="true" %>

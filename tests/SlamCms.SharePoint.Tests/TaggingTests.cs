@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using SharePointHost;
+using Xunit;
+
+namespace SlamCms.SharePoint.Tests
+{
+	[Collection("Host")]
+	public class TaggingTests
+	{
+		private readonly HostFixture _host;
+
+		public TaggingTests(HostFixture host)
+		{
+			_host = host;
+		}
+
+		internal static string Run(HostJob job, Farm farm, params string[] args)
+		{
+			return job.Run(farm, args.Select(a => a.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1], StringComparer.OrdinalIgnoreCase));
+		}
+
+		[Fact]
+		public void TagTreeHasTheCategoriesWithTheirTagsNested()
+		{
+			var output = Run(new TagServiceJob(), _host.Farm, "op=GetTagTree", "tagTreeId=main");
+
+			Assert.StartsWith("GET /GlobalSettings/_vti_bin/TagTreeManagerService.svc/GetTagTree", output);
+			// A node's children are written before its key: London under Europe.
+			Assert.Matches("\"key\":\"13\\|13\\|802\\|8\".*\"key\":\"12\\|12\\|801\\|8\"", output);
+			Assert.Contains("\"title\":\"Location\"", output);
+		}
+
+		// A tag placed at sort order 0 and moved under a later sibling still leaves a tree the
+		// front end's data context builds (RemoveTagHierarchyPosition invalidates it).
+		[Fact]
+		public void PlacedAndMovedTagKeepsTheTreeBuildableAndAMissingPositionFails()
+		{
+			var farm = _host.Farm;
+			var placed = Run(new TagServiceJob(), farm, "op=GetNewTreeNodeForExistingTag", "parentKey=1|1", "tagName=Madrid (madrid)", "tagTreeId=main");
+			var key = Regex.Match(placed, "\"key\":\"([^\"]+)\"").Groups[1].Value;
+			Assert.EndsWith("|803|1", key);
+
+			Assert.Contains("200", Run(new TagServiceJob(), farm, "op=MoveTagHierarchyPosition", "key=" + key, "target=2|2|102|1", "mode=over", "tagTreeId=main"));
+			Assert.Contains("200", Run(new TagServiceJob(), farm, "op=RemoveTagHierarchyPosition", "key=" + key));
+			Assert.Contains("500 InvalidOperationException", Run(new TagServiceJob(), farm, "op=RemoveTagHierarchyPosition", "key=" + key));
+		}
+
+		[Fact]
+		public void ReorderedCategoriesReachTheTagCategoriesList()
+		{
+			Run(new TagServiceJob(), _host.Farm, "op=ReorderTagCategories", "orderedTagCategoryKeys=3|8,1|1,2|2");
+
+			var list = _host.Farm.GlobalSettings.Lists["Tag Categories"];
+			Assert.Equal(new[] { 2, 3, 1 }, new[] { 1, 2, 3 }.Select(id => Convert.ToInt32(list.GetItemById(id)["Display Order"])));
+		}
+
+		[Fact]
+		public void DeleteTagNeedsTheRightToDeleteTags()
+		{
+			var tags = _host.Farm.GlobalSettings.Lists["Tags"];
+			Run(new TagServiceJob(), _host.Farm, "op=DeleteTag", "key=7|7|107|1", "user=i:0#.w|demo\\reader");
+			Assert.Equal("internal", tags.GetItemById(7)["Identifier"]);
+
+			Run(new TagServiceJob(), _host.Farm, "op=DeleteTag", "key=7|7|107|1");
+			Assert.DoesNotContain(tags.Items.Cast<Microsoft.SharePoint.SPListItem>(), i => i.ID == 7);
+			Assert.DoesNotContain("|107|", Run(new TagServiceJob(), _host.Farm, "op=GetTagTree", "tagTreeId=main"));
+		}
+	}
+}
