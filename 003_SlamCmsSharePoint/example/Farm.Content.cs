@@ -1,6 +1,7 @@
 using System;
 using Microsoft.SharePoint;
 using Slam.Events;
+using Slam.FieldTypes;
 using SlamCms.Stubs.SqlServer;
 
 namespace SharePointHost
@@ -9,7 +10,8 @@ namespace SharePointHost
 	/// The content lists SLAM copies (slam.config's types), with the ids of the demo database's
 	/// [SLAM].[Site] and [SLAM].[List] rows so that their items show in the demo's zone, and SLAM
 	/// activated on them as its activation leaves a list: the SLAM ID field and the "SLAM ..."
-	/// receivers. Code asking for SQL Server's client by name gets the stand-in.
+	/// receivers; Articles and Faqs have a "Feature On" field for tags and feature locations. Code
+	/// asking for SQL Server's client by name gets the stand-in.
 	/// </summary>
 	public partial class Farm
 	{
@@ -25,6 +27,15 @@ namespace SharePointHost
 			Events.ID = new Guid("51000000-0000-4000-8000-000000000002");
 			Articles = ContentList(KnowledgeCenter, "Articles", "1a000000-0000-4000-8000-000000000001", "Description", "PageContent", "ThumbnailImageUrl");
 			Faqs = ContentList(KnowledgeCenter, "Faqs", "1a000000-0000-4000-8000-000000000003", "Answer", "ThumbnailImageUrl");
+			// Tags and feature locations the profile copies (the tagging UI's FeatureOnTagField control,
+			// not in this project, writes "##id;title;level;Tag|FeatureLocation##...").
+			foreach (var list in new[] { Articles, Faqs })
+			{
+				list.Fields.Add(new SlamField(list.Fields, "Feature On"));
+				var featureOn = (SlamField)list.Fields.GetField("Feature On");
+				featureOn.UserControl = "FeatureOnTagField";
+				featureOn.Update();
+			}
 			Tags = ContentList(KnowledgeCenter, "Tags", "1a000000-0000-4000-8000-000000000005", "Identifier");
 			Tags.Fields.Add("HideInTagMenu", SPFieldType.Boolean, false);
 			var tag = new SPContentType(RootWeb.ContentTypes["Item"], RootWeb.ContentTypes, "Tag");

@@ -30,6 +30,30 @@ namespace SharePointHost
 			AddItems(lists["Feature Locations"], "home Home page");
 			AddItems(lists["Site/List Defaults"], "events-list Events list", "documents-library Documents library");
 			AddItems(lists["Zones"], "default SlamCms Demo");
+
+			// The demo's users and groups as SharePoint holds them: admin a site administrator,
+			// Editors contributing to the knowledge center, Readers reading it and the events.
+			var admin = RootWeb.EnsureUser("admin");
+			admin.Name = "Site Administrator";
+			admin.Email = "admin@example.com";
+			admin.IsSiteAdmin = true;
+			AddGroup("Editors", "editor", "Content Editor", "Contribute", KnowledgeCenter);
+			AddGroup("Readers", "reader", "Demo Reader", "Read", KnowledgeCenter, Events);
+		}
+
+		private void AddGroup(string name, string login, string userName, string role, params SPWeb[] webs)
+		{
+			var user = RootWeb.EnsureUser(login);
+			user.Name = userName;
+			user.Email = login + "@example.com";
+			RootWeb.SiteGroups.Add(name, user, user, "");
+			foreach (var web in webs)
+			{
+				web.BreakRoleInheritance(false);
+				var assignment = new SPRoleAssignment(RootWeb.SiteGroups[name]);
+				assignment.RoleDefinitionBindings.Add(RootWeb.RoleDefinitions[role]);
+				web.RoleAssignments.Add(assignment);
+			}
 		}
 
 		/// <summary>

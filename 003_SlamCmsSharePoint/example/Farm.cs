@@ -68,7 +68,7 @@ namespace SharePointHost
 				farm.GlobalSettings.Lists.Add(name, "", SPListTemplateType.GenericList);
 			farm.KnowledgeCenter = farm.RootWeb.Webs.Add("knowledge-center", "Knowledge Center", "", 1033, "STS#0", false, false);
 			farm.Events = farm.RootWeb.Webs.Add("events", "Events", "", 1033, "STS#0", false, false);
-			farm.KnowledgeCenter.Lists.Add("Documents", "", SPListTemplateType.DocumentLibrary);
+			ActivateSlam(farm.KnowledgeCenter.Lists[farm.KnowledgeCenter.Lists.Add("Documents", "", SPListTemplateType.DocumentLibrary)]);
 			farm.KnowledgeCenter.Lists.Add("Images", "", SPListTemplateType.PictureLibrary);
 			farm.BuildGlobalSettings();
 			farm.BuildContent();
@@ -97,6 +97,20 @@ namespace SharePointHost
 			if (!File.Exists(Path.Combine(path, "global.asax")))
 				File.WriteAllText(Path.Combine(path, "global.asax"), "<%@ Assembly Name=\"Microsoft.SharePoint\"%><%@ Application Language=\"C#\" Inherits=\"Microsoft.SharePoint.ApplicationRuntime.SPHttpApplication\" %>");
 			return new DirectoryInfo(path);
+		}
+
+		/// <summary>SLAM's item receivers on a list, as its activation leaves them.</summary>
+		public static void ActivateSlam(SPList list)
+		{
+			foreach (var type in new[] { SPEventReceiverType.ItemAdded, SPEventReceiverType.ItemUpdated, SPEventReceiverType.ItemDeleting })
+			{
+				var receiver = list.EventReceivers.Add();
+				receiver.Name = "SLAM " + type;
+				receiver.Type = type;
+				receiver.Assembly = typeof(Slam.Events.SlamItemEvents).Assembly.FullName;
+				receiver.Class = typeof(Slam.Events.SlamItemEvents).FullName;
+				receiver.Update();
+			}
 		}
 
 		partial void BuildGlobalSettings();

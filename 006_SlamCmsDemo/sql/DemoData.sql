@@ -48,8 +48,8 @@ create table [Faq] (
 -- SharePoint structure
 insert into [SLAM].[SiteCollection] ([SiteCollectionID], [ServerRelativeUrl]) values ('5c000000-0000-4000-8000-000000000001', '/')
 
-insert into [SLAM].[Site] ([SiteID], [SiteCollectionID], [Name], [Title], [Url]) values ('51000000-0000-4000-8000-000000000001', '5c000000-0000-4000-8000-000000000001', 'knowledge-center', 'Knowledge Center', '/knowledge-center')
-insert into [SLAM].[Site] ([SiteID], [SiteCollectionID], [Name], [Title], [Url]) values ('51000000-0000-4000-8000-000000000002', '5c000000-0000-4000-8000-000000000001', 'events', 'Events', '/events')
+insert into [SLAM].[Site] ([SiteID], [SiteCollectionID], [Name], [Title], [Url]) values ('51000000-0000-4000-8000-000000000001', '5c000000-0000-4000-8000-000000000001', 'knowledge-center', 'Knowledge Center', 'knowledge-center')
+insert into [SLAM].[Site] ([SiteID], [SiteCollectionID], [Name], [Title], [Url]) values ('51000000-0000-4000-8000-000000000002', '5c000000-0000-4000-8000-000000000001', 'events', 'Events', 'events')
 
 insert into [SLAM].[List] ([ListID], [SiteID], [DefaultViewUrl], [NewFormUrl], [EditFormUrl], [DisplayFormUrl]) values ('1a000000-0000-4000-8000-000000000001', '51000000-0000-4000-8000-000000000001', '/knowledge-center/Lists/Articles/AllItems.aspx', '/knowledge-center/Lists/Articles/NewForm.aspx', '/knowledge-center/Lists/Articles/EditForm.aspx', '/knowledge-center/Lists/Articles/DispForm.aspx')
 insert into [SLAM].[List] ([ListID], [SiteID], [DefaultViewUrl], [NewFormUrl], [EditFormUrl], [DisplayFormUrl]) values ('1a000000-0000-4000-8000-000000000002', '51000000-0000-4000-8000-000000000001', '/knowledge-center/Documents/Forms/AllItems.aspx', '/knowledge-center/Documents/Forms/NewForm.aspx', '/knowledge-center/Documents/Forms/EditForm.aspx', '/knowledge-center/Documents/Forms/DispForm.aspx')

@@ -93,6 +93,8 @@ namespace Microsoft.SharePoint
 		// With pushChangesToLists, the lists' copies of a site column take its new schema (keeping their SourceID).
 		public void Update(bool pushChangesToLists)
 		{
+			if (ParentCollection != null)
+				ParentCollection.Refresh(this);
 			if (!pushChangesToLists || ParentCollection == null || ParentCollection.List != null || ParentCollection.Web == null) return;
 			foreach (SPWeb w in ParentCollection.Web.Site.AllWebs)
 				foreach (SPList l in w.Lists)
@@ -198,6 +200,15 @@ namespace Microsoft.SharePoint
 		public bool ContainsField(string fieldName) { return Find(fieldName) != null; }
 		public bool ContainsFieldWithStaticName(string staticName) { return TryGetFieldByStaticName(staticName) != null; }
 		public bool Contains(Guid id) { return fields.Any(f => f.Id == id); }
+
+		// A field whose schema now names a custom field type is held as that type's field from then on.
+		internal void Refresh(SPField field)
+		{
+			Type t;
+			int i = fields.IndexOf(field);
+			if (i >= 0 && FieldTypes.TryGetValue(field.TypeAsString, out t) && field.GetType() != t)
+				fields[i] = field.CloneInto(this);
+		}
 
 		public SPField CreateNewField(string typeName, string displayName) { return Make(this, typeName, displayName); }
 

@@ -33,7 +33,7 @@ namespace Microsoft.SharePoint
 
 		public override string LoginName { get { return login; } }
 		public string Email { get; set; }
-		internal bool IsSiteAdmin;
+		public bool IsSiteAdmin { get; set; }
 		internal readonly List<SPGroup> memberOf = new List<SPGroup>();
 	}
 

@@ -180,6 +180,7 @@ namespace SlamCms.Stubs.SqlServer
 					return;
 				SqliteFunction.RegisterFunction(typeof(GetDateFunction));
 				SqliteFunction.RegisterFunction(typeof(DateDiffFunction));
+				SqliteFunction.RegisterFunction(typeof(DateAddFunction));
 				_functionsRegistered = true;
 			}
 		}

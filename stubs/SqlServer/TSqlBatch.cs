@@ -84,7 +84,7 @@ namespace SlamCms.Stubs.SqlServer
 			var name = TSqlTokenizer.Tokenize(trigger.Groups[2].Value).Last().Text;
 			var table = TSqlRewriter.Rewrite(TSqlTokenizer.Tokenize(trigger.Groups[3].Value), new List<string>());
 			var body = new StringBuilder();
-			foreach (var statement in TSqlParser.Parse(trigger.Groups[5].Value))
+			foreach (var statement in TSqlParser.Parse(trigger.Groups[5].Value).SelectMany(s => s.Kind == TSqlStatement.StatementKind.Block ? s.Body : new List<TSqlStatement> { s }))
 			{
 				var tokens = statement.Tokens;
 				if (tokens.Count == 0 || (tokens[0].IsWord("set") && tokens.Count > 1 && tokens[1].IsWord("nocount")))

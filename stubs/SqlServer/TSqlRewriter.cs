@@ -14,7 +14,7 @@ namespace SlamCms.Stubs.SqlServer
 		private static readonly string[] TableHints = { "nolock", "readuncommitted", "readcommitted", "rowlock", "updlock", "holdlock", "readpast", "tablock", "tablockx", "paglock", "xlock", "serializable", "repeatableread" };
 		private static readonly string[] Schemas = { "dbo", "slam" };
 		private static readonly string[] TextTypes = { "char", "nchar", "varchar", "nvarchar", "text", "ntext", "uniqueidentifier" };
-		private static readonly string[] DatePartFunctions = { "datediff" };
+		private static readonly string[] DatePartFunctions = { "datediff", "dateadd" };
 
 		/// <summary>
 		/// Rewrites the tokens and returns SQLite text; the @names it refers to are added to
@@ -239,8 +239,8 @@ namespace SlamCms.Stubs.SqlServer
 		/// <summary>
 		/// isnull → ifnull; len(x) → length(rtrim(x)); @@identity and scope_identity() →
 		/// last_insert_rowid(); @@rowcount → changes(); the date part
-		/// of datediff becomes a string for the functions the connection registers
-		/// (getdate, datediff); object_id('X') asks sqlite_master (sqlite_temp_master for
+		/// of datediff and dateadd becomes a string for the functions the connection registers
+		/// (getdate, datediff, dateadd); object_id('X') asks sqlite_master (sqlite_temp_master for
 		/// tempdb..#X).
 		/// </summary>
 		private static void RewriteFunctions(List<TSqlToken> tokens)
@@ -271,6 +271,9 @@ namespace SlamCms.Stubs.SqlServer
 					tokens[i + 2] = new TSqlToken(TSqlToken.TokenKind.String, tokens[i + 2].Text);
 				else if (call && token.IsWord("object_id", "col_length", "schema_id") && i + 3 < tokens.Count && tokens[i + 2].Kind == TSqlToken.TokenKind.String)
 					RewriteCatalogFunction(tokens, i);
+				else if (token.Kind == TSqlToken.TokenKind.String && i > 0 && new[] { "<", ">", "<=", ">=", "=" }.Any(tokens[i - 1].IsSymbol) && System.Text.RegularExpressions.Regex.IsMatch(token.Text, @"^\d{1,2}/\d{1,2}/\d{4}$"))
+					// A date compared as mm/dd/yyyy (us_english) is compared as the ISO text SQLite holds.
+					tokens[i] = new TSqlToken(TSqlToken.TokenKind.String, DateTime.ParseExact(token.Text, "M/d/yyyy", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd"));
 				else if (call && token.IsWord("convert"))
 					RewriteConvert(tokens, i);
 				else if (token.IsWord("information_schema", "sys") && i + 2 < tokens.Count && tokens[i + 1].IsSymbol(".") && tokens[i + 2].IsWord("tables", "triggers"))
@@ -393,13 +396,21 @@ namespace SlamCms.Stubs.SqlServer
 		}
 
 		/// <summary>
-		/// + next to a string literal joins strings: SQLite's || operator.
+		/// + next to a string literal joins strings: SQLite's || operator; so does a + that follows
+		/// such a join in the same chain ('a' + t.x + t.y).
 		/// </summary>
 		private static void RewriteStringConcatenation(List<TSqlToken> tokens)
 		{
 			for (int i = 1; i + 1 < tokens.Count; i++)
-				if (tokens[i].IsSymbol("+") && (tokens[i - 1].Kind == TSqlToken.TokenKind.String || tokens[i + 1].Kind == TSqlToken.TokenKind.String))
+			{
+				if (!tokens[i].IsSymbol("+"))
+					continue;
+				int k = i - 1;
+				for (int depth = 0; k > 0 && (depth > 0 || tokens[k].IsName || tokens[k].IsSymbol(".") || tokens[k].IsSymbol(")")); k--)
+					depth += tokens[k].IsSymbol(")") ? 1 : tokens[k].IsSymbol("(") ? -1 : 0;
+				if (tokens[i - 1].Kind == TSqlToken.TokenKind.String || tokens[i + 1].Kind == TSqlToken.TokenKind.String || tokens[k].IsSymbol("||"))
 					tokens[i] = new TSqlToken(TSqlToken.TokenKind.Symbol, "||");
+			}
 		}
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using System.Linq;
 using SharePointHost;
 using Xunit;
 
@@ -27,6 +28,21 @@ namespace SlamCms.SharePoint.Tests
 
 			Assert.Contains("height=\"300\"", output);
 			Assert.Contains("src=\"http://example.org/p?x=1&amp;a=1&amp;TopSource=http%3a%2f%2f127.0.0.1%3a8090%2fdefault.aspx%3fa%3d1\"", output);
+		}
+
+		[Fact]
+		public void PublishingAndTagManagerWebPartsRenderTheirUserControls()
+		{
+			string Part(params string[] args) => TaggingTests.Run(new WebPartJob(), _host.Farm, new[] { "web=/knowledge-center", "user=admin" }.Concat(args).ToArray());
+
+			Assert.Contains("<a href=\"http://127.0.0.1:8090/knowledge-center/Pages/Comments.aspx\">Manage comments</a>", Part("type=CommentsCounter"));
+			Assert.Contains("<span class=\"pageSize\">5</span>", Part("type=ExpiringContent", "PageSize=5"));
+			Assert.Contains("data-keywords=\"Editors\" data-page-size=\"20\"", Part("type=PublisherManager", "Keywords=Editors"));
+			Assert.Contains("initializeTable('ctl02_ctl00_ContentTableContainer',10,'admin','Draft',30)", Part("type=PublishingContent", "ContentStatus=Draft"));
+			Assert.Contains(",10,'admin','','51000000-0000-4000-8000-000000000001',30)", Part("type=PublishingSiteContent"));
+			Assert.Contains("<a href=\"http://127.0.0.1:8090/events\">Events</a>", Part("type=PublishingSitesLinks"));
+			Assert.Contains("302 Location: /GlobalSettings/default.aspx?tree=main", TaggingTests.Run(new WebPartJob(), _host.Farm, "type=TagManager", "web=/GlobalSettings"));
+			Assert.Contains("tagManagerServiceUrl = '/GlobalSettings/_vti_bin/TagTreeManagerService.svc'", TaggingTests.Run(new WebPartJob(), _host.Farm, "type=TagManager", "web=/GlobalSettings", "query=tree=main"));
 		}
 	}
 }

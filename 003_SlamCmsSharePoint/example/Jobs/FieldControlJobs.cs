@@ -163,7 +163,7 @@ namespace SharePointHost
 	{
 		public override string Name { get { return "form"; } }
 
-		public override string Usage { get { return "list=web/List [mode=New|Edit|Display] [id=N|new.Field=value ...] [add=Field control=Type prop.X=v actions=A;B] [set.Field=value ...] [query=k=v&...]"; } }
+		public override string Usage { get { return "list=web/List [mode=New|Edit|Display] [id=N|new.Field=value ...] [add=Field control=Type prop.X=v actions=A;B required=1] [set.Field=value ... | save=1] [query=k=v&...]"; } }
 
 		public override string Run(Farm farm, IDictionary<string, string> args)
 		{
@@ -195,7 +195,7 @@ namespace SharePointHost
 			var response = AspNetHost.Process("GET", url);
 			var text = new StringBuilder();
 			var values = args.Where(a => a.Key.StartsWith("set.", StringComparison.OrdinalIgnoreCase)).ToList();
-			if (values.Count > 0 && response.Status == 200)
+			if ((values.Count > 0 || args.ContainsKey("save")) && response.Status == 200)
 			{
 				text.AppendLine("GET " + url + ": " + response.Status);
 				var post = FormValues(response.Body);
@@ -223,7 +223,7 @@ namespace SharePointHost
 					text.AppendLine("script/style: " + Regex.Replace(m.Value, @"\s+", " ").Trim());
 			foreach (SPListItem item in list.Items.Cast<SPListItem>().Where(i => id == "" || i.ID.ToString() == id))
 				text.AppendLine("item " + item.ID + ": " + string.Join(", ", list.Fields.Cast<SPField>().Where(f => f is SlamField || f.Title == "Title")
-					.Select(f => f.Title + "=" + Convert.ToString(item[f.Id]))));
+					.Select(f => f.Title + "=" + Convert.ToString(item[f.Id]))) + (item.File == null ? "" : ", file " + item.File.Url));
 			return text.ToString().TrimEnd();
 		}
 
@@ -238,6 +238,8 @@ namespace SharePointHost
 				field.CustomProperties[p.Key.Substring(5)] = p.Value == "True" || p.Value == "False" ? (object)bool.Parse(p.Value) : (p.Key.EndsWith("List", StringComparison.OrdinalIgnoreCase) || p.Key.EndsWith("Library", StringComparison.OrdinalIgnoreCase)) && p.Value.Contains("/") ? ListId(list, p.Value) : p.Value;
 			if (args.ContainsKey("actions"))
 				field.CustomProperties["FieldActions"] = args["actions"];
+			if (args.ContainsKey("required"))
+				field.Required = true;
 			field.Update();
 			return field;
 		}

@@ -79,7 +79,7 @@ namespace SharePointHost
 			}
 			catch (TargetInvocationException e)
 			{
-				return verb + " " + page + "?" + query + "\n500 " + e.InnerException.GetType().Name + ": " + e.InnerException.Message + (Environment.GetEnvironmentVariable("TRACE13") != null ? e.InnerException.StackTrace : "");
+				return verb + " " + page + "?" + query + "\n500 " + e.InnerException.GetType().Name + ": " + e.InnerException.Message;
 			}
 			finally
 			{
@@ -151,7 +151,7 @@ namespace SharePointHost
 			if (index == HeaderReferer)
 				return _referer;
 			if (index == HeaderContentType && _body != null)
-				return "application/json";
+				return _body.Length > 0 && _body[0] == '{' ? "application/json" : "application/x-www-form-urlencoded";
 			if (index == HeaderContentLength && _body != null)
 				return _body.Length.ToString();
 			return base.GetKnownRequestHeader(index);

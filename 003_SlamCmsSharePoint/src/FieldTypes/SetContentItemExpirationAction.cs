@@ -34,9 +34,9 @@ namespace SlamCms.SharePoint.FieldTypes
                         {
                             //if there is a expiration period set it
                             SlamCmsContext.Data.Database.ExecuteNonQuery(
-                                "update ContentItem\r\n" +
+                                ("update ContentItem\r\n" +
                                 "\t\t\t\t\t\t\t\t\t\t\t\t\t\tset ExpirationDate = case when VerifiedDate is null then DATEADD(day,{0},CreatedDate) else DATEADD(day,{0},VerifiedDate) end\r\n" +
-                                "\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere ExpirationDate is null and PrimaryContentItemID = '{1}'".F(contentType.ExpirationPeriod.Value,context.SlamId.Replace("-p","").Replace("'","''")));
+                                "\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere ExpirationDate is null and PrimaryContentItemID = '{1}'").F(contentType.ExpirationPeriod.Value,context.SlamId.Replace("-p","").Replace("'","''")));
                         }
                     }
                 }

@@ -94,7 +94,7 @@ namespace SlamCms.SharePoint.Publishing
                         {
                             if (item.List.Site.SiteCollection != null)
                             {
-                                editFormUrl = item.List.Site.SiteCollection.ServerRelativeUrl + item.List.Site.Url + item.List.EditFormUrl + "?ID=" + item.ListRelativeId + "&Source=" + SPHttpUtility.UrlKeyValueEncode(sSearch);
+                                editFormUrl = item.List.EditFormUrl + "?ID=" + item.ListRelativeId + "&Source=" + SPHttpUtility.UrlKeyValueEncode(sSearch);
                                 siteUrl = item.List.Site.SiteCollection.ServerRelativeUrl + item.List.Site.Url;
                             }
 
@@ -189,7 +189,7 @@ namespace SlamCms.SharePoint.Publishing
 
                     if (item.List != null && item.List.Site != null && item.List.Site.SiteCollection != null)
                     {
-                        editFormUrl = item.List.Site.SiteCollection.ServerRelativeUrl + item.List.Site.Url + item.List.EditFormUrl + "?ID=" + item.ListRelativeId + "&Source=" + SPHttpUtility.UrlKeyValueEncode(sSearch);
+                        editFormUrl = item.List.EditFormUrl + "?ID=" + item.ListRelativeId + "&Source=" + SPHttpUtility.UrlKeyValueEncode(sSearch);
                     }
 
                     results.Add(new[]

@@ -61,6 +61,9 @@ namespace Microsoft.SharePoint.WebControls
 
 		protected virtual ITemplate DefaultTemplate { get { return null; } }
 
+		// The template's controls are there whenever the control's children are asked for.
+		public override ControlCollection Controls { get { EnsureChildControls(); return base.Controls; } }
+
 		protected override void CreateChildControls()
 		{
 			Controls.Clear();
@@ -227,11 +230,9 @@ namespace Microsoft.SharePoint.WebControls
 
 			public void InstantiateIn(Control container)
 			{
-				var inner = new Control();
 				var b = new Button { ID = "diidIOSaveItem", Text = "Save" };
 				b.Click += owner.OnClick;
-				inner.Controls.Add(b);
-				container.Controls.Add(inner);
+				container.Controls.Add(b);
 			}
 		}
 

@@ -1,0 +1,3 @@
+<%@ Control Language="C#" Inherits="SlamCms.SharePoint.Publishing.WebParts.PublishingContentUserControl, SlamCms.SharePoint" AutoEventWireup="true" %>
+<div id="ContentTableContainer" runat="server"></div>
+<asp:Literal ID="ltInitScript" runat="server" />
