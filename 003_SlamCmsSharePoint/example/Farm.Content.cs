@@ -10,7 +10,8 @@ namespace SharePointHost
 	/// The content lists SLAM copies (slam.config's types), with the ids of the demo database's
 	/// [SLAM].[Site] and [SLAM].[List] rows so that their items show in the demo's zone, and SLAM
 	/// activated on them as its activation leaves a list: the SLAM ID field and the "SLAM ..."
-	/// receivers; Articles and Faqs have a "Feature On" field for tags and feature locations. Code
+	/// receivers; Articles and Faqs have a "Feature On" field for tags and feature locations, Articles
+	/// a Tags lookup; Documents and Events hold the demo's Download and Event types. Code
 	/// asking for SQL Server's client by name gets the stand-in.
 	/// </summary>
 	public partial class Farm
@@ -36,6 +37,14 @@ namespace SharePointHost
 				featureOn.UserControl = "FeatureOnTagField";
 				featureOn.Update();
 			}
+			// The article's tags (slam.config's ContentItemTag association): ids of GlobalSettings' Tags items.
+			Articles.Fields.AddFieldAsXml("<Field Type=\"LookupMulti\" DisplayName=\"Tags\" Name=\"Tags\" Mult=\"TRUE\" List=\"" + GlobalSettings.Lists["Tags"].ID.ToString("B") + "\" ShowField=\"Title\" />");
+			// The demo's Download (the Documents library, SLAM's receivers already on) and Event types;
+			// the calendar's fields by SharePoint's internal names.
+			ContentFields(KnowledgeCenter.Lists["Documents"], "1a000000-0000-4000-8000-000000000002", "Description", "ThumbnailImageUrl");
+			var events = ContentList(Events, "Events", "1a000000-0000-4000-8000-000000000004", "Description", "PageContent", "ThumbnailImageUrl", "Location", "RecurrenceData");
+			foreach (var field in new[] { "EventDate", "EndDate", "EventType", "fAllDayEvent", "fRecurrence", "RecurrenceID", "MasterSeriesItemID" })
+				events.Fields.Add(field, SPFieldType.Text, false);
 			Tags = ContentList(KnowledgeCenter, "Tags", "1a000000-0000-4000-8000-000000000005", "Identifier");
 			Tags.Fields.Add("HideInTagMenu", SPFieldType.Boolean, false);
 			var tag = new SPContentType(RootWeb.ContentTypes["Item"], RootWeb.ContentTypes, "Tag");
@@ -46,12 +55,7 @@ namespace SharePointHost
 		// A moderated, versioned list with Note fields, activated for SLAM.
 		static SPList ContentList(SPWeb web, string title, string id, params string[] fields)
 		{
-			var list = web.Lists[web.Lists.Add(title, "", SPListTemplateType.GenericList)];
-			list.ID = new Guid(id);
-			list.EnableModeration = list.EnableVersioning = true;
-			foreach (var field in fields)
-				list.Fields.Add(field, SPFieldType.Note, false);
-			list.Fields.Add("SLAM ID", SPFieldType.Text, false);
+			var list = ContentFields(web.Lists[web.Lists.Add(title, "", SPListTemplateType.GenericList)], id, fields);
 			foreach (var type in new[] { SPEventReceiverType.ItemAdded, SPEventReceiverType.ItemUpdated, SPEventReceiverType.ItemDeleting })
 			{
 				var receiver = list.EventReceivers.Add();
@@ -62,6 +66,16 @@ namespace SharePointHost
 				receiver.Update();
 			}
 			list.Update();
+			return list;
+		}
+
+		static SPList ContentFields(SPList list, string id, params string[] fields)
+		{
+			list.ID = new Guid(id);
+			list.EnableModeration = list.EnableVersioning = true;
+			foreach (var field in fields)
+				list.Fields.Add(field, SPFieldType.Note, false);
+			list.Fields.Add("SLAM ID", SPFieldType.Text, false);
 			return list;
 		}
 	}

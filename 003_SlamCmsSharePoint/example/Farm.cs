@@ -71,6 +71,7 @@ namespace SharePointHost
 			ActivateSlam(farm.KnowledgeCenter.Lists[farm.KnowledgeCenter.Lists.Add("Documents", "", SPListTemplateType.DocumentLibrary)]);
 			farm.KnowledgeCenter.Lists.Add("Images", "", SPListTemplateType.PictureLibrary);
 			farm.BuildGlobalSettings();
+			ActivateSlam(farm.GlobalSettings.Lists["Zones"]);
 			farm.BuildContent();
 			SPContext.Current = new SPContext(farm.RootWeb);
 			return farm;

@@ -90,7 +90,7 @@ namespace SlamCms.SharePoint.Tests
 			Run("New-SPSite", "Url=" + Host + "/sites/migration-empty");
 
 			Run("Import-SlamSite", "SiteUrl=" + Host + "/sites/migration-target", "FileName=" + file, "IncludeContent=true");
-			Assert.DoesNotContain("Exception", Run("Import-SlamSite", "SiteUrl=" + Host + "/sites/migration-empty", "FileName=" + structure));
+			Assert.DoesNotContain("Exception", Run("Import-SlamSite", "SiteUrl=" + Host + "/sites/migration-empty", "FileName=" + structure, "ActivateSlam=true"));
 
 			var target = new SPSite(Host + "/sites/migration-target").OpenWeb();
 			Assert.Equal(Shape(source), Shape(target));

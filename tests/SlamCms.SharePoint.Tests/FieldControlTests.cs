@@ -76,6 +76,7 @@ namespace SlamCms.SharePoint.Tests
 			Assert.Contains("Sites=51000000-0000-4000-8000-000000000002", zone);
 			_host.Farm.StartApplication();
 			Assert.Equal(1, SlamCmsContext.Data.Database.ExecuteScalar<int>("select count(*) from [SLAM].[Site] where SiteID = '51000000-0000-4000-8000-000000000003'"));
+			Assert.Equal(1, SlamCmsContext.Data.Database.ExecuteScalar<int>("select count(*) from [ZoneSite] where ZoneID <> 'default' and SiteID = '51000000-0000-4000-8000-000000000002'"));
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.IO;
 using System.Text.RegularExpressions;
 using SharePointHost;
 using Slam;
@@ -59,6 +60,19 @@ namespace SlamCms.SharePoint.Tests
 		}
 
 		[Fact]
+		public void EventsAndDocumentsGoToTheDemosEventAndDownloadTables()
+		{
+			var text = Run(new ItemAddJob(), "web", "events", "list", "Events", "Title", "Profile event", "EventDate", "2027-04-01 09:00:00", "EndDate", "2027-04-01 17:00:00",
+				"EventType", "0", "fAllDayEvent", "false", "fRecurrence", "false", "MasterSeriesItemID", "0", "approve", "true");
+			var id = Regex.Match(text, "SLAM ID ([0-9a-f-]{36})").Groups[1].Value;
+			Assert.Equal(new DateTime(2027, 4, 1, 9, 0, 0), Convert.ToDateTime(Scalar("select StartDate from Event where ContentItemID = '" + id + "'")));
+			var file = Path.Combine(Path.GetTempPath(), "profile-document.pdf");
+			File.WriteAllText(file, "pdf");
+			Run(new FileUploadJob(), "library", "knowledge-center/Documents", "file", file);
+			Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from Download d join ContentItem c on c.ContentItemID = d.ContentItemID where c.FrontEndUrl like '/Download/%/profile-documentpdf'")));
+		}
+
+		[Fact]
 		public void EditOfAPublishedItemWritesThePendingVersionBesideTheLiveOne()
 		{
 			var id = Add("Profile edit", true);
@@ -68,14 +82,15 @@ namespace SlamCms.SharePoint.Tests
 		}
 
 		[Fact]
-		public void ApprovalMakesThePendingVersionLive()
+		public void ApprovalMakesThePendingVersionLiveWithItsTags()
 		{
 			var id = Add("Profile approve", true);
-			Run(new ItemEditJob(), "id", id, "Title", "Profile approved");
+			Run(new ItemEditJob(), "id", id, "Title", "Profile approved", "Tags", "1;#Technology;#3;#Security");
 			var text = Run(new ItemApproveJob(), "id", id);
 			var slamId = Regex.Match(text, "SLAM ID ([0-9a-f-]{36})").Groups[1].Value;
 			Assert.DoesNotContain("-p", text);
 			Assert.Equal("Profile approved", Scalar("select ReferenceTitle from ContentItem where ContentItemID = '" + slamId + "' and StatusID = 5"));
+			Assert.Equal(2, Convert.ToInt32(Scalar("select count(*) from ContentItemTag where ContentItemID = '" + slamId + "' and TagID in ('101', '103')")));
 		}
 
 		[Fact]
