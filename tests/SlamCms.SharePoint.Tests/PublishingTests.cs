@@ -36,6 +36,15 @@ namespace SlamCms.SharePoint.Tests
 		}
 
 		[Fact]
+		public void RedirectorSendsToTheEditFormOfAKnownSlamIdOnly()
+		{
+			var known = TaggingTests.Run(new PageJob(), _host.Farm, "url=/_layouts/SlamCMS/Redirector.aspx?to=editform&slamId=a0000000-0000-4000-8000-000000000002");
+			Assert.Contains("302 Location: http://127.0.0.1:8090/knowledge-center/Lists/Articles/EditForm.aspx?ID=2&Source=%2f_layouts%2fSlamCMS%2fRedirector.aspx%3fto%3dfrontEnd", known);
+
+			Assert.Contains("Retrieve edit form url query failed.", TaggingTests.Run(new PageJob(), _host.Farm, "url=/_layouts/SlamCMS/Redirector.aspx?to=editform&slamId=nope"));
+		}
+
+		[Fact]
 		public void DeleteCommentMarksTheCommentDeleted()
 		{
 			var output = TaggingTests.Run(new PageJob(), _host.Farm, "url=/_layouts/SlamCMS/DeleteComment.aspx?commentId=2", "click=btnAccept");

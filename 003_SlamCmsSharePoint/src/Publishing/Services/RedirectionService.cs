@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Data.Linq;
 using System.IO;
 using System.Linq;
@@ -153,7 +154,9 @@ namespace SlamCms.SharePoint.Publishing.Services
                 throw new Exception("Connection string not found in slam.config");
             }
 
-            return new DataContext(connectionString);
+            var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection();
+            connection.ConnectionString = connectionString;
+            return new DataContext(connection);
         }
 
         public static DataMapping GetDataMapping()
