@@ -84,7 +84,7 @@ namespace SharePointHost
 				contentType ?? (body == null ? null : "application/x-www-form-urlencoded"));
 			HttpRuntime.ProcessRequest(request);
 			request.Done.WaitOne(TimeSpan.FromSeconds(60));
-			return new Response { Status = request.Status, Location = request.Location, Body = output.ToString() };
+			return new Response { Status = request.Status, Location = request.Location, Body = output.ToString(), ContentType = request.ContentType, Data = request.Data.ToArray() };
 		}
 
 		private static void CopyFolder(string source, string target)
@@ -108,6 +108,8 @@ namespace SharePointHost
 			public int Status;
 			public string Location;
 			public string Body;
+			public string ContentType;
+			public byte[] Data;
 
 			public override string ToString()
 			{
@@ -125,6 +127,8 @@ namespace SharePointHost
 			public readonly System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
 			public int Status = 200;
 			public string Location;
+			public string ContentType;
+			public readonly MemoryStream Data = new MemoryStream();
 
 			public Request(string page, string query, TextWriter output, string verb, byte[] body, string contentType)
 				: base(page, query, output)
@@ -133,13 +137,21 @@ namespace SharePointHost
 				_body = body;
 				_contentType = contentType;
 				_path = "/" + page;
+				// A service's operation follows the .svc file as path info.
+				var svc = _path.IndexOf(".svc/", StringComparison.OrdinalIgnoreCase);
+				if (svc >= 0)
+				{
+					_pathInfo = _path.Substring(svc + 4);
+					_path = _path.Substring(0, svc + 4);
+				}
 			}
 
 			// Mono's SimpleWorkerRequest takes what follows the page's first folder as path info.
 			private readonly string _path;
-			public override string GetUriPath() { return _path; }
+			private readonly string _pathInfo = "";
+			public override string GetUriPath() { return _path + _pathInfo; }
 			public override string GetFilePath() { return _path; }
-			public override string GetPathInfo() { return ""; }
+			public override string GetPathInfo() { return _pathInfo; }
 			public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, _path.TrimStart('/')); }
 
 			public override string GetHttpVerbName() { return _verb; }
@@ -163,7 +175,15 @@ namespace SharePointHost
 			public override void SendKnownResponseHeader(int index, string value)
 			{
 				if (index == HeaderLocation) Location = value;
+				if (index == HeaderContentType) ContentType = value;
 				base.SendKnownResponseHeader(index, value);
+			}
+
+			// The body's bytes as sent (the writer's text would mangle an image).
+			public override void SendResponseFromMemory(byte[] data, int length)
+			{
+				Data.Write(data, 0, length);
+				base.SendResponseFromMemory(data, length);
 			}
 
 			public override void EndOfRequest()

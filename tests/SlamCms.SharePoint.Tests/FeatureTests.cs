@@ -36,6 +36,21 @@ namespace SlamCms.SharePoint.Tests
 		}
 
 		[Fact]
+		public void WebApplicationFeaturesAddTheirEntriesAndPublishingSetsTheWcfQuotas()
+		{
+			Assert.Contains("compilation assemblies: CKEditor.NET, Version=3.6.4.0", Run("FieldTypes", "activate"));
+			Run("ImageModule", "activate");
+			var on = Run("UserManagement", "activate");
+			Assert.Contains("httpModules: ImageModule, UserGroupSynchronizeModule\n", on.Replace("\r", ""));
+			Assert.Matches("appSettings: Slam.ConfigurationManager.Config=/.+/config/slam.config\r?\n", on);
+
+			Run("UserManagement", "deactivate");
+			Run("ImageModule", "deactivate");
+			Assert.Contains("httpModules: \nweb.config trust level: \nweb.config appSettings: \nweb.config compilation assemblies: \n", Run("FieldTypes", "deactivate").Replace("\r", ""));
+			Assert.Contains("MaxReceivedMessageSize 2147483647, MaxBufferSize 2147483647, ReaderQuotasMaxStringContentLength 2147483647", Run("Publishing", "install"));
+		}
+
+		[Fact]
 		public void BrandingSetsTheMasterPageOnEveryWebAndBack()
 		{
 			Assert.DoesNotContain("v4.master,", Run("Branding", "activate").Replace("slamCms_v4.master", ""));

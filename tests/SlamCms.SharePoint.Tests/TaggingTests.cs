@@ -33,6 +33,16 @@ namespace SlamCms.SharePoint.Tests
 			Assert.Contains("\"title\":\"Location\"", output);
 		}
 
+		// Matched on identifier or display name in any case; the identifier is shown when it differs.
+		// The same through WCF's web hosting of the .svc in the hosted application.
+		[Fact]
+		public void ExistingTagNamesForTheAutoComplete()
+		{
+			var names = "[{\"id\":\"News\",\"info\":null,\"value\":\"News\"},{\"id\":\"New York (new-york)\",\"info\":null,\"value\":\"New York (new-york)\"}]";
+			Assert.EndsWith("200 " + names, Run(new TagServiceJob(), _host.Farm, "op=GetExistingTagNames", "searchTerm=NEW"));
+			Assert.EndsWith(": 200\n" + names, Run(new PageJob(), _host.Farm, "url=/_vti_bin/TagTreeManagerService.svc/GetExistingTagNames?searchTerm=NEW").Replace("\r", ""));
+		}
+
 		// A tag placed at sort order 0 and moved under a later sibling still leaves a tree the
 		// front end's data context builds (RemoveTagHierarchyPosition invalidates it).
 		[Fact]

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Text;
 using SharePointHost;
 using Xunit;
 
@@ -28,6 +30,29 @@ namespace SlamCms.SharePoint.Tests
 
 			Assert.Contains("height=\"300\"", output);
 			Assert.Contains("src=\"http://example.org/p?x=1&amp;a=1&amp;TopSource=http%3a%2f%2f127.0.0.1%3a8090%2fdefault.aspx%3fa%3d1\"", output);
+		}
+
+		// The front end's _admin/version (VersionController's JSON) answered at the tests' FrontEndUrl.
+		[Fact]
+		public void VersionCheckShowsTheFrontEndVersionsOrSaysItCannot()
+		{
+			Assert.Contains("The version can not be displayed.", TaggingTests.Run(new WebPartJob(), _host.Farm, "type=VersionCheck"));
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add("http://127.0.0.1:8080/_admin/");
+				listener.Start();
+				listener.BeginGetContext(r =>
+				{
+					var context = listener.EndGetContext(r);
+					var body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath != "/_admin/version" ? "" :
+						"{\"SlamCms\":{\"AssemblyVersion\":\"1.2.3.4\"},\"SlamCmsCore\":{\"AssemblyVersion\":\"5.6.7.8\"}}");
+					context.Response.ContentType = "application/json";
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}, null);
+
+				Assert.Matches("src=\"http://versions.example/checkversion/\\?Frontend=1.2.3.4&amp;SharePoint=[0-9.]+&amp;Core=5.6.7.8&amp;Slam=[0-9.]+\"", TaggingTests.Run(new WebPartJob(), _host.Farm, "type=VersionCheck"));
+			}
 		}
 
 		[Fact]

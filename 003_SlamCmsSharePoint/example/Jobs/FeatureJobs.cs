@@ -16,13 +16,14 @@ using SlamCms.SharePoint.Features.SlamCMS_Branding;
 using SlamCms.SharePoint.Features.SlamCMS_MasterPage_Activation;
 using SlamCms.SharePoint.Features.SlamCMS_Publishing;
 using SlamCms.SharePoint.FieldTypes.Features;
+using SlamCms.SharePoint.UserManagement.Features;
 using SlamCms.SharePoint.WebParts;
 
 namespace SharePointHost
 {
 	/// <summary>
 	/// Activates, deactivates or installs one of the product's features as SharePoint does: on the
-	/// web application (SlamCmsModule, FieldTypes, ImageModule), the site collection (Branding) or a
+	/// web application (SlamCmsModule, FieldTypes, ImageModule, UserManagement), the site collection (Branding) or a
 	/// web (the others; web=GlobalSettings etc., the root web by default). Before activating a web
 	/// feature it provisions what the feature's module would (GlobalSettingsPages: Publishers.aspx
 	/// and TagManager.aspx; PublishingHomeSites: default.aspx with two web parts). Prints the state
@@ -44,6 +45,7 @@ namespace SharePointHost
 			{ "GlobalSettingsPages", new GlobalSettingsPagesEventReceiver() },
 			{ "PublishingHomeSites", new PublishingHomeSitesEventReceiver() },
 			{ "Publishing", new PublishingFeatureReceiver() },
+			{ "UserManagement", new SlamCmsUserManagementEventReceiver() },
 		};
 
 		public override string Name { get { return "feature"; } }
@@ -72,7 +74,7 @@ namespace SharePointHost
 			var web = webName == "" ? farm.RootWeb : farm.Site.AllWebs[webName];
 			var id = FeatureId(name);
 			SPFeatureCollection features;
-			if (name == "SlamCmsModule" || name == "FieldTypes" || name == "ImageModule")
+			if (name == "SlamCmsModule" || name == "FieldTypes" || name == "ImageModule" || name == "UserManagement")
 				features = farm.WebApplication.Features;
 			else if (name == "Branding")
 				features = farm.Site.Features;
@@ -121,6 +123,7 @@ namespace SharePointHost
 				case "SlamCmsModule":
 				case "FieldTypes":
 				case "ImageModule":
+				case "UserManagement":
 					var folder = farm.WebApplication.GetIisSettingsWithFallback(SPUrlZone.Default).Path.FullName;
 					text.AppendLine("web.config modifications: " + string.Join(", ", farm.WebApplication.WebConfigModifications.Select(m => m.Owner + ":" + m.Name)));
 					var doc = new XmlDocument();
@@ -128,6 +131,7 @@ namespace SharePointHost
 					text.AppendLine("web.config httpModules: " + string.Join(", ", doc.SelectNodes("//system.web/httpModules/add").Cast<XmlElement>().Select(e => e.GetAttribute("name"))));
 					var trust = (XmlElement)doc.SelectSingleNode("//system.web/trust");
 					text.AppendLine("web.config trust level: " + (trust == null ? "" : trust.GetAttribute("level")));
+					text.AppendLine("web.config appSettings: " + string.Join(", ", doc.SelectNodes("//appSettings/add").Cast<XmlElement>().Select(e => e.GetAttribute("key") + "=" + e.GetAttribute("value"))));
 					text.AppendLine("web.config compilation assemblies: " + string.Join(", ", doc.SelectNodes("//compilation/assemblies/add").Cast<XmlElement>().Select(e => e.GetAttribute("assembly"))));
 					text.Append("global.asax: " + File.ReadAllText(Path.Combine(folder, "global.asax")));
 					break;
