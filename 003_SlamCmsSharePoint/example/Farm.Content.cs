@@ -1,6 +1,5 @@
 using System;
 using Microsoft.SharePoint;
-using Slam.Events;
 using Slam.FieldTypes;
 using SlamCms.Stubs.SqlServer;
 
@@ -56,15 +55,7 @@ namespace SharePointHost
 		static SPList ContentList(SPWeb web, string title, string id, params string[] fields)
 		{
 			var list = ContentFields(web.Lists[web.Lists.Add(title, "", SPListTemplateType.GenericList)], id, fields);
-			foreach (var type in new[] { SPEventReceiverType.ItemAdded, SPEventReceiverType.ItemUpdated, SPEventReceiverType.ItemDeleting })
-			{
-				var receiver = list.EventReceivers.Add();
-				receiver.Name = "SLAM " + type;
-				receiver.Type = type;
-				receiver.Assembly = typeof(SlamItemEvents).Assembly.FullName;
-				receiver.Class = typeof(SlamItemEvents).FullName;
-				receiver.Update();
-			}
+			ActivateSlam(list);
 			list.Update();
 			return list;
 		}

@@ -35,7 +35,7 @@ namespace SlamCms.SharePoint.Tests
 			return Regex.Match(text, @"item (\d+) ").Groups[1].Value;
 		}
 
-		private object Scalar(string sql)
+		private object Scalar(string sql, string id = null)
 		{
 			using (var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection())
 			{
@@ -43,6 +43,13 @@ namespace SlamCms.SharePoint.Tests
 				connection.Open();
 				var command = connection.CreateCommand();
 				command.CommandText = sql;
+				if (id != null)
+				{
+					var parameter = command.CreateParameter();
+					parameter.ParameterName = "@id";
+					parameter.Value = id;
+					command.Parameters.Add(parameter);
+				}
 				return command.ExecuteScalar();
 			}
 		}
@@ -54,9 +61,9 @@ namespace SlamCms.SharePoint.Tests
 			var id = Regex.Match(text, "SLAM ID ([0-9a-f-]{36})").Groups[1].Value;
 			Assert.Contains("Front-End Url /Article/" + id + "/Profile-add", text);
 			Assert.Contains(id + " status 5", text);
-			Assert.Equal("Profile add", Scalar("select Title from Article where ContentItemID = '" + id + "'"));
-			Assert.Equal(4, Convert.ToInt32(Scalar("select FeatureLevel from ContentItemFeatureLocation where ContentItemID = '" + id + "' and FeatureLocationID = 'home'")));
-			Assert.Equal("102", Scalar("select TagID from ContentItemFeatureOnTag where ContentItemID = '" + id + "'"));
+			Assert.Equal("Profile add", Scalar("select Title from Article where ContentItemID = @id", id));
+			Assert.Equal(4, Convert.ToInt32(Scalar("select FeatureLevel from ContentItemFeatureLocation where ContentItemID = @id and FeatureLocationID = 'home'", id)));
+			Assert.Equal("102", Scalar("select TagID from ContentItemFeatureOnTag where ContentItemID = @id", id));
 		}
 
 		[Fact]
@@ -65,7 +72,7 @@ namespace SlamCms.SharePoint.Tests
 			var text = Run(new ItemAddJob(), "web", "events", "list", "Events", "Title", "Profile event", "EventDate", "2027-04-01 09:00:00", "EndDate", "2027-04-01 17:00:00",
 				"EventType", "0", "fAllDayEvent", "false", "fRecurrence", "false", "MasterSeriesItemID", "0", "approve", "true");
 			var id = Regex.Match(text, "SLAM ID ([0-9a-f-]{36})").Groups[1].Value;
-			Assert.Equal(new DateTime(2027, 4, 1, 9, 0, 0), Convert.ToDateTime(Scalar("select StartDate from Event where ContentItemID = '" + id + "'")));
+			Assert.Equal(new DateTime(2027, 4, 1, 9, 0, 0), Convert.ToDateTime(Scalar("select StartDate from Event where ContentItemID = @id", id)));
 			var file = Path.Combine(Path.GetTempPath(), "profile-document.pdf");
 			File.WriteAllText(file, "pdf");
 			Run(new FileUploadJob(), "library", "knowledge-center/Documents", "file", file);
@@ -89,8 +96,8 @@ namespace SlamCms.SharePoint.Tests
 			var text = Run(new ItemApproveJob(), "id", id);
 			var slamId = Regex.Match(text, "SLAM ID ([0-9a-f-]{36})").Groups[1].Value;
 			Assert.DoesNotContain("-p", text);
-			Assert.Equal("Profile approved", Scalar("select ReferenceTitle from ContentItem where ContentItemID = '" + slamId + "' and StatusID = 5"));
-			Assert.Equal(2, Convert.ToInt32(Scalar("select count(*) from ContentItemTag where ContentItemID = '" + slamId + "' and TagID in ('101', '103')")));
+			Assert.Equal("Profile approved", Scalar("select ReferenceTitle from ContentItem where ContentItemID = @id and StatusID = 5", slamId));
+			Assert.Equal(2, Convert.ToInt32(Scalar("select count(*) from ContentItemTag where ContentItemID = @id and TagID in ('101', '103')", slamId)));
 		}
 
 		[Fact]

@@ -55,7 +55,11 @@ namespace SharePointHost
 				connection.ConnectionString = section.Default;
 				connection.Open();
 				var command = connection.CreateCommand();
-				command.CommandText = "select ContentItemID, StatusID, FrontEndUrl from ContentItem where PrimaryContentItemID = '" + id.Replace("'", "''") + "' order by ContentItemID";
+				command.CommandText = "select ContentItemID, StatusID, FrontEndUrl from ContentItem where PrimaryContentItemID = @id order by ContentItemID";
+				var parameter = command.CreateParameter();
+				parameter.ParameterName = "@id";
+				parameter.Value = id;
+				command.Parameters.Add(parameter);
 				using (var reader = command.ExecuteReader())
 					while (reader.Read())
 						rows.Add(reader.GetValue(0) + " status " + reader.GetValue(1));
@@ -132,14 +136,9 @@ namespace SharePointHost
 
 		public override string Run(Farm farm, IDictionary<string, string> args)
 		{
-			// The program's domain is made an ASP.NET application at its folder (as the tagging
-			// jobs do), so the configuration read during the request is found.
+			// HostRequest makes the program's domain an ASP.NET application at its folder, so the
+			// configuration read during the request is found.
 			farm.StartApplication();
-			if (HttpRuntime.AppDomainAppVirtualPath == null)
-			{
-				AppDomain.CurrentDomain.SetData(".appVPath", "/");
-				AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-			}
 			var configuration = ComponentService.GetInstance<IConfigurationManager>();
 			var query = string.Join("&", new[] { "category", "tree", "parent" }.Where(args.ContainsKey).Select(k => k + "=" + HttpUtility.UrlEncode(args[k])));
 			HttpContext.Current = new HttpContext(new HostRequest(farm.Tags.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/Lists/Tags/NewForm.aspx", query, "POST", null, null, TextWriter.Null));
@@ -157,7 +156,11 @@ namespace SharePointHost
 					connection.ConnectionString = configuration.GetSection<ConnectionStringSection>("ConnectionStrings").Default;
 					connection.Open();
 					var command = connection.CreateCommand();
-					command.CommandText = "select PositionID, ParentPositionID, SortOrder from TagHierarchyPosition where TagID = '" + id.Replace("'", "''") + "'";
+					command.CommandText = "select PositionID, ParentPositionID, SortOrder from TagHierarchyPosition where TagID = @tagId";
+					var parameter = command.CreateParameter();
+					parameter.ParameterName = "@tagId";
+					parameter.Value = id;
+					command.Parameters.Add(parameter);
 					using (var reader = command.ExecuteReader())
 						return "Tag " + id + ": " + (reader.Read() ? "position " + reader.GetValue(0) + ", parent " + reader.GetValue(1) + ", sort order " + reader.GetValue(2) : "no position");
 				}
