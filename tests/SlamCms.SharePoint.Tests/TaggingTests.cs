@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using SharePointHost;
+using SlamCms.SharePoint.Core;
 using Xunit;
 
 namespace SlamCms.SharePoint.Tests
@@ -73,9 +74,11 @@ namespace SlamCms.SharePoint.Tests
 			var tags = _host.Farm.GlobalSettings.Lists["Tags"];
 			Run(new TagServiceJob(), _host.Farm, "op=DeleteTag", "key=7|7|107|1", "user=i:0#.w|demo\\reader");
 			Assert.Equal("internal", tags.GetItemById(7)["Identifier"]);
+			Assert.Equal(1, SlamCmsContext.Data.Database.ExecuteScalar<int>("select count(*) from [Tag] where TagID = @id", new { id = "107" }));
 
 			Run(new TagServiceJob(), _host.Farm, "op=DeleteTag", "key=7|7|107|1");
 			Assert.DoesNotContain(tags.Items.Cast<Microsoft.SharePoint.SPListItem>(), i => i.ID == 7);
+			Assert.Equal(0, SlamCmsContext.Data.Database.ExecuteScalar<int>("select count(*) from [Tag] where TagID = @id", new { id = "107" }));
 			Assert.DoesNotContain("|107|", Run(new TagServiceJob(), _host.Farm, "op=GetTagTree", "tagTreeId=main"));
 		}
 	}

@@ -69,9 +69,28 @@ namespace SharePointHost
 			{
 				HttpContext.Current = null;
 			}
-			var answered = done.WaitOne(TimeSpan.FromSeconds(int.Parse(Arg(args, "wait", "30"))));
+			var wait = TimeSpan.FromSeconds(int.Parse(Arg(args, "wait", "30")));
+			var answered = done.WaitOne(wait);
+			if (answered)
+				WaitForThreadPool(wait);
 			listener.Close();
 			return "POST " + page + " (" + body + ")\n" + (answered ? served : "no request from the module");
+		}
+
+		// The module reads the answer (EndGetResponse, Close) on a pool thread after the listener has
+		// answered; the job returns once no pool thread has been busy for a moment, so that the
+		// module's request has finished before the program may end.
+		private static void WaitForThreadPool(TimeSpan wait)
+		{
+			var until = DateTime.UtcNow + wait;
+			int idle = 0, workers, ports, maxWorkers, maxPorts;
+			ThreadPool.GetMaxThreads(out maxWorkers, out maxPorts);
+			while (idle < 5 && DateTime.UtcNow < until)
+			{
+				Thread.Sleep(20);
+				ThreadPool.GetAvailableThreads(out workers, out ports);
+				idle = workers == maxWorkers && ports == maxPorts ? idle + 1 : 0;
+			}
 		}
 
 		// The module's EndRequest handler, as the application's EndRequest event calls it.

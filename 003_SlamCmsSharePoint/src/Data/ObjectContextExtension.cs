@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Data.Entity.Core.EntityClient;
 using System.Data.Entity.Core.Mapping;
 using System.Data.Entity.Core.Metadata.Edm;
@@ -200,7 +201,9 @@ namespace SlamCms.SharePoint.Data
             // The entity connection string wraps the provider connection string. Only that inner
             // string is passed to LINQ to SQL.
             EntityConnectionStringBuilder c = new EntityConnectionStringBuilder(context.Connection.ConnectionString);
-            System.Data.Linq.DataContext dataContext = new System.Data.Linq.DataContext(c.ProviderConnectionString);
+            var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection();
+            connection.ConnectionString = c.ProviderConnectionString;
+            System.Data.Linq.DataContext dataContext = new System.Data.Linq.DataContext(connection);
 
             // Placeholders such as {0} in commandText are bound to the parameters in order, so
             // values are sent as parameters rather than pasted into the SQL text.
@@ -218,7 +221,9 @@ namespace SlamCms.SharePoint.Data
         public static IEnumerable<TElement> ExecuteStoreQuery<TElement>(this ObjectContext context, string commandText, params object[] parameters)
         {
             EntityConnectionStringBuilder c = new EntityConnectionStringBuilder(context.Connection.ConnectionString);
-            System.Data.Linq.DataContext dataContext = new System.Data.Linq.DataContext(c.ProviderConnectionString);
+            var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection();
+            connection.ConnectionString = c.ProviderConnectionString;
+            System.Data.Linq.DataContext dataContext = new System.Data.Linq.DataContext(connection);
 
             // The query runs through a separate DataContext, so its results are not tracked by
             // this ObjectContext.

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Data.Common;
 using System.Data.Linq;
 using Slam.Configuration;
 using Microsoft.SharePoint;
@@ -72,7 +73,9 @@ namespace SlamCms.SharePoint.Publishing.Services
 
         public string GetUserName(string username)
         {
-            DataContext _dataContext = new DataContext(_connectionString);
+            var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection();
+            connection.ConnectionString = _connectionString;
+            DataContext _dataContext = new DataContext(connection);
 
             // The first matching row wins; no match returns "No Name".
             return _dataContext.ExecuteQuery<string>(string.Format(GetUserNameQuery, _dataSchema), username).FirstOrDefault() ?? "No Name";
