@@ -16,7 +16,7 @@ namespace SlamCms.Stubs.SqlServer
 			var part = Convert.ToString(args[0]).ToLowerInvariant();
 			if (part != "day" && part != "dd" && part != "d")
 				throw new SqlServerException("'" + args[0] + "' is not a recognized dateadd option.");
-			var date = args[2] is DateTime ? (DateTime)args[2] : DateTime.Parse(Convert.ToString(args[2], CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+			var date = DateDiffFunction.ToDateTime(args[2]);
 			return date.AddDays(Convert.ToDouble(args[1], CultureInfo.InvariantCulture));
 		}
 	}

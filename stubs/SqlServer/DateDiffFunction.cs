@@ -54,7 +54,7 @@ namespace SlamCms.Stubs.SqlServer
 			return end.Ticks / unitTicks - start.Ticks / unitTicks;
 		}
 
-		private static DateTime ToDateTime(object value)
+		internal static DateTime ToDateTime(object value)
 		{
 			if (value is DateTime)
 				return (DateTime)value;
