@@ -321,15 +321,18 @@ namespace SlamCms.Data
         private static Func<IDataReader, U> GetDeserializerFromCache<U>(string key)
         {
             object deserializer;
-            if (!_deserializers.TryGetValue(key, out deserializer))
-                return null;
+            lock (_deserializers)
+            {
+                if (!_deserializers.TryGetValue(key, out deserializer))
+                    return null;
+            }
 
             return deserializer as Func<IDataReader, U>;
         }
 
         private void SaveDeserializerToCache(string key, object deserializer)
         {
-            // Only writes are locked. If two threads build a deserializer for the same key, the
+            // Reads and writes are locked. If two threads build a deserializer for the same key, the
             // first one stored is kept.
             lock (_deserializers)
             {
