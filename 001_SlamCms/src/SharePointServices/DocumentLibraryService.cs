@@ -52,7 +52,7 @@ namespace SlamCms.SharePointServices
                 }
             }
             file.Dispose();
-            requestUpload.GetResponse();
+            requestUpload.GetResponse().Close();
 
             // Get the current id of the file if it was just added
             string listsServiceClientUrl = libraryUrl.TrimEnd('/');
@@ -114,17 +114,28 @@ namespace SlamCms.SharePointServices
                 updates.Add(method);
             }
 
-            if (updateItem && updates != null)
-            {
-                listClient.UpdateListItems(libraryName, updates);
-            }
-            listClient.CheckInFile(absoluteUrl, "", "1");
-            individualQueryScope.Dispose();
-
-            return new ServiceResponse<int>()
+            var result = new ServiceResponse<int>()
             {
                 Response = listRelativeId
             };
+            if (updateItem && updates != null)
+            {
+                var updateResult = listClient.UpdateListItems(libraryName, updates);
+                var errorText = updateResult.Descendants(XName.Get("ErrorText", "http://schemas.microsoft.com/sharepoint/soap/")).FirstOrDefault();
+                if (errorText != null)
+                {
+                    result.MessageCode = ServiceResponseMessageCode.Error;
+                    result.Message = string.Format("Failed to update item, {0}.  Error: {1}", listRelativeId, errorText.Value);
+                }
+            }
+            if (!listClient.CheckInFile(absoluteUrl, "", "1"))
+            {
+                result.MessageCode = ServiceResponseMessageCode.Error;
+                result.Message = string.Format("Failed to check in file, {0}.", fileName);
+            }
+            individualQueryScope.Dispose();
+
+            return result;
         }
 
         public static ServiceResponse DeleteFile(string libraryUrl, string fileName)
@@ -283,30 +294,38 @@ namespace SlamCms.SharePointServices
         public static ServiceResponse<System.IO.Stream> GetFile(string url)
         {
             var result = new ServiceResponse<System.IO.Stream>();
-            using (var response = GetResponse(url))
+            try
             {
-                if (response != null && response.StatusCode == HttpStatusCode.OK)
+                using (var response = GetResponse(url))
                 {
-                    using (var dataStream = response.GetResponseStream())
+                    if (response != null && response.StatusCode == HttpStatusCode.OK)
                     {
-                        if (dataStream != null)
+                        using (var dataStream = response.GetResponseStream())
                         {
-                            var responseStream = new MemoryStream();
-                            dataStream.CopyTo(responseStream, 4096);
-                            dataStream.Flush();
-                            dataStream.Close();
-                            responseStream.Seek(0, SeekOrigin.Begin);
-                            result.Response = responseStream;
+                            if (dataStream != null)
+                            {
+                                var responseStream = new MemoryStream();
+                                dataStream.CopyTo(responseStream, 4096);
+                                dataStream.Flush();
+                                dataStream.Close();
+                                responseStream.Seek(0, SeekOrigin.Begin);
+                                result.Response = responseStream;
+                            }
                         }
                     }
-                }
-                else
-                    result.MessageCode = ServiceResponseMessageCode.Error;
+                    else
+                        result.MessageCode = ServiceResponseMessageCode.Error;
 
-                if (response != null)
-                {
-                    response.Close();
+                    if (response != null)
+                    {
+                        response.Close();
+                    }
                 }
+            }
+            catch (WebException we)
+            {
+                result.MessageCode = ServiceResponseMessageCode.Error;
+                result.Message = we.Message;
             }
 
             return result;
