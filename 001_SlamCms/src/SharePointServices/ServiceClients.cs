@@ -14,8 +14,8 @@ namespace SlamCms.SharePointServices
     public static class ServiceClients
     {
         /// <summary>
-        /// FedAuth cookies cached per server and user. Shared static state with no locking, so
-        /// concurrent requests may race on it.
+        /// FedAuth cookies cached per server and user. Shared static state; access is guarded by
+        /// locking on the dictionary itself.
         /// </summary>
         private static Dictionary<string, Cookie> _fedAuthCookies = new Dictionary<string, Cookie>();
 
@@ -58,17 +58,20 @@ namespace SlamCms.SharePointServices
                     case ClaimsAuthenticationType.Ntlm:
                         // look for cached cookie and see if it has expired
                         var key = baseUrl + Credentials.NetworkCredential.UserName;
-                        if (_fedAuthCookies.ContainsKey(key))
+                        lock (_fedAuthCookies)
                         {
-                            // If the cookie was placed less than five minutes ago, use it
-                            var dateCreated = _fedAuthCookies[key].TimeStamp;
-                            // Reused only within five minutes of TimeStamp, the cookie's creation
-                            // time, not its server expiry.
-                            if (dateCreated.AddMinutes(5).CompareTo(DateTime.Now) > 0)
+                            if (_fedAuthCookies.ContainsKey(key))
                             {
-                                cookieContainer.Add(_fedAuthCookies[key]);
-                                request.CookieContainer = cookieContainer;
-                                break;
+                                // If the cookie was placed less than five minutes ago, use it
+                                var dateCreated = _fedAuthCookies[key].TimeStamp;
+                                // Reused only within five minutes of TimeStamp, the cookie's creation
+                                // time, not its server expiry.
+                                if (dateCreated.AddMinutes(5).CompareTo(DateTime.Now) > 0)
+                                {
+                                    cookieContainer.Add(_fedAuthCookies[key]);
+                                    request.CookieContainer = cookieContainer;
+                                    break;
+                                }
                             }
                         }
 
@@ -115,13 +118,16 @@ namespace SlamCms.SharePointServices
                                         cookie = c;
                                         cookieContainer.Add(cookie);
                                         request.CookieContainer = cookieContainer;
-                                        if (_fedAuthCookies.ContainsKey(key))
+                                        lock (_fedAuthCookies)
                                         {
-                                            _fedAuthCookies[key] = cookie;
-                                        }
-                                        else
-                                        {
-                                            _fedAuthCookies.Add(key, cookie);
+                                            if (_fedAuthCookies.ContainsKey(key))
+                                            {
+                                                _fedAuthCookies[key] = cookie;
+                                            }
+                                            else
+                                            {
+                                                _fedAuthCookies.Add(key, cookie);
+                                            }
                                         }
 
                                         break;
