@@ -70,6 +70,10 @@ namespace SlamCms.SharePointServices
 
             // Find any file that starts with the filename. this covers any crops / permutations of the file
             var directory = new DirectoryInfo(directoryName);
+            if (!directory.Exists)
+            {
+                return;
+            }
             var filesToBeInvalidated = directory.GetFiles(pattern, SearchOption.AllDirectories);
             foreach (var fileInfo in filesToBeInvalidated)
             {
