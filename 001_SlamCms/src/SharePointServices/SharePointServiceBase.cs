@@ -104,6 +104,7 @@ namespace SlamCms.SharePointServices
             // Only save the file if the http request is ok and returned some content
             if (response.MessageCode != ServiceResponseMessageCode.None)
             {
+                File.Delete(localFilePath);
                 return;
             }
             using (var contentStream = response.Response.Content)
@@ -111,7 +112,16 @@ namespace SlamCms.SharePointServices
                 using (var localFile =
                     File.Open(localFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
-                    StreamExtensions.CopyTo(contentStream, localFile, 4096);
+                    try
+                    {
+                        StreamExtensions.CopyTo(contentStream, localFile, 4096);
+                    }
+                    catch
+                    {
+                        localFile.Close();
+                        File.Delete(localFilePath);
+                        throw;
+                    }
                     localFile.Close();
                 }
                 contentStream.Close();
