@@ -31,6 +31,11 @@ namespace SlamCms.Common
             Uri result;
 
             // Check if input is an absolute URI: http://hello.com or //hello.com
+            if(input != null && input.StartsWith("//", StringComparison.Ordinal))
+            {
+                return input.ToHtml();
+            }
+
             if(Uri.TryCreate(input, UriKind.Absolute, out result))
             {
                 return result.ToString().ToHtml();
