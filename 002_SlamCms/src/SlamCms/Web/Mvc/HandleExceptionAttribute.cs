@@ -95,6 +95,7 @@ namespace SlamCms.Web.Mvc
             if (filterContext.HttpContext.Request.IsAjaxRequest())
             {
                 var jsonResult = new JsonResult();
+                jsonResult.JsonRequestBehavior = JsonRequestBehavior.AllowGet;
                 var message = "An error has ocurred";
                 jsonResult.Data = new { Message = message };
                 filterContext.Result = jsonResult;
@@ -112,12 +113,12 @@ namespace SlamCms.Web.Mvc
                 filterContext.Result = viewResult;
             }
 
-            // Unlike application exceptions, these keep the 500 status.
-            filterContext.HttpContext.Response.StatusCode = 500;
-
             //So you know that an exception occurred and that you have handled the exception.
             filterContext.ExceptionHandled = true;
             filterContext.HttpContext.Response.Clear();
+
+            // Unlike application exceptions, these keep the 500 status.
+            filterContext.HttpContext.Response.StatusCode = 500;
             filterContext.HttpContext.Response.TrySkipIisCustomErrors = true;
         }
     }
