@@ -72,7 +72,10 @@ namespace SlamCms.Web.Sitemaps
         {
             // Includes the current node itself, so the current node counts as selected. The
             // breadcrumb is rebuilt on each call.
-            var breadcrumb = CurrentNode.GetBreadcrumb(true);
+            var currentNode = CurrentNode;
+            if (currentNode == null)
+                return false;
+            var breadcrumb = currentNode.GetBreadcrumb(true);
             return breadcrumb.Any(n => n == node);
         }
 		public BreadcrumbHtmlHelper Breadcrumb()
