@@ -211,16 +211,21 @@ namespace System.Web.Mvc
             fakeContext.User = controllerContext.HttpContext.User;
             var oldContext = HttpContext.Current;
             // From here until the restore below, HttpContext.Current points at the fake context.
-            // If RenderPartial throws, the restore does not run.
+            // The restore runs even if RenderPartial throws.
             HttpContext.Current = fakeContext;
-
-            //
-            // Use HtmlHelper to render partial view to fake context
-            var helper = new HtmlHelper(new ViewContext(fakeControllerContext, new FakeView(), new ViewDataDictionary(), new TempDataDictionary(), memWriter), new ViewPage());
-            // FakeView is never rendered; it only satisfies the ViewContext constructor.
-            // RenderPartial writes to memWriter.
-            helper.RenderPartial(viewName, viewData);
-            HttpContext.Current = oldContext;
+            try
+            {
+                //
+                // Use HtmlHelper to render partial view to fake context
+                var helper = new HtmlHelper(new ViewContext(fakeControllerContext, new FakeView(), new ViewDataDictionary(), new TempDataDictionary(), memWriter), new ViewPage());
+                // FakeView is never rendered; it only satisfies the ViewContext constructor.
+                // RenderPartial writes to memWriter.
+                helper.RenderPartial(viewName, viewData);
+            }
+            finally
+            {
+                HttpContext.Current = oldContext;
+            }
 
             // Return the string that was rendered
             memWriter.Flush();
