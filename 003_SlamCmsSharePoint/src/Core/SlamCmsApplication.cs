@@ -94,16 +94,17 @@ namespace SlamCms.SharePoint.Core
                                 {
                                     SPFieldLookupValueCollection defaultTagCollection = new SPFieldLookupValueCollection();
 
-                                    // Tags are split on commas with no trimming, so "a, b" looks
-                                    // up " b" with a leading space.
+                                    // Tags are split on commas and each name is trimmed, so "a, b"
+                                    // looks up "b".
                                     string[] tagNames = defaultTags.Split(',');
                                     for (int i = 0; i < tagNames.Length; i++)
                                     {
-                                        string defaultTag = tagNames[i];
+                                        string defaultTag = tagNames[i].Trim();
                                         var tag = SlamCmsContext.Data.Tags.Where(t => t.Identifier.Equals(defaultTag, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                                         // Tag identifiers are compared case-insensitively; a
-                                        // missing tag makes tag null and throws here.
-                                        defaultTagCollection.Add(new SPFieldLookupValue(tag.ListRelativeId, tag.Identifier));
+                                        // missing tag is skipped.
+                                        if (tag != null)
+                                            defaultTagCollection.Add(new SPFieldLookupValue(tag.ListRelativeId, tag.Identifier));
                                     }
 
                                     SPListItem item = list.GetItemBySlamId(contentType.ContentTypeId);
