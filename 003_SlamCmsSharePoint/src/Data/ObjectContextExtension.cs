@@ -22,11 +22,12 @@ namespace SlamCms.SharePoint.Data
     {
         /// <summary>
         /// Cache of parsed SSDL and MSL documents keyed by model name, shared by every context in
-        /// the process. Plain Dictionary instances, so concurrent first calls for the same model
-        /// can race on Add.
+        /// the process. Plain Dictionary instances, so loading and lookups are guarded by
+        /// _cacheLock.
         /// </summary>
         private static Dictionary<string, XElement> _ssdlElements = new Dictionary<string, XElement>();
         private static Dictionary<string, XElement> _mslElements = new Dictionary<string, XElement>();
+        private static readonly object _cacheLock = new object();
 
         /// <summary>
         /// Registers the discrete mapping files required to provide the container with knowledge of
@@ -36,31 +37,34 @@ namespace SlamCms.SharePoint.Data
         /// <param name="modelName">The name of the model, as configured in the Visual Studio Entity Designer.</param>
         public static void RegisterMetadataWorkspaceItemCollections(this ObjectContext context, string modelName)
         {
-            // Cache the XML structures in static fields so we don't need to retrieve and re-read them on every start-up. Meh.
-            if (!_ssdlElements.ContainsKey(modelName))
-            {
-                // The resource is looked up in the assembly that defines the concrete context
-                // type, so the embedded name must be exactly modelName plus ".ssdl".
-                using (XmlReader reader = XmlReader.Create(
-                        context.GetType().Assembly.GetManifestResourceStream(modelName + ".ssdl")))
-                    _ssdlElements.Add(modelName, XElement.Load(reader));
-            }
-
-            if (!_mslElements.ContainsKey(modelName))
-            {
-                using (XmlReader reader = XmlReader.Create(
-                       context.GetType().Assembly.GetManifestResourceStream(modelName + ".msl")))
-                    _mslElements.Add(modelName, XElement.Load(reader));
-            }
-
             XElement ssdlElement = null;
             XElement mslElement = null;
 
-            if (_ssdlElements.ContainsKey(modelName))
-                ssdlElement = _ssdlElements[modelName];
+            // Cache the XML structures in static fields so we don't need to retrieve and re-read them on every start-up. Meh.
+            lock (_cacheLock)
+            {
+                if (!_ssdlElements.ContainsKey(modelName))
+                {
+                    // The resource is looked up in the assembly that defines the concrete context
+                    // type, so the embedded name must be exactly modelName plus ".ssdl".
+                    using (XmlReader reader = XmlReader.Create(
+                            context.GetType().Assembly.GetManifestResourceStream(modelName + ".ssdl")))
+                        _ssdlElements.Add(modelName, XElement.Load(reader));
+                }
 
-            if (_mslElements.ContainsKey(modelName))
-                mslElement = _mslElements[modelName];
+                if (!_mslElements.ContainsKey(modelName))
+                {
+                    using (XmlReader reader = XmlReader.Create(
+                           context.GetType().Assembly.GetManifestResourceStream(modelName + ".msl")))
+                        _mslElements.Add(modelName, XElement.Load(reader));
+                }
+
+                if (_ssdlElements.ContainsKey(modelName))
+                    ssdlElement = _ssdlElements[modelName];
+
+                if (_mslElements.ContainsKey(modelName))
+                    mslElement = _mslElements[modelName];
+            }
 
 
             ItemCollection storeItemCollection = null;
@@ -101,23 +105,28 @@ namespace SlamCms.SharePoint.Data
         public static void SetStoreColumnNameForEntityProperty(this ObjectContext context,
             string modelName, string entitySetName, string propertyName, string columnName)
         {
-            // Cache the XML structures in static fields so we don't need to retrieve and re-read them on every start-up. Meh.
-            if (!_ssdlElements.ContainsKey(modelName))
-            {
-                using (XmlReader reader = XmlReader.Create(
-                        context.GetType().Assembly.GetManifestResourceStream(modelName + ".ssdl")))
-                    _ssdlElements.Add(modelName, XElement.Load(reader));
-            }
-            if (!_mslElements.ContainsKey(modelName))
-            {
-                using (XmlReader reader = XmlReader.Create(
-                       context.GetType().Assembly.GetManifestResourceStream(modelName + ".msl")))
-                    _mslElements.Add(modelName, XElement.Load(reader));
-            }
+            XElement mslElement;
 
-            // The cached element is edited in place, so the change affects every later
-            // registration for this model, including registrations made by other contexts.
-            XElement mslElement = _mslElements[modelName];
+            // Cache the XML structures in static fields so we don't need to retrieve and re-read them on every start-up. Meh.
+            lock (_cacheLock)
+            {
+                if (!_ssdlElements.ContainsKey(modelName))
+                {
+                    using (XmlReader reader = XmlReader.Create(
+                            context.GetType().Assembly.GetManifestResourceStream(modelName + ".ssdl")))
+                        _ssdlElements.Add(modelName, XElement.Load(reader));
+                }
+                if (!_mslElements.ContainsKey(modelName))
+                {
+                    using (XmlReader reader = XmlReader.Create(
+                           context.GetType().Assembly.GetManifestResourceStream(modelName + ".msl")))
+                        _mslElements.Add(modelName, XElement.Load(reader));
+                }
+
+                // The cached element is edited in place, so the change affects every later
+                // registration for this model, including registrations made by other contexts.
+                mslElement = _mslElements[modelName];
+            }
 
             // Get the storage mapping for the entity set
             var entitySetMappings = mslElement
@@ -146,17 +155,20 @@ namespace SlamCms.SharePoint.Data
         public static void SetStoreSchema(this ObjectContext context, string modelName, string schemaName)
         {
             // Cache the XML structures in static fields so we don't need to retrieve and re-read them on every start-up. Meh.
-            if (!_ssdlElements.ContainsKey(modelName))
+            lock (_cacheLock)
             {
-                using (XmlReader reader = XmlReader.Create(
-                        context.GetType().Assembly.GetManifestResourceStream(modelName + ".ssdl")))
-                    _ssdlElements.Add(modelName, XElement.Load(reader));
-            }
-            if (!_mslElements.ContainsKey(modelName))
-            {
-                using (XmlReader reader = XmlReader.Create(
-                       context.GetType().Assembly.GetManifestResourceStream(modelName + ".msl")))
-                    _mslElements.Add(modelName, XElement.Load(reader));
+                if (!_ssdlElements.ContainsKey(modelName))
+                {
+                    using (XmlReader reader = XmlReader.Create(
+                            context.GetType().Assembly.GetManifestResourceStream(modelName + ".ssdl")))
+                        _ssdlElements.Add(modelName, XElement.Load(reader));
+                }
+                if (!_mslElements.ContainsKey(modelName))
+                {
+                    using (XmlReader reader = XmlReader.Create(
+                           context.GetType().Assembly.GetManifestResourceStream(modelName + ".msl")))
+                        _mslElements.Add(modelName, XElement.Load(reader));
+                }
             }
 
             // The store collection must be registered before the SSpace entity container can be
