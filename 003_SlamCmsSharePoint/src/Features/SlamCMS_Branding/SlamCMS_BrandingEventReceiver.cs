@@ -27,7 +27,7 @@ namespace SlamCms.SharePoint.Features.SlamCMS_Branding
             
            if (site != null)
            {
-               // The loop does not dispose the SPWeb objects it gets from AllWebs.
+               // The loop disposes each SPWeb object it gets from AllWebs.
                foreach (SPWeb web in site.AllWebs)
                {
                    var fm = web.Features.Where(o => o.DefinitionId.Equals(new Guid("4b844ea5-e9a1-4451-98fa-b49eadd18865"))).FirstOrDefault();
@@ -35,6 +35,7 @@ namespace SlamCms.SharePoint.Features.SlamCMS_Branding
                    {
                        web.Features.Add(new Guid("4b844ea5-e9a1-4451-98fa-b49eadd18865"), true);
                    }
+                   web.Dispose();
                }
            }
         }
@@ -55,6 +56,7 @@ namespace SlamCms.SharePoint.Features.SlamCMS_Branding
                     {
                         web.Features.Remove(fm.DefinitionId);
                     }
+                    web.Dispose();
                 }
             }
         }
