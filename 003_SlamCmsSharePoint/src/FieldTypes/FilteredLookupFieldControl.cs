@@ -35,12 +35,12 @@ namespace SlamCms.SharePoint.FieldTypes
             get
             {
                 EnsureChildControls();
-                // Value stays null when the selection is not a positive ID, including the "(None)"
-                // entry at -1, except for SLAM ID mode, whose values need not be numeric.
+                // Value stays null for the "(None)" entry at -1 and, except in SLAM ID mode, whose
+                // values need not be numeric, for any selection that is not a positive ID.
                 object val = null;
                 int id = 0;
                 int.TryParse(ddlListItems.SelectedValue, out id);
-                if (FieldValueType.Equals("Item SLAM ID") || id > 0)
+                if ((FieldValueType.Equals("Item SLAM ID") && ddlListItems.SelectedValue != "-1") || id > 0)
                 {
                 switch (FieldValueType)
                 {
@@ -175,6 +175,7 @@ namespace SlamCms.SharePoint.FieldTypes
                     {
                         SPListItemCollection items;
                         foreach (SPWeb lwsite in elevsite.AllWebs)
+                        using (lwsite)
                         {
                             try
                             {
