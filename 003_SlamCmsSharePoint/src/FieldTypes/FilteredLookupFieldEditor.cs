@@ -96,28 +96,29 @@ namespace SlamCms.SharePoint.FieldTypes
         {
             //get the lists
             SPSite site = SPControl.GetContextSite(HttpContext.Current);
-            // Lists are refilled on every request, postbacks included, so the drop-down is never
-            // empty after a postback.
-            foreach (SPWeb web in site.AllWebs)
-            {
-                foreach (SPList list in web.Lists)
+            // Lists are filled on first load only; on postback the drop-down keeps its items from
+            // view state.
+            if (!this.Page.IsPostBack)
+                foreach (SPWeb web in site.AllWebs)
                 {
-                    if (!list.Hidden)
+                    foreach (SPList list in web.Lists)
                     {
-                        if (string.IsNullOrEmpty(web.Name))
+                        if (!list.Hidden)
                         {
-                            this.ddlLookupFieldTargetList.Items.Add(new ListItem(list.Title, list.ID.ToString()));
-                        }
-                        else
-                        {
-                            // Lists in a named subweb are prefixed with the web name, e.g. "news -
-                            // Pages"; root-web lists show only their title.
-                            this.ddlLookupFieldTargetList.Items.Add(new ListItem(web.Name + " - " + list.Title, list.ID.ToString()));
+                            if (string.IsNullOrEmpty(web.Name))
+                            {
+                                this.ddlLookupFieldTargetList.Items.Add(new ListItem(list.Title, list.ID.ToString()));
+                            }
+                            else
+                            {
+                                // Lists in a named subweb are prefixed with the web name, e.g. "news -
+                                // Pages"; root-web lists show only their title.
+                                this.ddlLookupFieldTargetList.Items.Add(new ListItem(web.Name + " - " + list.Title, list.ID.ToString()));
+                            }
                         }
                     }
+                    web.Dispose();
                 }
-                web.Dispose();
-            }
 
             // Stored values are applied only on first load so a postback keeps the admin's current
             // choices.
