@@ -69,7 +69,7 @@ namespace SlamCms.SharePoint.FieldTypes
 
                         var siteCollectionUrl = "/" + SPContext.Current.Site.ServerRelativeUrl.TrimStart('/').TrimEnd('/');
 
-                        redirectUrl = siteCollectionUrl.TrimEnd('/') + HttpUtility.UrlEncode("/_layouts/SlamCMS/Redirector.aspx?to=frontend&ReturnUrl=" + redirectUrl);
+                        redirectUrl = siteCollectionUrl.TrimEnd('/') + "/_layouts/SlamCMS/Redirector.aspx?to=frontend&ReturnUrl=" + HttpUtility.UrlEncode(redirectUrl);
 
                         var queryString = HttpUtility.ParseQueryString(page.Request.Url.Query);
                         queryString.Add("SlamId", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(slamId)));
