@@ -184,6 +184,7 @@ namespace SlamCms.SharePoint.FieldTypes
                 {
                     Data.Site slamSite;
                     foreach (SPWeb web in SPSite.AllWebs)
+                    using (web)
                     {
                         slamSite = slamSites.Where(item => item.SiteID.Equals(web.ID)).FirstOrDefault();
 
