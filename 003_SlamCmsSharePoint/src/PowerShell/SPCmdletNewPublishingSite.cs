@@ -140,13 +140,14 @@ namespace SlamCms.SharePoint.PowerShell
                     {
                         WriteObject("There was an error during the process.");
                         WriteObject("Exception: " + exOuter.Message + " Stack: " + exOuter.StackTrace);
+                        throw;
                     }
                 }
             }
         }
 
         /// <summary>
-        /// Gives the web unique permissions and role definitions, then binds Contribute to editors
+        /// Gives the web unique permissions and role definitions, then binds the editor role (Contribute by default) to editors
         /// and the publish role to both publisher groups.
         /// </summary>
         private void SetPermissions(SPWeb web)
@@ -257,7 +258,12 @@ namespace SlamCms.SharePoint.PowerShell
             web.RoleAssignments.Add(publisherRoleAssignment);
 
             SPRoleAssignment editorsRoleAssignment = new SPRoleAssignment(web.SiteGroups[defaultEditorsGroupName]);
-            editorsRoleAssignment.RoleDefinitionBindings.Add(web.RoleDefinitions[ContributeRoleName]);
+            var editorRoleName = ContributeRoleName;
+            if (!string.IsNullOrEmpty(EditorRoleName))
+            {
+                editorRoleName = EditorRoleName;
+            }
+            editorsRoleAssignment.RoleDefinitionBindings.Add(web.RoleDefinitions[editorRoleName]);
             web.RoleAssignments.Add(editorsRoleAssignment);
 
             SPRoleAssignment globalPublishersAssignment = new SPRoleAssignment(web.SiteGroups[defaultGlobalPublisherGroupName]);
