@@ -206,10 +206,14 @@ namespace SlamCms.SharePoint.PowerShell
                                     // update even though no value is assigned.
                                     if (item[sourceField.Id] == null) // Cannot assign null to field
                                     {
-                                        // With Overwrite the target is not set to null here; the
-                                        // item is only saved, so its target value stays as it was.
+                                        // With Overwrite a target that holds a value is set to
+                                        // null before the item is saved.
                                         if (item[targetField.Id] == null || Overwrite) // Nothing changed OR we can overwrite (we give it the opportunity to fail)
                                         {
+                                            if (item[targetField.Id] != null)
+                                            {
+                                                item[targetField.Id] = null;
+                                            }
                                             updateItem = true;
                                         }
                                         else if (!Overwrite) // No null value to assign, but no -overwrite to enable nulling target field
