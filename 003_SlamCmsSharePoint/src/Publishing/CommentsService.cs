@@ -151,7 +151,7 @@ namespace SlamCms.SharePoint.Publishing
 
             if (!string.IsNullOrEmpty(filterUserName)) { returnUsers = returnUsers.Where(u => u.userName.Contains(filterUserName)).ToList(); }
             if (!string.IsNullOrEmpty(filterText)) { returnUsers = returnUsers.Where(u => u.text.Contains(filterText)).ToList(); }
-            if (!string.IsNullOrEmpty(filterResource)) { returnUsers = returnUsers.Where(u => u.resource.Contains(filterResource)).ToList(); }
+            if (!string.IsNullOrEmpty(filterResource)) { returnUsers = returnUsers.Where(u => u.resource != null && u.resource.Contains(filterResource)).ToList(); }
             if (!string.IsNullOrEmpty(filterStatus)) { returnUsers = returnUsers.Where(u => u.status.Contains(filterStatus)).ToList(); }
 
             return returnUsers;
@@ -182,17 +182,17 @@ namespace SlamCms.SharePoint.Publishing
                     case 5: { iExpression = item => item.status; } break;
                 }
 
-                if (i == 0 && iExpression != null)
+                if (queryReturnComments == null && iExpression != null)
                 {
                     queryReturnComments = OrderBy(column.direction, comments, iExpression);
                 }
-                else
+                else if (queryReturnComments != null)
                 {
                     queryReturnComments = OrderBy(column.direction, queryReturnComments, iExpression);
                 }
             }
 
-            return queryReturnComments.ToList();
+            return queryReturnComments != null ? queryReturnComments.ToList() : comments;
         }
 
 
