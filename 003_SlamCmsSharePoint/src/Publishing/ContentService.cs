@@ -11,6 +11,7 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Web;
 using System.Web;
+using System.Globalization;
 
 namespace SlamCms.SharePoint.Publishing
 {
@@ -262,7 +263,7 @@ namespace SlamCms.SharePoint.Publishing
                     var compareDate = today.AddDays(days);
 
                     var expirationFilter = "ContentItem.ExpirationDate IS NOT NULL {1}and ContentItem.ExpirationDate < '{0}'"
-                                    .F(compareDate.ToString("MM/dd/yyyy"), !includeExpiredContent ? "and ContentItem.ExpirationDate >= '" + today.ToString("MM/dd/yyyy") + "' " : "");
+                                    .F(compareDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), !includeExpiredContent ? "and ContentItem.ExpirationDate >= '" + today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "' " : "");
 
                     totalRecords = SlamCmsContext.Data.CreateQuery()
                         .FilterStatus(FilterStatus.Published)
@@ -300,8 +301,8 @@ namespace SlamCms.SharePoint.Publishing
                                 zones = item.List.Site.Zones.FirstOrDefault().Title;
                             }
 
-                            siteTitle = item.List.Site.Title;
-                            siteUrl = item.List.Site.SiteCollection.ServerRelativeUrl + item.List.Site.Url;
+                            siteTitle = HttpUtility.HtmlEncode(item.List.Site.Title);
+                            siteUrl = item.List.Site.SiteCollection != null ? item.List.Site.SiteCollection.ServerRelativeUrl + item.List.Site.Url : "";
                         }
 
                         results.Add(new[]
