@@ -59,7 +59,18 @@ namespace SlamCms.SharePoint.Publishing.CustomActions
 
 
 
-            bool saveSuccessfull = base.SaveItem();
+            bool saveSuccessfull = false;
+            try
+            {
+                saveSuccessfull = base.SaveItem();
+            }
+            finally
+            {
+                if (!saveSuccessfull)
+                {
+                    eventUtility.EnableEventHandlers();
+                }
+            }
             if (saveSuccessfull)
             {
                 if (publish)
