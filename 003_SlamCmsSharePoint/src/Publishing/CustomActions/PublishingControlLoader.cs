@@ -34,7 +34,7 @@ namespace SlamCms.SharePoint.Publishing.CustomActions
                 // Without content approval, the publish, save draft and submit buttons are
                 // removed. The button ids differ for document libraries, calendars and other
                 // lists.
-                if (!list.EnableModeration)
+                if (ribbon != null && !list.EnableModeration)
                 {
                     if (list.BaseTemplate == SPListTemplateType.DocumentLibrary)
                     {
@@ -75,7 +75,7 @@ namespace SlamCms.SharePoint.Publishing.CustomActions
                         }
                     }
                 }
-                else
+                else if (ribbon != null)
                 {
                     // With moderation turned on, the standard Publish commit buttons are replaced
                     // by the custom publishing buttons that OnLoad adds.
@@ -155,6 +155,7 @@ namespace SlamCms.SharePoint.Publishing.CustomActions
 
                     if (userGuid != Guid.Empty)
                     {
+                        var nameUpdated = false;
                         SPSecurity.RunWithElevatedPrivileges(() =>
                         {
                             using (var site = new SPSite(SPContext.Current.Web.Site.ID))
@@ -164,15 +165,23 @@ namespace SlamCms.SharePoint.Publishing.CustomActions
                                     web.AllowUnsafeUpdates = true;
                                     var user = web.AllUsers[currentLoginName];
                                     var userService = new UserService();
-                                    user.Name = userService.GetUserName(currentUserName);
-                                    user.Update();
+                                    var newName = userService.GetUserName(currentUserName);
+                                    if (!String.IsNullOrEmpty(newName) && !newName.Equals(currentUserName, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        user.Name = newName;
+                                        user.Update();
+                                        nameUpdated = true;
+                                    }
                                     web.AllowUnsafeUpdates = false;
                                 }
                             }
                         });
 
                         // The page is reloaded so that it shows the new display name.
-                        this.Page.Response.Redirect(this.Page.Request.Url.ToString());
+                        if (nameUpdated)
+                        {
+                            this.Page.Response.Redirect(this.Page.Request.Url.ToString());
+                        }
                     }
                 }
             }
