@@ -467,7 +467,10 @@ namespace SlamCms.SharePoint.Publishing.WebParts
                         }
                     }
 
-                    user.Groups.Clear();
+                    foreach (var group in removedGroups)
+                    {
+                        user.Groups.Remove(group);
+                    }
                     UpdateSharePointGroups(user, removedGroups, false);
 
                     SlamCmsContext.Entities.SaveChanges();
