@@ -13,6 +13,7 @@ using System.Data;
 using System.Web.UI.WebControls.WebParts;
 using System.IO;
 using SlamCms.Configuration;
+using System.Globalization;
 
 namespace SlamCms.SharePoint.Publishing.WebParts
 {
@@ -66,13 +67,13 @@ namespace SlamCms.SharePoint.Publishing.WebParts
 
                     var today = DateTime.Today;
                     var futureDate = today.AddDays(DaysScope);
-                    query = query.FilterSite(siteIds)
-                        .Filter("ContentItem.ExpirationDate IS NOT NULL {1}and ContentItem.ExpirationDate < '{0}'".F(futureDate.ToString("MM/dd/yyyy"), !includeExpiredContentCheckBox.Checked ? "and ContentItem.ExpirationDate >= '" + today.ToString("MM/dd/yyyy") + "' " : ""))
+                    return query.FilterSite(siteIds)
+                        .Filter("ContentItem.ExpirationDate IS NOT NULL {1}and ContentItem.ExpirationDate < '{0}'".F(futureDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), !includeExpiredContentCheckBox.Checked ? "and ContentItem.ExpirationDate >= '" + today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "' " : ""))
                         .Cache(QueryCacheBehavior.UseCache);
                 }
             }
 
-            return query;
+            return query.Filter("1 = 0");
         }
         
         private string GetInitScript()
