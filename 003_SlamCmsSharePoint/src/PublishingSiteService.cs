@@ -133,6 +133,11 @@ namespace SlamCms.SharePoint
                 // Rebases links that contain the source web path onto the destination path, e.g.
                 // "/sites/a/Lists/X" becomes "/sites/b/Lists/X".
                 string nodeUrl = sourceNode.Url.Replace(sourceWeb.ServerRelativeUrl, destinationWeb.ServerRelativeUrl);
+                if (sourceWeb.ServerRelativeUrl == "/")
+                {
+                    // A root web's path is a lone slash, so only a leading slash is rebased.
+                    nodeUrl = sourceNode.Url.StartsWith("/", StringComparison.Ordinal) ? destinationWeb.ServerRelativeUrl.TrimEnd('/') + sourceNode.Url : sourceNode.Url;
+                }
                 SPNavigationNode destinationNode = new SPNavigationNode(sourceNode.Title, nodeUrl, sourceNode.IsExternal);
 
                 // The node must be in the collection before children can be added to it by the
@@ -355,7 +360,8 @@ namespace SlamCms.SharePoint
                                         {
                                             newView = destinationList.Views.Add("AllItems", sourceView.ViewFields.ToStringCollection(), sourceView.Query, sourceView.RowLimit, sourceView.Paged, sourceView.DefaultView);
                                             destinationList.Update();
-                                            destinationList.Views["AllItems"].Title = "All Items";
+                                            newView.Title = "All Items";
+                                            newView.Update();
                                         }
                                         else
                                         {
