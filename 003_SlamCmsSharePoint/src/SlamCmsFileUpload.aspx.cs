@@ -50,6 +50,7 @@ namespace SlamCms.SharePoint
                     currentFolder.Files.Add(uploadedFileName.Substring(uploadedFileName.LastIndexOf('/') + 1), bufferBytes, true);
 
                     docLibrary.ParentWeb.AllowUnsafeUpdates = false;
+                    docLibrary.ParentWeb.Dispose();
                 }
             }
         }
@@ -58,6 +59,7 @@ namespace SlamCms.SharePoint
         {
             var site = this.Web;
             SPList documentList = null;
+            Guid webId = Guid.Empty;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
                 using (var site2 = new SPSite(site.Site.ID))
@@ -65,7 +67,8 @@ namespace SlamCms.SharePoint
                     {
                         try
                         {
-                            documentList = web.Lists.GetList(new Guid(listId), false);
+                            web.Lists.GetList(new Guid(listId), false);
+                            webId = web.ID;
                         }
                         catch
                         {
@@ -73,6 +76,9 @@ namespace SlamCms.SharePoint
                         web.Dispose();
                     }
             });
+
+            if (webId != Guid.Empty)
+                documentList = site.Site.OpenWeb(webId).Lists.GetList(new Guid(listId), false);
 
             return documentList;
         }
