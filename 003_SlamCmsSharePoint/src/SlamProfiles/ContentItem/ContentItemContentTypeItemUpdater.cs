@@ -99,7 +99,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                     // database holds, so it replaces the stored property as the basis for
                     // comparison.
                     previousContentTypeId = listItem.Versions.GetVersionFromID(SPListItemExtender.GetLiveVersionId(listItem))["ContentTypeId"].ToString();
-                    contentTypeChanged = !string.IsNullOrEmpty(previousContentTypeId) && !previousContentTypeId.Equals(newContentTypeId, StringComparison.OrdinalIgnoreCase);
+                    contentTypeChanged = !string.IsNullOrEmpty(previousContentTypeId) && list.ContentTypes.Cast<SPContentType>().Any(c => c.Id.ToString() == previousContentTypeId) && !previousContentTypeId.Equals(newContentTypeId, StringComparison.OrdinalIgnoreCase);
                 }
 
                 // if the content type change is false but the new publishing status is Live but where old publishing status is Modified or Pending Approval Modified, delete the item from the CMS
