@@ -507,8 +507,8 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem.Data
 
                     if (tableColumn.DataType.Contains("sql_variant"))
                     {
-                        string type = value.Split(";".ToCharArray())[0];
-                        value = value.Split(";".ToCharArray())[1].Remove(0, 1);
+                        string type = value.Split(";".ToCharArray(), 2)[0];
+                        value = value.Split(";".ToCharArray(), 2)[1].Remove(0, 1);
 
                         switch (type)
                         {
@@ -577,8 +577,8 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem.Data
 
                     if (tableColumn.DataType.Contains("sql_variant"))
                     {
-                        string type = value.Split(";".ToCharArray())[0];
-                        value = value.Split(";".ToCharArray())[1].Remove(0, 1);
+                        string type = value.Split(";".ToCharArray(), 2)[0];
+                        value = value.Split(";".ToCharArray(), 2)[1].Remove(0, 1);
 
                         switch (type)
                         {
@@ -651,8 +651,8 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem.Data
 
                     if (tableColumn.DataType.Contains("sql_variant"))
                     {
-                        string type = value.Split(";".ToCharArray())[0];
-                        value = value.Split(";".ToCharArray())[1].Remove(0, 1);
+                        string type = value.Split(";".ToCharArray(), 2)[0];
+                        value = value.Split(";".ToCharArray(), 2)[1].Remove(0, 1);
 
                         switch (type)
                         {
@@ -755,8 +755,8 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem.Data
 
                     if (tableColumn.DataType.Contains("sql_variant"))
                     {
-                        string type = value.Split(";".ToCharArray())[0];
-                        value = value.Split(";".ToCharArray())[1].Remove(0, 1);
+                        string type = value.Split(";".ToCharArray(), 2)[0];
+                        value = value.Split(";".ToCharArray(), 2)[1].Remove(0, 1);
 
                         switch (type)
                         {
