@@ -16,10 +16,10 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
     public static class SPListItemExtender
     {
         /// <summary>
-        /// Captures the text inside braces that contains no slash, so "{Title}" yields "Title" and
-        /// "{a/b}" is left as it is.
+        /// Captures the text inside braces that contains no slash or brace, so "{Title}-{ID}" yields
+        /// "Title" and "ID", and "{a/b}" is left as it is.
         /// </summary>
-        private static System.Text.RegularExpressions.Regex tokenFormat = new Regex("(?<={)([^/]*)(?=})", RegexOptions.Compiled);
+        private static System.Text.RegularExpressions.Regex tokenFormat = new Regex("(?<={)([^/{}]*)(?=})", RegexOptions.Compiled);
 
         /// <summary>
         /// Gets the FrontEndUrl based on the content URL format.  The method will replace tokenized patterns with strings from the respective fields in the SPListItem.
@@ -132,7 +132,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
 
                 // used in case the item has undergone removed and re-added versions; this ensures that the stored version ID is still valid, else just force to 0 to recompute
                 // for the live version
-                if (listItem.Versions.GetVersionFromID(versionId).Level != SPFileLevel.Published)
+                if (listItem.Versions.GetVersionFromID(versionId) == null || listItem.Versions.GetVersionFromID(versionId).Level != SPFileLevel.Published)
                 {
                     // A stored ID whose version is no longer published counts as unset, so the
                     // search below runs again.
@@ -176,6 +176,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                 list.Fields.Add(newField);
                 web.AllowUnsafeUpdates = true;
                 list.Update();
+                listItem = list.GetItemById(listItem.ID);
             }
 
             listItem.Web.AllowUnsafeUpdates = true;
