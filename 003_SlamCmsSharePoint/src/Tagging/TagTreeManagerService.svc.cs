@@ -19,7 +19,7 @@ namespace SlamCms.SharePoint.Tagging
 {
     [ServiceContract(Namespace = "")]
     [BasicHttpBindingServiceMetadataExchangeEndpoint]
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(IncludeExceptionDetailInFaults = false)]
     [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Required)]
     public class TagTreeManagerService
     {
@@ -125,6 +125,7 @@ namespace SlamCms.SharePoint.Tagging
                 
                 webContext.AllowUnsafeUpdates = true;
                 tagListWeb.Items.DeleteItemById(tagListId);
+                SlamCmsContext.Data.Cache.InvalidateTags();
             }
 
             return;
@@ -180,6 +181,7 @@ namespace SlamCms.SharePoint.Tagging
 
                 webContext.AllowUnsafeUpdates = true;
                 tagCategoryListWeb.Items.DeleteItemById(tagCategoryListId);
+                SlamCmsContext.Data.Cache.InvalidateTags();
             }
 
             return;
@@ -268,6 +270,10 @@ namespace SlamCms.SharePoint.Tagging
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "MoveTagHierarchyPosition?key={key}&target={targetKey}&mode={mode}&tagTreeId={tagTreeId}", BodyStyle = WebMessageBodyStyle.Bare)]
         public void MoveTagHierarchyPosition(string key, string targetKey, string mode, string tagTreeId)
         {
+            if (!SPControl.GetContextWeb(HttpContext.Current).Lists["Tags"].DoesUserHavePermissions(SPBasePermissions.EditListItems))
+            {
+                return;
+            }
             var tagContext = new Entities(ConnectionString);
             tagContext.SetStoreSchema(ModelName, DataSchema);
 
@@ -320,6 +326,7 @@ namespace SlamCms.SharePoint.Tagging
             }
 
             tagContext.SaveChanges(true);
+            SlamCmsContext.Data.Cache.InvalidateTags();
         }
 
         private List<int> _movePositions = new List<int>();
@@ -343,6 +350,10 @@ namespace SlamCms.SharePoint.Tagging
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "RemoveTagHierarchyPosition?key={key}", BodyStyle = WebMessageBodyStyle.Bare)]
         public void RemoveTagHierarchyPosition(string key)
         {
+            if (!SPControl.GetContextWeb(HttpContext.Current).Lists["Tags"].DoesUserHavePermissions(SPBasePermissions.EditListItems))
+            {
+                return;
+            }
             var keys = key.Split('|');
             var positionId = 0;
             if (keys.Length == 4)
@@ -362,6 +373,10 @@ namespace SlamCms.SharePoint.Tagging
         [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, UriTemplate = "ReorderTagCategories", BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         public void ReorderTagCategories(string orderedTagCategoryKeys)
         {
+            if (!SPControl.GetContextWeb(HttpContext.Current).Lists["Tag Categories"].DoesUserHavePermissions(SPBasePermissions.EditListItems))
+            {
+                return;
+            }
             var dictionary = new Dictionary<string, int>();
             int i = 1;
             string[] keys = orderedTagCategoryKeys.Split(',');
@@ -401,6 +416,10 @@ namespace SlamCms.SharePoint.Tagging
         [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, UriTemplate = "ReorderTagHierarchyPositions", BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         public void ReorderTagHierarchyPositions(string orderedTagKeys, string tagTreeId)
         {
+            if (!SPControl.GetContextWeb(HttpContext.Current).Lists["Tags"].DoesUserHavePermissions(SPBasePermissions.EditListItems))
+            {
+                return;
+            }
             var dictionary = new Dictionary<int, int>();
             int i = 1;
             string[] keys = orderedTagKeys.Split(',');
