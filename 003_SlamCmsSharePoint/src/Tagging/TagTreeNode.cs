@@ -23,9 +23,11 @@ namespace SlamCms.SharePoint.Tagging
                 if (_viewState == null)
                 {
                     _viewState = new StateBag();
-                    if (this.IsTrackingViewState)
-                        ((IStateManager)_viewState).TrackViewState();
                 }
+                // TreeNode.TrackViewState can't be overridden, so the bag starts tracking once the
+                // node does.
+                if (this.IsTrackingViewState && !((IStateManager)_viewState).IsTrackingViewState)
+                    ((IStateManager)_viewState).TrackViewState();
                 return _viewState;
             }
         }
