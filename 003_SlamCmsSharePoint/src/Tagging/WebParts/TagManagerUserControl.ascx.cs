@@ -89,9 +89,20 @@ namespace SlamCms.SharePoint.Tagging.WebParts
                 // elevated rights and not as the current user.
                 using (var siteCollection = new SPSite(site.ID))
                 {
-                    // The match on the web name is exact and case-sensitive. ToList opens every
-                    // web in the collection, and only the matching one is disposed here.
-                    var globalSettings = siteCollection.AllWebs.ToList().Where(w => w.Name.Equals("GlobalSettings")).FirstOrDefault();
+                    // The match on the web name is exact and case-sensitive. Every web that does
+                    // not match is disposed as soon as it has been checked.
+                    SPWeb globalSettings = null;
+                    foreach (SPWeb w in siteCollection.AllWebs)
+                    {
+                        if (globalSettings == null && w.Name.Equals("GlobalSettings"))
+                        {
+                            globalSettings = w;
+                        }
+                        else
+                        {
+                            w.Dispose();
+                        }
+                    }
                     if (globalSettings != null)
                     {
                         var tagCategoriesList = globalSettings.Lists["Tag Categories"];
