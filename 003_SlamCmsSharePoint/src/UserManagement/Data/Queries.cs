@@ -19,9 +19,8 @@ namespace SlamCms.SharePoint.UserManagement.Data
 		
 		public static string CreateGroupTable
 		{
-			// Unlike the other templates this one takes no schema placeholder and always creates
-			// the table in dbo.
-			get {return @"CREATE TABLE [dbo].[Group](
+			// Like the other templates this one creates the table in schema {0}.
+			get {return @"CREATE TABLE [{0}].[Group](
 							[GroupID] [int] NOT NULL,
 							[Name] [varchar](255) NOT NULL,
 							[View] [bit] NOT NULL,
