@@ -79,9 +79,16 @@ namespace SlamCms.SharePoint.UserManagement
                         {
                             syncRequest.BeginGetResponse(result =>
                             {
-                                (result.AsyncState as HttpWebRequest)
-                                    .EndGetResponse(result)
-                                    .Close();
+                                try
+                                {
+                                    (result.AsyncState as HttpWebRequest)
+                                        .EndGetResponse(result)
+                                        .Close();
+                                }
+                                catch (WebException)
+                                {
+                                    // Synchronization is best-effort; the request has already completed.
+                                }
                             }, syncRequest);
                         });  
                     }
