@@ -135,6 +135,7 @@ namespace SlamCms.SharePoint.UserManagement
                     dbContext.ExecuteStoreCommand(string.Format(Queries.AddSynchUpdateTrigger, schema, "UserGroup", "UserID", "GroupID"));
                 }
 
+                bool synchronised = false;
                 try
                 {
                     var siteCollectionItem = dbContext.SiteCollections.Where(item => item.SiteCollectionID == siteCollection.ID).FirstOrDefault();
@@ -303,19 +304,19 @@ namespace SlamCms.SharePoint.UserManagement
                                 groupItem.SiteCollectionGroupID = group.ID;
                                 groupItem.Name = group.Name;
 
-                                // Each binding assigns the five flags outright rather than adding
-                                // to them, so with several bindings the last one decides. With no
-                                // bindings, a new group keeps the flags it was created with.
+                                // Each binding adds its rights to the five flags, so with several
+                                // bindings the group holds every right granted by any of them. With
+                                // no bindings, a new group keeps the flags it was created with.
                                 foreach (SPRoleDefinition role in breakingParentRoleAssignments.RoleDefinitionBindings.Cast<SPRoleDefinition>())
                                 {
                                     // A right is granted when its flag name appears in the
                                     // permission mask text, or when the mask equals long.MaxValue,
                                     // which is taken as every permission.
-                                    groupItem.Add = role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.Approve = role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.Delete = role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.Edit = role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.View = role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Add = groupItem.Add || role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Approve = groupItem.Approve || role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Delete = groupItem.Delete || role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Edit = groupItem.Edit || role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.View = groupItem.View || role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
                                 }
 
                                 groupItem.Sites.Add(siteItem);
@@ -329,14 +330,15 @@ namespace SlamCms.SharePoint.UserManagement
 
                                 // Rights on an existing group are taken again from this web, so a
                                 // group shared by several webs ends with the rights of the last
-                                // web processed.
+                                // web processed; its bindings on this web add up.
+                                groupItem.Add = groupItem.Approve = groupItem.Delete = groupItem.Edit = groupItem.View = false;
                                 foreach (SPRoleDefinition role in breakingParentRoleAssignments.RoleDefinitionBindings.Cast<SPRoleDefinition>())
                                 {
-                                    groupItem.Add = role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.Approve = role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.Delete = role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.Edit = role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
-                                    groupItem.View = role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Add = groupItem.Add || role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Approve = groupItem.Approve || role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Delete = groupItem.Delete || role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.Edit = groupItem.Edit || role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
+                                    groupItem.View = groupItem.View || role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) || (long)role.BasePermissions == long.MaxValue;
                                 }
 
                                 groupItem.Sites.Load();
@@ -398,6 +400,7 @@ namespace SlamCms.SharePoint.UserManagement
                         // here.
                         web.Dispose();
                     }
+                    synchronised = true;
                 }
                 catch (Exception ex)
                 {
@@ -406,10 +409,13 @@ namespace SlamCms.SharePoint.UserManagement
                 }
 
                 siteCollection.Dispose();
-                // Stale links are cleared while the IsSynched column still exists. The column and
-                // triggers are dropped only after this.
-                dbContext.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionUserGroupData, schema, "UserGroup", siteCollection.ID.ToString()));
-                dbContext.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionGroupSiteData, schema, "GroupSite", siteCollection.ID.ToString()));
+                // After a complete run, stale links are cleared while the IsSynched column still
+                // exists. The column and triggers are dropped only after this.
+                if (synchronised)
+                {
+                    dbContext.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionUserGroupData, schema, "UserGroup", siteCollection.ID.ToString()));
+                    dbContext.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionGroupSiteData, schema, "GroupSite", siteCollection.ID.ToString()));
+                }
                 dbContext.ExecuteStoreCommand(string.Format(Queries.RemoveSynchUpdateTrigger, schema, "GroupSite"));
                 dbContext.ExecuteStoreCommand(string.Format(Queries.RemoveSynchUpdateTrigger, schema, "UserGroup"));
                 dbContext.ExecuteStoreCommand(string.Format(Queries.RemoveIsSynchedColumn, schema, "GroupSite"));
