@@ -187,6 +187,7 @@ namespace SlamCms.SharePoint.UserManagement
                                 }
 
                                 string adminGroupName = Convert.ToString(long.MaxValue);
+                                bool synchronized = false;
 
                                 try
                                 {
@@ -367,15 +368,15 @@ namespace SlamCms.SharePoint.UserManagement
 
                                                 foreach (SPRoleDefinition role in groupRole.RoleDefinitionBindings.Cast<SPRoleDefinition>())
                                                 {
-                                                    groupItem.Add = role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) ||
+                                                    groupItem.Add = groupItem.Add || role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.Approve = role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) ||
+                                                    groupItem.Approve = groupItem.Approve || role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.Delete = role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) ||
+                                                    groupItem.Delete = groupItem.Delete || role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.Edit = role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) ||
+                                                    groupItem.Edit = groupItem.Edit || role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.View = role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) ||
+                                                    groupItem.View = groupItem.View || role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
                                                 }
 
@@ -386,18 +387,19 @@ namespace SlamCms.SharePoint.UserManagement
                                             else
                                             {
                                                 groupItem.Name = group.Name;
+                                                groupItem.Add = groupItem.Approve = groupItem.Delete = groupItem.Edit = groupItem.View = false;
 
                                                 foreach (SPRoleDefinition role in groupRole.RoleDefinitionBindings.Cast<SPRoleDefinition>())
                                                 {
-                                                    groupItem.Add = role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) ||
+                                                    groupItem.Add = groupItem.Add || role.BasePermissions.ToString().Contains(SPBasePermissions.AddListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.Approve = role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) ||
+                                                    groupItem.Approve = groupItem.Approve || role.BasePermissions.ToString().Contains(SPBasePermissions.ApproveItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.Delete = role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) ||
+                                                    groupItem.Delete = groupItem.Delete || role.BasePermissions.ToString().Contains(SPBasePermissions.DeleteListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.Edit = role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) ||
+                                                    groupItem.Edit = groupItem.Edit || role.BasePermissions.ToString().Contains(SPBasePermissions.EditListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
-                                                    groupItem.View = role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) ||
+                                                    groupItem.View = groupItem.View || role.BasePermissions.ToString().Contains(SPBasePermissions.ViewListItems.ToString()) ||
                                                         role.BasePermissions == SPBasePermissions.FullMask;
                                                 }
 
@@ -466,6 +468,7 @@ namespace SlamCms.SharePoint.UserManagement
 
                                         web.Dispose();
                                     }
+                                    synchronized = true;
                                 }
                                 catch (Exception e)
                                 {
@@ -476,8 +479,11 @@ namespace SlamCms.SharePoint.UserManagement
                                 siteCollection.Dispose();
 
                                 // Delete user group data that is from a different site collection and not synchronized
-                                data.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionUserGroupData, schema, "UserGroup", siteCollection.ID.ToString()));
-                                data.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionGroupSiteData, schema, "GroupSite", siteCollection.ID.ToString()));
+                                if (synchronized)
+                                {
+                                    data.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionUserGroupData, schema, "UserGroup", siteCollection.ID.ToString()));
+                                    data.ExecuteStoreCommand(string.Format(Queries.ClearNonSynchedSiteCollectionGroupSiteData, schema, "GroupSite", siteCollection.ID.ToString()));
+                                }
 
                                 // Remove the synch triggers
                                 data.ExecuteStoreCommand(string.Format(Queries.RemoveSynchUpdateTrigger, schema, "GroupSite"));
