@@ -90,6 +90,7 @@ namespace Microsoft.SharePoint
 		}
 
 		public bool DoesUserHavePermissions(SPBasePermissions permissionMask) { return ParentWeb.DoesUserHavePermissions(permissionMask); }
+		public bool DoesUserHavePermissions(SPUser user, SPBasePermissions permissionMask) { return ParentWeb.DoesUserHavePermissions(user, permissionMask); }
 
 		// Saves the list's definition as a custom list template of the site collection; the content is not kept.
 		// The template is an item (titled strName) of the root web's hidden "List Template Gallery"; deleting the item drops it.

@@ -237,9 +237,10 @@ namespace Microsoft.SharePoint
 		}
 
 		// The current user's permissions: site administrators hold all; others those bound to them or their groups.
-		public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
+		public bool DoesUserHavePermissions(SPBasePermissions permissionMask) { return DoesUserHavePermissions(CurrentUser, permissionMask); }
+
+		public bool DoesUserHavePermissions(SPUser user, SPBasePermissions permissionMask)
 		{
-			var user = CurrentUser;
 			if (user.IsSiteAdmin) return true;
 			SPBasePermissions held = 0;
 			foreach (SPRoleAssignment a in RoleAssignments)

@@ -25,6 +25,8 @@ namespace SlamCms.SharePoint.UtilityPages
                 if (listId != Guid.Empty)
                 {
                     bool listFound = false;
+                    bool accessDenied = false;
+                    SPUser currentUser = SPContext.Current.Web.CurrentUser;
                     string listName = "";
                     SPSite currentSite = SPControl.GetContextSite(HttpContext.Current);
                     SPSecurity.RunWithElevatedPrivileges(delegate()
@@ -43,6 +45,12 @@ namespace SlamCms.SharePoint.UtilityPages
                                 if (list != null)
                                 {
                                     listFound = true;
+                                    if (currentUser == null || !list.DoesUserHavePermissions(currentUser, SPBasePermissions.DeleteListItems))
+                                    {
+                                        accessDenied = true;
+                                        w.Dispose();
+                                        continue;
+                                    }
                                     w.AllowUnsafeUpdates = true;
                                     while (list.Items.Count > 0)
                                     {
@@ -56,6 +64,11 @@ namespace SlamCms.SharePoint.UtilityPages
                             }
                         }
                     });
+
+                    if (accessDenied)
+                    {
+                        throw new UnauthorizedAccessException();
+                    }
 
                     if (!listFound)
                     {
