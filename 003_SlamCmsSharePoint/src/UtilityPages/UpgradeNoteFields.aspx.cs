@@ -105,7 +105,7 @@ namespace SlamCms.SharePoint.UtilityPages
                             SPField field = web.Fields[f];
                             if (field.Type.Equals(SPFieldType.Note) && fieldsToUpdate.Contains(field.Title))
                             {
-                                field.SchemaXml = field.SchemaXml.Replace("Note", "Slam Field");
+                                field.SchemaXml = field.SchemaXml.Replace("Type=\"Note\"", "Type=\"Slam Field\"");
                                 web.AllowUnsafeUpdates = true;
                                 field.Update(true);
                                 AssignCKEditorField(web.Fields[f]);
@@ -121,7 +121,7 @@ namespace SlamCms.SharePoint.UtilityPages
 
                                 if (field.Type.Equals(SPFieldType.Note) && fieldsToUpdate.Contains(field.Title))
                                 {
-                                    field.SchemaXml = field.SchemaXml.Replace("Note", "Slam Field");
+                                    field.SchemaXml = field.SchemaXml.Replace("Type=\"Note\"", "Type=\"Slam Field\"");
                                     web.AllowUnsafeUpdates = true;
                                     field.Update(true);
                                     AssignCKEditorField(list.Fields[f]);
