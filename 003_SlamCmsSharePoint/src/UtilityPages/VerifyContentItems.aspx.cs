@@ -686,7 +686,7 @@ namespace SlamCms.SharePoint.UtilityPages
             {
                 // This runs after the whole site collection has been written to the sync table.
                 // The update marks every ContentItem with no sync row as status 6, so it must only
-                // follow a complete scan. Note that it is not limited to this site collection.
+                // follow a complete scan. It is limited to records of this site collection.
                 UpdateSharePointNotFoundItems();
             }
         }
@@ -706,8 +706,9 @@ namespace SlamCms.SharePoint.UtilityPages
         {
             string fixSharePointNotFoundQuery = @"UPDATE [dbo].[ContentItem] 
 									SET StatusID = 6
-									WHERE NOT EXISTS(select * from ContentItemSyncStatus ss where [dbo].[ContentItem].PrimaryContentItemID = replace(ss.ContentItemID, '-p', ''))";
-            SlamCmsContext.Data.Database.ExecuteNonQuery(fixSharePointNotFoundQuery);
+									WHERE NOT EXISTS(select * from ContentItemSyncStatus ss where [dbo].[ContentItem].PrimaryContentItemID = replace(ss.ContentItemID, '-p', ''))
+									AND [dbo].[ContentItem].ListID IN (select l.ListID from SLAM.List l join Slam.Site s on l.SiteID = s.SiteID where s.SiteCollectionID = @siteCollectionId)";
+            SlamCmsContext.Data.Database.ExecuteNonQuery(fixSharePointNotFoundQuery, new { siteCollectionId = SPContext.Current.Site.ID.ToString() });
         }
 
         private void VerifyContentItemSyncStatusTable()
@@ -760,7 +761,7 @@ namespace SlamCms.SharePoint.UtilityPages
 									([ContentItemID],[Title],[Status],[SharePointStatus],[EditLink],[Missing],[ListIDMismatch],[ListRelativeIDMismatch])
 									VALUES('{0}','{1}','{2}','{3}','{4}',{5},{6},{7})",
                                     EscapeSqlValue(item.ContentItemID),
-                                    item.Title.Replace("'", "''"),
+                                    EscapeSqlValue(item.Title),
                                     EscapeSqlValue(item.Status),
                                     EscapeSqlValue(item.SharePointStatus),
                                     EscapeSqlValue(item.EditLink),
