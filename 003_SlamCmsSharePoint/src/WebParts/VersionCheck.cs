@@ -105,7 +105,7 @@ namespace SlamCms.SharePoint.WebParts
             // Slam is found by the file name of a loaded assembly; if none is loaded its version
             // is empty.
             Assembly Slam = AppDomain.CurrentDomain.GetAssemblies()
-                .Where(o => o.Location.EndsWith("Slam.dll"))
+                .Where(o => !o.IsDynamic && o.Location.EndsWith("Slam.dll"))
                 .FirstOrDefault();
 
             if (Slam != null)
