@@ -118,6 +118,10 @@ namespace SlamCms.SharePoint.FieldTypes
 
                 ltStorageMode.Text = StorageMode;
 
+                if(CreateUniqueFolders) {
+                    ltUniqueFolderName.Text = Guid.NewGuid().ToString() + "/";
+                }
+
                 switch(StorageMode)
                 {
                     case "Amazon S3":
@@ -126,8 +130,8 @@ namespace SlamCms.SharePoint.FieldTypes
                         if (!string.IsNullOrEmpty(S3AccessKey) && !string.IsNullOrEmpty(S3Bucket) && !string.IsNullOrEmpty(S3SecretKey))
                         {
                             ltAccessKey.Text = S3AccessKey;
-                            // The policy embeds ltUniqueFolderName, which is set further down, so
-                            // here it is still empty and the key prefix condition matches any key.
+                            // The policy embeds ltUniqueFolderName, which is set above, so the
+                            // key prefix condition is limited to that folder.
                             ltPolicy.Text = ConstructAwsS3Policy();
                             ltSignature.Text = CreateSignature(ltPolicy.Text);
                             ltBucket.Text = S3Bucket;
@@ -219,10 +223,6 @@ namespace SlamCms.SharePoint.FieldTypes
 
                 // A new GUID is created on every render, so each form load uploads into a
                 // different folder or file name.
-                if(CreateUniqueFolders) {
-                    ltUniqueFolderName.Text = Guid.NewGuid().ToString() + "/";
-                }
-
                 if (UniqueFileNames) {
                     ltUniqueFileName.Text = Guid.NewGuid().ToString();
                 }
@@ -249,7 +249,7 @@ namespace SlamCms.SharePoint.FieldTypes
             sb.AppendLine("var " + controlName + ";");
             sb.AppendLine("var " + controlSettingsName + " = new UploaderSettings('" + controlSettingsName + "', " + controlName + ", '" + settingsContainer.ClientID + "', '" + enhancedUploadButtons.ClientID + "', '" + displayContainer.ClientID + "');");
             sb.AppendLine("InitUploader(" + controlSettingsName + ");");
-            sb.AppendLine("$(document).ready(" + controlSettingsName + ".DocumentReady());");
+            sb.AppendLine("$(document).ready(function() { " + controlSettingsName + ".DocumentReady(); });");
 
             return sb.ToString();
         }
