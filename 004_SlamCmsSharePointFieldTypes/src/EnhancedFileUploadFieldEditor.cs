@@ -63,6 +63,7 @@ namespace SlamCms.SharePoint.FieldTypes
                 // Every web in the site collection is opened and walked, so load time grows with
                 // the number of webs and lists.
                 foreach (SPWeb web in site.AllWebs)
+                using (web)
                 {
                     foreach (SPList list in web.Lists)
                     {
