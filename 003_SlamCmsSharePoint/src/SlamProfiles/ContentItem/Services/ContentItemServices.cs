@@ -127,6 +127,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem.Services
             var name = contentItemType.ContentItemType ?? mapping.GetTypeAttribute(SlamItemContext.ProcessedByContentType ? "" : listItem.ParentList.ID.ToString(), SlamItemContext.TypeName, "ContentItemType") ?? SlamItemContext.TypeName;
 
             foreach (SPWeb web in listItem.Web.Site.AllWebs)
+            using (web)
             {
                 var list = web.Name == Constants.SiteNames.GlobalSettings ? web.Lists.TryGetList(Constants.ListNames.ContentTypes) : null;
                 var item = list == null ? null : list.Items.Cast<SPListItem>().FirstOrDefault(i => name.Equals(i.Title, StringComparison.OrdinalIgnoreCase));
