@@ -21,6 +21,10 @@ namespace SlamCms.SharePoint.Tests
 
 			Assert.Contains("\"Demo Reader\",\"Very useful, thanks!\"", output);
 			Assert.Contains("\"iTotalRecords\":2", output);
+
+			// Sorted first on a column without a sort key (the resource url).
+			var sorted = TaggingTests.Run(new CommentsServiceJob(), _host.Farm, "op=GetComments", "siteId=51000000-0000-4000-8000-000000000001", "sEcho=1", "iDisplayStart=0", "iDisplayLength=10", "iSortingCols=1", "iSortCol_0=4");
+			Assert.Contains("\"iTotalRecords\":2", sorted);
 		}
 
 		[Fact]

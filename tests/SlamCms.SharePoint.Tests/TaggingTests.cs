@@ -55,6 +55,8 @@ namespace SlamCms.SharePoint.Tests
 			Assert.EndsWith("|803|1", key);
 
 			Assert.Contains("200", Run(new TagServiceJob(), farm, "op=MoveTagHierarchyPosition", "key=" + key, "target=2|2|102|1", "mode=over", "tagTreeId=main"));
+			// A reader may not remove it; the position is still there for the administrator below.
+			Run(new TagServiceJob(), farm, "op=RemoveTagHierarchyPosition", "key=" + key, "user=i:0#.w|demo\\reader");
 			Assert.Contains("200", Run(new TagServiceJob(), farm, "op=RemoveTagHierarchyPosition", "key=" + key));
 			Assert.Contains("500 InvalidOperationException", Run(new TagServiceJob(), farm, "op=RemoveTagHierarchyPosition", "key=" + key));
 		}

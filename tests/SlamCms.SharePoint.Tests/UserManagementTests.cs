@@ -1,4 +1,5 @@
 using SharePointHost;
+using SlamCms.SharePoint.Core;
 using Xunit;
 
 namespace SlamCms.SharePoint.Tests
@@ -31,6 +32,18 @@ namespace SlamCms.SharePoint.Tests
 
 			var added = TaggingTests.Run(new PageJob(), _host.Farm, "url=/_layouts/SlamCMS/PublisherDetail.aspx?mode=New&keywords=Editors", "click=btnAddUser", "set.hdnSelectedUser=3", "set.hdnSelectedRoles=2");
 			Assert.Contains("This user already exists and has roles assigned. Please update the existing user.", added);
+		}
+
+		[Fact]
+		public void SynchronizeGivesAGroupTheRightsOfEveryBindingOnAWeb()
+		{
+			var farm = _host.Farm;
+			var editors = farm.RootWeb.SiteGroups["Editors"];
+			farm.KnowledgeCenter.RoleAssignments.GetAssignmentByPrincipal(editors).RoleDefinitionBindings.Add(farm.RootWeb.RoleDefinitions["Read"]);
+
+			TaggingTests.Run(new UserServiceJob(), farm, "op=Synchronize");
+
+			Assert.Equal(1, SlamCmsContext.Data.Database.ExecuteScalar<int>("select [Edit] from [Group] where SiteCollectionGroupID = @id", new { id = editors.ID }));
 		}
 
 		[Fact]

@@ -21,6 +21,7 @@ namespace SlamCms.SharePoint.Tests
 		[Fact]
 		public void ClearListEmptiesTheListOrNamesTheBadId()
 		{
+			Assert.Contains("UnauthorizedAccessException", Page("url=/_layouts/SlamCMS/ClearList.aspx?ListID={1a000000-0000-4000-8000-000000000005}", "add=knowledge-center/Tags", "title=Cloud", "user=i:0#.w|demo\\reader"));
 			Assert.EndsWith("Tags has been cleared of items", Page("url=/_layouts/SlamCMS/ClearList.aspx?ListID={1a000000-0000-4000-8000-000000000005}", "add=knowledge-center/Tags", "title=Cloud"));
 			Assert.EndsWith("nope is not a valid Guid", Page("url=/_layouts/SlamCMS/ClearList.aspx?ListID=nope"));
 			Assert.EndsWith("{11111111-1111-1111-1111-111111111111} does not match a List in this Site Collection", Page("url=/_layouts/SlamCMS/ClearList.aspx?ListID={11111111-1111-1111-1111-111111111111}"));

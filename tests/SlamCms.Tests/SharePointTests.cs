@@ -219,6 +219,21 @@ namespace SlamCms.Tests
             Assert.Equal("version 1", ReadAll(service.Retrieve(url)));
             service.Invalidate(url);
             Assert.Equal("version 2", ReadAll(service.Retrieve(url)));
+            // Deleted on the server: the cached copy is no longer served.
+            File.Delete(sharePoint.FilePath(url));
+            service.Invalidate(url);
+            Assert.Throws<FileNotFoundException>(() => service.Retrieve(url));
+        }
+
+        [Fact]
+        public void DocumentService_Save_stores_a_document_that_was_never_retrieved()
+        {
+            var url = "Documents/saved-" + Guid.NewGuid().ToString("N") + ".txt";
+            var service = new SharePointDocumentService(new FakeHttpContext("/") { ApplicationFolder = Path.Combine(sharePoint.DataFolder, "unused-site") });
+
+            service.Save(url, new MemoryStream(Encoding.UTF8.GetBytes("saved")));
+
+            Assert.Equal("saved", File.ReadAllText(sharePoint.FilePath(url)));
         }
 
         [Fact]
