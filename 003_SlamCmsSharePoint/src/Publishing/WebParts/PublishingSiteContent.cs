@@ -1,84 +1,38 @@
-using System;
-using System.Linq;
+using System.Security.Permissions;
+using System.Web.UI;
+using System.Web.UI.Design.WebControls;
+using System.Web.UI.WebControls.WebParts;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Security;
+using Microsoft.SharePoint.WebControls;
+using Microsoft.SharePoint.WebPartPages;
+using SlamCms.SharePoint.Core;
+using SlamCms.Data;
+using SlamCms.Configuration;
+using System.ComponentModel;
 
 namespace SlamCms.SharePoint.Publishing.WebParts
 {
-	public class PublishingSiteContentUserControl : System.Web.UI.UserControl
-	{
-		#region Controls  
+    [ToolboxItem(false)]
+    public class PublishingSiteContent : WebPart
+    {
+        // Visual Studio might automatically update this path when you change the Visual Web Part project item.
+        private const string _ascxPath = @"~/_CONTROLTEMPLATES/SlamCms.SharePoint.Publishing.WebParts/PublishingSiteContent/PublishingSiteContentUserControl.ascx";
+        private PublishingContentStatus _contentStatus;
+        [WebBrowsable(true), WebDisplayName("Number of items per page"), Personalizable(PersonalizationScope.Shared), Category("Content Display Settings")]
+        public int PageSize { get { return _pageSize; } set { _pageSize = value; } }
+        private int _pageSize = 10;
+        [WebDisplayName("Status of elements to show"), Personalizable(PersonalizationScope.Shared), WebBrowsable(true), Category("Content Display Settings")]
+        public PublishingContentStatus ContentStatus { get { return _contentStatus; } set { _contentStatus = value; } }
 
-		protected System.Web.UI.HtmlControls.HtmlGenericControl ContentTableContainer;
-		protected System.Web.UI.WebControls.Literal ltInitScript;
-		#endregion Controls
-
-		public int PageSize { get; set; }
-
-		public PublishingContentStatus StatustToShow { get; set; }
-
-		public int DaysScope { get; set; }
-		
-		protected void Page_Load(object sender, EventArgs e)
-		{
-			// load resources
-			this.Page.ClientScript.RegisterClientScriptInclude("jquery", this.ResolveUrl("~/_layouts/inc/jquery-1.6.2.min.js"));
-
-			this.Page.ClientScript.RegisterClientScriptInclude("datatables", this.ResolveUrl("~/_layouts/inc/jquery.dataTables.js"));
-
-			// add stylesheet
-			AddCssInclude("/Style Library/SlamCMS/css/SlamCMS_table.css");
-
-			// build script
-			ltInitScript.Text = string.Format(@"<script type=""text/javascript"">{0}</script>", GetScript());
-		}
-
-		private void AddCssInclude(string url)
-		{
-			string include = string.Format(@"<link rel=""stylesheet"" type=""text/css"" href=""{0}"" media=""all"" />", this.ResolveUrl(url));
-
-			//  check the linkes aren't alreay there
-			if (!this.Page.Header.Controls.Cast<System.Web.UI.Control>().OfType<System.Web.UI.LiteralControl>().Any(c => c.Text == include))
-			{
-				this.Page.Header.Controls.Add(new System.Web.UI.LiteralControl(include));
-			}
-		}
-
-		private string GetScript()
-		{
-			string statusToShow = "";
-
-			switch (StatustToShow)
-			{
-				case PublishingContentStatus.Draft:
-					statusToShow = "Draft";
-					break;
-				case PublishingContentStatus.Published:
-					statusToShow = "Published";
-					break;
-				default:
-					// All yields an empty status, which the client script receives as an empty
-					// string.
-					statusToShow = "";
-					break;
-			}
-
-			string userID = System.Web.HttpContext.Current.User.Identity.Name.Contains("|") ? System.Web.HttpContext.Current.User.Identity.Name.Split('|').Last() : System.Web.HttpContext.Current.User.Identity.Name;
-
-			// Backslashes are escaped before quotes so the added quote escapes are not doubled;
-			// the user name is embedded in a single-quoted JavaScript string.
-			return string.Format(@"$(document).ready(initializeTable('{0}',{1},'{2}','{3}','{4}',{5}));", ContentTableContainer.ClientID, PageSize, userID.Replace(@"\", @"\\").Replace("'", @"\'"), statusToShow, SPContext.Current.Web.ID.ToString(), this.DaysScope);
-
-		}
-	
-	}
-
-	public enum PublishingContentStatus
-	{
-		All = 0,
-		Published = 1,
-		Draft = 2
-
-	}
-
-
+        protected override void CreateChildControls()
+        {
+            Control control = Page.LoadControl(_ascxPath);
+            var c = control as PublishingSiteContentUserControl;
+            c.StatustToShow = this.ContentStatus;
+            c.PageSize = this.PageSize;
+            c.DaysScope = int.Parse(ConfigurationManager.Solution.Settings["PublishedDaysScope"]);
+            Controls.Add(control);
+        }
+    }
 }
