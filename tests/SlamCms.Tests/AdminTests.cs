@@ -39,7 +39,7 @@ namespace SlamCms.Tests
             _database = database;
         }
 
-        // J8: the bar
+        // The admin bar
 
         [Fact]
         public void AdministratorGetsTheBarAndReaderDoesNot()
@@ -104,7 +104,7 @@ namespace SlamCms.Tests
             Assert.Equal("0", close.Response.Cookies["_ab"].Value);
         }
 
-        // J9: cache administration
+        // Cache administration
 
         [Fact]
         public void InvalidateTagsMarksTheTagEntriesDirtyAndAnswersJson()
@@ -159,7 +159,7 @@ namespace SlamCms.Tests
             Assert.Equal("/", http.Response.RedirectLocation);
         }
 
-        // J15 login target: forms sign-in with the configured credentials. Signing in with the
+        // Login target: forms sign-in with the configured credentials. Signing in with the
         // Web.config credentials needs the web host's configuration (checked on the running
         // demo); here, the refusals.
 
@@ -188,7 +188,7 @@ namespace SlamCms.Tests
             }
         }
 
-        // J10: debug area
+        // Debug area
 
         [Fact]
         public void CacheReportSeparatesQueryResultsFromOtherEntries()
@@ -229,7 +229,7 @@ namespace SlamCms.Tests
             Assert.Contains(model.Tabs.Single(t => t.Id == "settings").MenuItems, m => m.Text == "Disable Profiler");
         }
 
-        // J11: static resources
+        // Static resources
 
         [Fact]
         public void StaticResourceHasAnETagAndARepeatGets304()

@@ -31,7 +31,6 @@ namespace SlamCms.Tests
             _database = database;
         }
 
-        // J1
         [Fact]
         public void StartChainFindsTheBootstrappersInPriorityOrderAndMapsTheDemoRoutes()
         {
@@ -61,7 +60,6 @@ namespace SlamCms.Tests
             Assert.Equal(value, Convert.ToString(routeData.Values[key]));
         }
 
-        // J2
         [Fact]
         public void HomePageListsFreshestContentByFeatureLevelAtHomeAndTopQuestions()
         {
@@ -85,7 +83,6 @@ namespace SlamCms.Tests
             }
         }
 
-        // J3
         [Fact]
         public void DetailsPageShowsTheItemInItsTypesViewWithTagsByCategoryAndRelatedContent()
         {
@@ -115,7 +112,6 @@ namespace SlamCms.Tests
             }
         }
 
-        // J4
         [Fact]
         public void PermanentLinkRedirectsPermanentlyToTheFrontEndDetailsUrl()
         {
@@ -128,7 +124,6 @@ namespace SlamCms.Tests
             }
         }
 
-        // J6
         [Fact]
         public void KnowledgeCenterFiltersOnNestedTagsCountsItemsAndPages()
         {
@@ -196,7 +191,6 @@ namespace SlamCms.Tests
             }
         }
 
-        // J13
         [Fact]
         public void PagerFollowsThePageOfTheQueryResult()
         {
@@ -216,7 +210,6 @@ namespace SlamCms.Tests
             Assert.False(last.ToPager(page => null).HasNextPage());
         }
 
-        // J7
         [Fact]
         public void CalendarListsEventsFiltersThemByTagAndGivesAnIcsFile()
         {
