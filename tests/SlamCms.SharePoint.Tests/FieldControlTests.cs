@@ -48,6 +48,9 @@ namespace SlamCms.SharePoint.Tests
 			var ck = Form("GlobalSettings/Tag Trees", "add=Body", "control=CKEditorFieldControl", "set.Body=<p>hi</p>");
 			Assert.Contains("CKEDITOR.replace", ck);
 			Assert.Contains("Body=<p>hi</p>", ck);
+			// A postback whose value SharePoint keeps cached still reads the editors.
+			Assert.Contains("Body=<p>again</p>", Form("GlobalSettings/Tag Trees", "add=Body", "control=CKEditorFieldControl", "query=cached=1", "set.Body=<p>again</p>"));
+			Assert.Contains("Locked Note=kept", Form("GlobalSettings/Tag Trees", "add=Locked Note", "control=UneditableTextFieldControl", "query=cached=1", "set.Locked Note=kept"));
 			Assert.Contains("Body: <div><span>&lt;p&gt;x&lt;/p&gt;</span></div>", Form("GlobalSettings/Tag Trees", "mode=Display", "new.Body=<p>x</p>"));
 
 			var lookup = Form("GlobalSettings/Tag Categories", "add=Tag", "control=FilteredLookupFieldControl", "prop.LookupList=GlobalSettings/Tags", "prop.LookupField=Title",
@@ -94,6 +97,11 @@ namespace SlamCms.SharePoint.Tests
 				"set.ddlStorageMode=Picture Library", "set.ddSavePictureList=knowledge-center - Images", "set.txtMaxFilesPerListItem=2");
 			Assert.Contains("MaxFilesPerListItem=2", upload);
 			Assert.Contains("StorageMode=Picture Library", upload);
+			// The page never shows the stored secret key, and a save with its box left empty keeps it.
+			var secret = Run(new FieldEditorJob(), list, "field=Store", "control=EnhancedFileUploadFieldControl", "prop.StorageMode=Amazon S3", "prop.S3SecretKey=topsecret",
+				"editor=EnhancedFileUploadFieldEditor", "set.txtMaxFilesPerListItem=3");
+			Assert.DoesNotContain("value=\"topsecret\"", secret);
+			Assert.Contains("S3SecretKey=topsecret", secret);
 			Assert.Contains("MaximumItems=5, RelationshipList=", Run(new FieldEditorJob(), list, "field=Related", "control=FixedValueFieldControl", "editor=RelationshipPicker", "set.ddlList=Tags", "set.txtMaxItems=5"));
 		}
 

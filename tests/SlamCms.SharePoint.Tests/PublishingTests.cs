@@ -30,10 +30,13 @@ namespace SlamCms.SharePoint.Tests
 		[Fact]
 		public void ContentBySiteAndExpiringContentComeAsDataTablesRows()
 		{
-			var bySite = TaggingTests.Run(new ContentServiceJob(), _host.Farm, "op=GetContentBySite", "userName=editor", "status=draft", "siteId=51000000-0000-4000-8000-000000000001", "days=0", "sEcho=1", "iDisplayStart=0", "iDisplayLength=20");
+			var bySiteArgs = new[] { "op=GetContentBySite", "userName=editor", "status=draft", "siteId=51000000-0000-4000-8000-000000000001", "days=0", "sEcho=1", "iDisplayStart=0", "iDisplayLength=20" };
+			var bySite = TaggingTests.Run(new ContentServiceJob(), _host.Farm, bySiteArgs.Concat(new[] { "user=editor" }).ToArray());
 			Assert.Contains("\"\\/knowledge-center\\/Lists\\/Articles\\/EditForm.aspx?ID=5&Source=", bySite);
+			// Another user's name gives nothing.
+			Assert.Contains("\"iTotalRecords\":0", TaggingTests.Run(new ContentServiceJob(), _host.Farm, bySiteArgs.Concat(new[] { "user=reader" }).ToArray()));
 
-			var args = new[] { "op=GetExpiringContent", "userName=admin", "days=400", "sEcho=1", "iDisplayStart=0", "iDisplayLength=10" };
+			var args = new[] { "op=GetExpiringContent", "userName=admin", "user=admin", "days=400", "sEcho=1", "iDisplayStart=0", "iDisplayLength=10" };
 			Assert.Contains("\"iTotalRecords\":0", TaggingTests.Run(new ContentServiceJob(), _host.Farm, args));
 			var expired = TaggingTests.Run(new ContentServiceJob(), _host.Farm, args.Concat(new[] { "includeExpired=true" }).ToArray());
 			Assert.Contains("[\"01\\/01\\/2020\",\"True\",\"Our 2019 office move\"", expired);

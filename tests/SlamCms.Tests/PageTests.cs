@@ -242,6 +242,8 @@ namespace SlamCms.Tests
                 Assert.Contains("\r\nSUMMARY:Cloud summit London\r\n", ics);
                 Assert.Contains("\r\nDTSTART:20270310T090000Z\r\n", ics);
                 Assert.Contains("\r\nLOCATION:London\r\n", ics);
+                // Each event carries its own UID, so a calendar keeps two downloaded events apart.
+                Assert.Contains("\r\nUID:" + CloudSummitId + "\r\n", ics);
                 Assert.EndsWith("END:VEVENT\r\nEND:VCALENDAR\r\n", ics);
 
                 // An event without a description, or with one over several lines, still gives one

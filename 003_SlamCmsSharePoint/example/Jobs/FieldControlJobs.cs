@@ -62,6 +62,8 @@ namespace SharePointHost
 					continue;
 				control.ID = "ff" + i++;
 				control.FieldName = field.InternalName;
+				// cached=1 in the query plays a postback whose field values SharePoint serves from its cache.
+				control.IsFieldValueCached = Request.QueryString["cached"] == "1";
 				// In a row and cell, as SharePoint's form lays fields out (some controls hide their row).
 				var row = new HtmlGenericControl("div");
 				var cell = new HtmlGenericControl("span");

@@ -34,7 +34,7 @@ namespace SharePointHost
 	public class ContentServiceJob : ServiceJob
 	{
 		public override string Name { get { return "content-service"; } }
-		public override string Usage { get { return "op=GetContent|GetContentBySite|GetExpiringContent userName=... status=... [siteId=guid] days=30 [includeExpired=true] sEcho=1 iDisplayStart=0 iDisplayLength=10"; } }
+		public override string Usage { get { return "op=GetContent|GetContentBySite|GetExpiringContent userName=... user=(the same login) status=... [siteId=guid] days=30 [includeExpired=true] sEcho=1 iDisplayStart=0 iDisplayLength=10"; } }
 		protected override Type ServiceType { get { return typeof(SlamCms.SharePoint.Publishing.ContentService); } }
 	}
 

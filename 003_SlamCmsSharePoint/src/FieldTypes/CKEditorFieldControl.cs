@@ -58,10 +58,10 @@ namespace SlamCms.SharePoint.FieldTypes
                 return;
             }
 
+            ckEditor = (CKEditorControl)this.TemplateContainer.FindControl("ckEditor");
+
             if (!this.IsFieldValueCached)
             {
-                ckEditor = (CKEditorControl)this.TemplateContainer.FindControl("ckEditor");
-                
                 if (!String.IsNullOrEmpty(DocumentUploadPath))
                 {
                     // UrlEncode turns spaces into '+'. These are replaced with %20 so that the

@@ -157,7 +157,8 @@ namespace SlamCms.SharePoint.FieldTypes
             ef.SetCustomProperty("AllowedFileExtensions", typeof(string), txtAllowedFileExtensions.Text);
             ef.SetCustomProperty("S3Bucket", typeof(string), txtBucket.Text);
             ef.SetCustomProperty("S3AccessKey", typeof(string), txtAccessKey.Text);
-            ef.SetCustomProperty("S3SecretKey", typeof(string), txtSecretKey.Text);
+            // The secret key box never shows the stored key, so left empty it keeps that key.
+            ef.SetCustomProperty("S3SecretKey", typeof(string), txtSecretKey.Text.Length > 0 ? txtSecretKey.Text : (string)ef.GetCustomPropertyValue("S3SecretKey"));
             ef.SetCustomProperty("UniqueFileNames", typeof(bool), this.chkUniqueFileNames.Checked);
             ef.SetCustomProperty("CreateUniqueFolders", typeof(bool), this.chkCreateFolders.Checked);
             ef.SetCustomProperty("MaxFilesPerListItem", typeof(int), int.Parse(txtMaxFilesPerListItem.Text));

@@ -158,10 +158,10 @@ namespace SlamCms.SharePoint.FieldTypes
 
             if (ControlMode == SPControlMode.Display) return;
 
+            ddlListItems = (DropDownList)TemplateContainer.FindControl("ddlListItems");
+
             if (!IsFieldValueCached)
             {
-                ddlListItems = (DropDownList)TemplateContainer.FindControl("ddlListItems");
-
                 SPQuery query = new SPQuery();
                 query.Query = FilterQuery;
                 SPList list;

@@ -68,13 +68,13 @@ namespace SlamCms.SharePoint.FieldTypes
                 return; // Don't change behavior while the field is on display mode.
             }
 
-            // If the field does not need value caching, find the controls used to display
-            // the field and render the field value (if any) onto them.
-            if (!IsFieldValueCached) {
-                // Find the controls for displaying/editing the field
-                this.txtField = (TextBox)TemplateContainer.FindControl("txtField");
-                this.lblText = (Label)TemplateContainer.FindControl("lblText");
+            // Find the controls for displaying/editing the field
+            this.txtField = (TextBox)TemplateContainer.FindControl("txtField");
+            this.lblText = (Label)TemplateContainer.FindControl("lblText");
 
+            // If the field does not need value caching, render the field value (if any) onto
+            // the controls.
+            if (!IsFieldValueCached) {
                 // A null item value leaves both controls with their template text.
                 if (ItemFieldValue != null) {
                     this.txtField.Text = ItemFieldValue.ToString();

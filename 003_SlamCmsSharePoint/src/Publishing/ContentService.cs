@@ -366,8 +366,15 @@ namespace SlamCms.SharePoint.Publishing
             return returnValue;
         }
 
+        /// <summary>
+        /// The signed-in user when userName is that user's own name; null for any other name.
+        /// </summary>
         private User GetUser(String userName)
         {
+            var currentUser = SlamCmsContext.User;
+            if (currentUser == null || !currentUser.UserName.Equals(userName, StringComparison.OrdinalIgnoreCase))
+                return null;
+
             return SlamCmsContext.Data.Users.Where(u => u.UserName.Equals(userName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
         }
 

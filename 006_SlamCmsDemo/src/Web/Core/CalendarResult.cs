@@ -39,8 +39,8 @@ namespace SlamCmsDemo.Web.Core
             // text), so the description stays on one line.
             response.Write("DESCRIPTION:" + Regex.Replace(Regex.Replace( Event.Description ?? string.Empty, "<(.|\\n)*?>",string.Empty), "\r?\n", "\\n") + "\r\n");
             response.Write("DTSTAMP:" + DateTime.Now.ToString("yyyyMMdd") + "\r\n");
-            response.Write("DTSTART:" + Event.StartDate.ToString("yyyyMMddTHHmmssZ") + "\r\n");
-            response.Write("DTEND:" + Event.EndDate.ToString("yyyyMMddTHHmmssZ") + "\r\n");
+            response.Write("DTSTART:" + Event.StartDate.ToUniversalTime().ToString("yyyyMMddTHHmmssZ") + "\r\n");
+            response.Write("DTEND:" + Event.EndDate.ToUniversalTime().ToString("yyyyMMddTHHmmssZ") + "\r\n");
             response.Write("PRIORITY:5\r\n");
             response.Write("SEQUENCE:0\r\n");
             response.Write("SUMMARY:" + Event.Title + "\r\n");
@@ -48,7 +48,7 @@ namespace SlamCmsDemo.Web.Core
             if (Event.Location != null)
                 response.Write("LOCATION:" + Event.Location + "\r\n");
             response.Write("TRANSP:OPAQUE\r\n");
-            response.Write("UID:1\r\n");
+            response.Write("UID:" + Event.ContentItemId + "\r\n");
             response.Write("X-MICROSOFT-CDO-BUSYSTATUS:BUSY\r\n");
             response.Write("X-MICROSOFT-CDO-IMPORTANCE:1\r\n");
             response.Write("END:VEVENT\r\n");

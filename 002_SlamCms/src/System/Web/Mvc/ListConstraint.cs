@@ -8,7 +8,7 @@ namespace System.Web.Mvc
 {
     /// <summary>
     /// A route constraint that matches a parameter against a fixed list, ignoring case. Scope In
-    /// requires the value to be in the list; Scope Out requires it not to be.
+    /// requires the value to be in the list; Scope NotIn requires it not to be.
     /// </summary>
     public class ListConstraint : IRouteConstraint
     {
