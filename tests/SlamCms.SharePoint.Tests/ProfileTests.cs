@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using SharePointHost;
 using Slam;
 using Slam.Configuration;
@@ -141,6 +144,41 @@ namespace SlamCms.SharePoint.Tests
 			Run(new TypeSyncJob(), "type", "Faqs");
 			Assert.Equal("Profile answer", Scalar("select Answer from Faq where Question = 'Profile question'"));
 			Assert.Equal("", Scalar("select ThumbnailImageUrl from Faq where Question = 'Profile question'"));
+		}
+
+		[Fact]
+		public void TypeSynchronisationThatCopiesNothingKeepsTheRowsAndAnAllSitesTypeGoesPastAWebWithoutTheList()
+		{
+			var type = ComponentService.GetInstance<IConfigurationManager>().DataMapping.GetAllTypes().First(t => t.Name == "Faqs");
+			var element = (XElement)typeof(ConfiguredType).GetField("Element", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(type);
+			var demoRow = "select count(*) from Faq where ContentItemID = 'f0000000-0000-4000-8000-000000000001'";
+			var events = new EventUtility();
+			events.DisableEventHandlers();
+			Run(new ItemAddJob(), "list", "Faqs", "Title", "All sites question", "approve", "true");
+			events.EnableEventHandlers();
+			try
+			{
+				// From the root web, which has no Faqs list, or a web that does not exist nothing is copied,
+				// and cleanup keeps the demo's rows.
+				foreach (var site in new[] { "", "no-such-web" })
+				{
+					type.Site = site;
+					Run(new TypeSyncJob(), "type", "Faqs", "cleanup", "true");
+					Assert.Equal(1, Convert.ToInt32(Scalar(demoRow)));
+				}
+				// As an all-sites type it is copied from the webs after the root web, which lacks the list,
+				// and cleanup then removes the rows of items SharePoint does not hold.
+				element.SetAttributeValue("AllSites", "true");
+				type.Site = "";
+				Run(new TypeSyncJob(), "type", "Faqs", "cleanup", "true");
+				Assert.Equal("All sites question", Scalar("select Question from Faq where Question = 'All sites question'"));
+				Assert.Equal(0, Convert.ToInt32(Scalar(demoRow)));
+			}
+			finally
+			{
+				element.SetAttributeValue("AllSites", null);
+				type.Site = "knowledge-center";
+			}
 		}
 	}
 }

@@ -245,17 +245,15 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                                                     SPList listsitems = null;
                                                     if (!string.IsNullOrEmpty(inputType.Id))
                                                     {
-                                                        listsitems = i_web.Lists[new Guid(inputType.Id)];
+                                                        listsitems = i_web.Lists.Cast<SPList>().FirstOrDefault(l => l.ID == new Guid(inputType.Id));
                                                     }
                                                     else
                                                     {
-                                                        listsitems = i_web.Lists[inputType.Name];
+                                                        listsitems = i_web.Lists.TryGetList(inputType.Name);
                                                     }
+                                                    // A web without the list gives null and is passed over.
                                                     if (listsitems != null)
                                                     {
-                                                        // A web without the list throws on the lookup, and
-                                                        // the outer catch then ends the loop for all
-                                                        // remaining webs.
                                                         SPListItem item = listsitems.Items.Add();
 
                                                         SPListExtender.AddSlamPropertiesField(listsitems);
@@ -540,7 +538,12 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                                                             Slam.Configuration.SlamItemContext.ResetContext();
                                                         }
                                                     }
-                                                    catch { }
+                                                    catch
+                                                    {
+                                                        // An all-sites type is copied again below from every web, this
+                                                        // one included, so only a failure there counts for it.
+                                                        success = success && "true".Equals(dataMapping.GetTypeAttribute(inputType.Id, inputType.Name, "AllSites"), StringComparison.OrdinalIgnoreCase);
+                                                    }
 
                                                     //Populate Data from GLOBAL-LIST type
                                                     if (!string.IsNullOrEmpty(dataMapping.GetTypeAttribute(inputType.Id, inputType.Name, "AllSites")) &&
@@ -554,11 +557,11 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                                                                 SPList listsitems = null;
                                                                 if (!string.IsNullOrEmpty(inputType.Id))
                                                                 {
-                                                                    listsitems = i_web.Lists[new Guid(inputType.Id)];
+                                                                    listsitems = i_web.Lists.Cast<SPList>().FirstOrDefault(l => l.ID == new Guid(inputType.Id));
                                                                 }
                                                                 else
                                                                 {
-                                                                    listsitems = i_web.Lists[inputType.Name];
+                                                                    listsitems = i_web.Lists.TryGetList(inputType.Name);
                                                                 }
                                                                 if (listsitems != null)
                                                                 {
@@ -588,6 +591,7 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                                                         catch(Exception ex)
                                                         {
                                                             _logger.LogMessage("Exception", ex.ToString());
+                                                            success = false;
                                                         }
                                                     }
                                                 }
@@ -662,6 +666,10 @@ namespace SlamCms.SharePoint.SlamProfiles.ContentItem
                                                     }
                                                 }
                                                 currentWeb2.Dispose();
+                                            }
+                                            else
+                                            {
+                                                success = false;
                                             }
                                             #endregion
                                         }
