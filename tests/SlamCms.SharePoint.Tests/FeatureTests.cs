@@ -44,8 +44,8 @@ namespace SlamCms.SharePoint.Tests
 			Assert.Contains("httpModules: ImageModule, UserGroupSynchronizeModule\n", on.Replace("\r", ""));
 			Assert.Matches("appSettings: Slam.ConfigurationManager.Config=/.+/config/slam.config\r?\n", on);
 
-			Run("UserManagement", "deactivate");
-			Run("ImageModule", "deactivate");
+			Assert.Contains("httpModules: ImageModule\nweb.config trust level: \nweb.config appSettings: \n", Run("UserManagement", "deactivate").Replace("\r", ""));
+			Assert.Contains("httpModules: \n", Run("ImageModule", "deactivate").Replace("\r", ""));
 			Assert.Contains("httpModules: \nweb.config trust level: \nweb.config appSettings: \nweb.config compilation assemblies: \n", Run("FieldTypes", "deactivate").Replace("\r", ""));
 			Assert.Contains("MaxReceivedMessageSize 2147483647, MaxBufferSize 2147483647, ReaderQuotasMaxStringContentLength 2147483647", Run("Publishing", "install"));
 		}

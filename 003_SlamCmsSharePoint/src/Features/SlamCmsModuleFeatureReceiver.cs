@@ -27,8 +27,8 @@ namespace SlamCms.SharePoint.Features
                 webApplication.WebConfigModifications.Add(modification);
             }
 
-            webApplication.WebService.ApplyWebConfigModifications();
             webApplication.Update();
+            webApplication.WebService.ApplyWebConfigModifications();
 
             string slamCmsGlobalAsaxContent = @"<%@ Assembly Name=""Microsoft.SharePoint""%><%@ Assembly Name=""Autofac.Integration.Web""%><%@ Application Language=""C#"" Inherits=""SlamCms.SharePoint.Core.SlamCmsApplication, SlamCms.SharePoint, Version=1.0.0.0, Culture=neutral, PublicKeyToken=2fbc3f2db29fdc61"" %>";
 
@@ -63,8 +63,8 @@ namespace SlamCms.SharePoint.Features
             {
                 webApplication.WebConfigModifications.Remove(modification);
             }
-            webApplication.WebService.ApplyWebConfigModifications();
             webApplication.Update();
+            webApplication.WebService.ApplyWebConfigModifications();
 
             string defaultGlobalAsaxContent = @"<%@ Assembly Name=""Microsoft.SharePoint""%><%@ Application Language=""C#"" Inherits=""Microsoft.SharePoint.ApplicationRuntime.SPHttpApplication"" %>";
 

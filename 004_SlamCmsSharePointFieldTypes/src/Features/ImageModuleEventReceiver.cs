@@ -61,11 +61,11 @@ namespace SlamCms.SharePoint.FieldTypes.Features
             {
                 webApp.WebConfigModifications.Add(modification);
             }
-            // Apply pushes the changes to the web.config files, and Update persists the
-            // modification collection so later apply or remove runs still see it.
-            webApp.WebService.ApplyWebConfigModifications();
+            // Update persists the modification collection so later apply or remove runs still
+            // see it, and Apply then pushes the persisted collection to the web.config files.
+            webApp.Update();
             
-                webApp.Update();
+                webApp.WebService.ApplyWebConfigModifications();
             Thread.Sleep(1000);
 
         }
@@ -92,8 +92,8 @@ namespace SlamCms.SharePoint.FieldTypes.Features
                 webApp.WebConfigModifications.Remove(mod);
             }
 
-            webApp.WebService.ApplyWebConfigModifications();
             webApp.Update();
+            webApp.WebService.ApplyWebConfigModifications();
             Thread.Sleep(1000);
         }
     }

@@ -3,9 +3,10 @@
 // base URL with SPWebApplication.Lookup(uri); its Default zone's IIS path is HttpRuntime's application path when
 // hosted, else a folder under the temp directory, and a host may set IisSettings[zone] itself.
 // SPWebService.ApplyWebConfigModifications applies each web application's EnsureChildNode / EnsureAttribute
-// modifications to web.config under its zones' paths with XmlDocument, and removes the entries it
-// applied before that are no longer in the list; the applied list is kept beside web.config
-// (web.config.spmodifications.xml), from which a web application's list is also read on first use.
+// modifications as its Update() last persisted them (not later, unpersisted changes to WebConfigModifications) to
+// web.config under its zones' paths with XmlDocument, and removes the entries it applied before that are no longer
+// in the list; the applied list is kept beside web.config (web.config.spmodifications.xml), from which a web
+// application's persisted list, and so its list, is read on first use.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -28,6 +29,7 @@ namespace Microsoft.SharePoint.Administration
 	{
 		static readonly List<SPWebApplication> registry = new List<SPWebApplication>();
 		Collection<SPWebConfigModification> modifications;
+		List<SPWebConfigModification> persisted;
 
 		SPWebApplication(Uri url)
 		{
@@ -65,10 +67,15 @@ namespace Microsoft.SharePoint.Administration
 			get
 			{
 				if (modifications == null)
-					modifications = new Collection<SPWebConfigModification>(WebConfigFiles().SelectMany(SPWebConfigModification.ReadApplied)
-						.GroupBy(m => m.Key).Select(g => g.First()).ToList());
+					modifications = new Collection<SPWebConfigModification>(PersistedModifications.ToList());
 				return modifications;
 			}
+		}
+
+		// The modification list as Update() last persisted it; at first, the applied list read beside web.config.
+		internal List<SPWebConfigModification> PersistedModifications
+		{
+			get { return persisted ?? (persisted = WebConfigFiles().SelectMany(SPWebConfigModification.ReadApplied).GroupBy(m => m.Key).Select(g => g.First()).ToList()); }
 		}
 
 		public SPIisSettings GetIisSettingsWithFallback(SPUrlZone zone)
@@ -82,7 +89,7 @@ namespace Microsoft.SharePoint.Administration
 			return IisSettings.Values.Where(s => s.Path != null).Select(s => System.IO.Path.Combine(s.Path.FullName, "web.config")).Distinct();
 		}
 
-		public void Update() { }
+		public void Update() { persisted = WebConfigModifications.ToList(); }
 	}
 
 	public class SPWebService
@@ -98,7 +105,7 @@ namespace Microsoft.SharePoint.Administration
 		{
 			foreach (var app in SPWebApplication.All)
 				foreach (var file in app.WebConfigFiles())
-					SPWebConfigModification.Apply(file, app.WebConfigModifications);
+					SPWebConfigModification.Apply(file, app.PersistedModifications);
 		}
 
 		public void Update(bool ensure) { }

@@ -47,8 +47,8 @@ namespace SlamCms.SharePoint.FieldTypes.Features
                     webApplication.WebConfigModifications.Add(modification);
                 }
 
-                webApplication.WebService.ApplyWebConfigModifications();
                 webApplication.Update();
+                webApplication.WebService.ApplyWebConfigModifications();
 
                 // sleep thread for 1 second to allow new appdomain
                 Thread.Sleep(1000);
@@ -73,8 +73,8 @@ namespace SlamCms.SharePoint.FieldTypes.Features
                     webApplication.WebConfigModifications.Remove(collection[i]);
                 }
 
-                webApplication.WebService.ApplyWebConfigModifications();
                 webApplication.Update();
+                webApplication.WebService.ApplyWebConfigModifications();
 
                 // sleep thread for 1 second to allow new appdomain
                 Thread.Sleep(1000);

@@ -41,8 +41,8 @@ namespace SlamCms.SharePoint.FieldTypes.Features
             {
                 webApplication.WebConfigModifications.Add(mod);
             }
-            webApplication.WebService.ApplyWebConfigModifications();
             webApplication.Update();
+            webApplication.WebService.ApplyWebConfigModifications();
 
             // Slow threat down for modification to complete. System.InvalidOperationException not thrown anymore.
             // http://msdn.microsoft.com/en-us/library/office/aa979865.aspx
@@ -68,8 +68,8 @@ namespace SlamCms.SharePoint.FieldTypes.Features
             {
                 webApplication.WebConfigModifications.Remove(mod);
             }
-            webApplication.WebService.ApplyWebConfigModifications();
             webApplication.Update();
+            webApplication.WebService.ApplyWebConfigModifications();
            
             // Slow threat down for modification to complete. System.InvalidOperationException not thrown anymore.
             // http://msdn.microsoft.com/en-us/library/office/aa979865.aspx

@@ -55,8 +55,8 @@ namespace SlamCms.SharePoint.UserManagement.Features
             }
 
             webApp.WebConfigModifications.Add(slamConfigurationModification);
-            webApp.WebService.ApplyWebConfigModifications();
             webApp.Update();
+            webApp.WebService.ApplyWebConfigModifications();
         }
 
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
@@ -80,8 +80,8 @@ namespace SlamCms.SharePoint.UserManagement.Features
                 webApp.WebConfigModifications.Remove(mod);
             }
 
-            webApp.WebService.ApplyWebConfigModifications();
             webApp.Update();
+            webApp.WebService.ApplyWebConfigModifications();
         }
 
         private static DirectoryInfo FindConfigurationDirectory(DirectoryInfo currentDirectory)
