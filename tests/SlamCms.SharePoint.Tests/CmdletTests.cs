@@ -6,6 +6,7 @@ using System.Text;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Navigation;
 using SharePointHost;
+using SlamCms.SharePoint.Migration;
 using Xunit;
 
 namespace SlamCms.SharePoint.Tests
@@ -103,6 +104,24 @@ namespace SlamCms.SharePoint.Tests
 			var empty = new SPSite(Host + "/sites/migration-empty").OpenWeb();
 			Assert.Equal(new[] { 0, 0, 0 }, new[] { "Offices", "Contacts", "Documents" }.Select(l => empty.Lists[l].ItemCount));
 			Assert.NotNull(empty.Lists["Offices"].ContentTypes["Office"]);
+
+			// A list looking up its own items, with a gap in its ids, so the target gives them new ids; imported again
+			// over the target, whose documents of the same names are already there.
+			var topics = source.Lists[source.Lists.Add("Topics", "", SPListTemplateType.GenericList)];
+			topics.Fields.AddFieldAsXml("<Field Type=\"Lookup\" DisplayName=\"Parent\" List=\"" + topics.ID.ToString("B") + "\" ShowField=\"Title\" />");
+			foreach (var title in new[] { "Removed", "Cloud", "Storage" }) { var topic = topics.Items.Add(); topic["Title"] = title; topic.Update(); }
+			topics.GetItemById(1).Delete();
+			var storage = topics.GetItemById(3); storage["Parent"] = "2;#Cloud"; storage.Update();
+			var topicsFile = TempFile("topics.xml");
+			Run("Export-SlamSite", "SiteUrl=" + source.Url, "FileName=" + topicsFile, "IncludeContent=true");
+			Run("Import-SlamSite", "SiteUrl=" + Host + "/sites/migration-target", "FileName=" + topicsFile, "IncludeContent=true");
+			var imported = target.Lists["Topics"].Items.Cast<SPListItem>().ToDictionary(i => i.Title);
+			Assert.Equal(imported["Cloud"].ID + ";#Cloud", imported["Storage"]["Parent"]);
+			Assert.Equal("Quarterly summary", Encoding.UTF8.GetString(target.GetFile("Documents/Reports/summary.txt").OpenBinary()));
+			// An export kept in memory holds a null for an empty field (Cloud's Parent), which the file leaves out.
+			Run("New-SPSite", "Url=" + Host + "/sites/migration-memory");
+			new SPSite(Host + "/sites/migration-memory").Import("", source.Export(Path.GetDirectoryName(topicsFile), true, true), Path.GetDirectoryName(topicsFile));
+			Assert.Equal(new[] { "Cloud", "Storage" }, new SPSite(Host + "/sites/migration-memory").OpenWeb().Lists["Topics"].Items.Cast<SPListItem>().Select(i => i.Title));
 		}
 
 		[Fact]

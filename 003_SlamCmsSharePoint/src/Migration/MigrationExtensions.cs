@@ -1205,13 +1205,14 @@ namespace SlamCms.SharePoint.Migration
                                                     // If the add throws, for example because a file with
                                                     // that name already exists, the existing file is
                                                     // deleted and the add is tried once more from the
-                                                    // same stream.
+                                                    // start of the same stream.
                                                     file = folderCurrent.Files.Add(fileName, fileStream);
                                                     file.Update();
                                                 }
                                                 catch
                                                 {
                                                     folderCurrent.Files.Delete(fileName);
+                                                    fileStream.Seek(0, SeekOrigin.Begin);
 
                                                     file = folderCurrent.Files.Add(fileName, fileStream);
                                                     file.Update();
@@ -1343,7 +1344,7 @@ namespace SlamCms.SharePoint.Migration
                                     if (listField != null)
                                     {
                                         object o = fieldValue.Value;
-                                        if (o.ToString().IsNullOrEmpty() == false && IsLookup(listField))
+                                        if (o != null && o.ToString().IsNullOrEmpty() == false && IsLookup(listField))
                                         {
                                             /***
                                              * Development note: 
@@ -1413,6 +1414,8 @@ namespace SlamCms.SharePoint.Migration
                                                         }
                                                     }
                                                 }
+
+                                                o = resultCollection;
                                             }
                                         }
                                         // String values can embed old site or list ids, for
