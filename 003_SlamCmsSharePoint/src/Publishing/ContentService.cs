@@ -372,10 +372,7 @@ namespace SlamCms.SharePoint.Publishing
         private User GetUser(String userName)
         {
             var currentUser = SlamCmsContext.User;
-            if (currentUser == null || !currentUser.UserName.Equals(userName, StringComparison.OrdinalIgnoreCase))
-                return null;
-
-            return SlamCmsContext.Data.Users.Where(u => u.UserName.Equals(userName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            return currentUser != null && currentUser.UserName.Equals(userName, StringComparison.OrdinalIgnoreCase) ? currentUser : null;
         }
 
         #endregion
